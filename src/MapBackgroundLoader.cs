@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Echoes
+{
+    /// <summary>
+    /// Has no members and does nothing at runtime.
+    /// </summary>
+    public class MapBackgroundLoader : MonoBehaviour
+    {
+    }
+}
