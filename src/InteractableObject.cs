@@ -136,10 +136,10 @@ namespace Echoes
                 // this frame.
                 Inputs.EatKeys();
                 m_HasInteracted = true;
-                // Invoked before ClearInteraction, so a handler that adds a new interaction has it
-                // wiped out right after.
-                OnNextInteraction();
+                // Cleared before the handlers run, so a handler that adds a new interaction keeps it.
+                Action interactions = OnNextInteraction;
                 ClearInteraction();
+                interactions();
             }
         }
 
@@ -301,7 +301,8 @@ namespace Echoes
         public void ClearInteraction()
         {
             m_Blocked = false;
-            DeactivateImage();
+            if (_ActiveObject == this)
+                DeactivateImage();
             OnNextInteraction = null;
             if (m_Indicator)
                 m_Indicator.Hide();
