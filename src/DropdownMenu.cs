@@ -1,3 +1,4 @@
+using Echoes;
 using UnityEngine;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using Echoes;
+using Echoes.GameManagement;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using Echoes.Units.Abilities;
 using Echoes.AudioTools;
-using Echoes.Tutorial;
 using Echoes.Units;
 
 namespace Echoes

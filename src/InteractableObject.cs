@@ -1,6 +1,4 @@
 using Echoes.AudioTools;
-using Echoes.Dialogue;
-using Echoes.Doodads;
 using Echoes.Units;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Echoes.XML;
 using UnityEngine;
 using System.Xml.Linq;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Echoes.Triggers;
 using Echoes.AudioTools;
 using Echoes.Units;
-using Echoes.Grids;
 using Echoes.CameraTools;
 
 namespace Echoes.Triggers

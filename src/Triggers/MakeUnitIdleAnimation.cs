@@ -1,6 +1,5 @@
 using UnityEngine;
 using Echoes.Units;
-using Echoes.Grids;
 using Echoes.Triggers;
 
 namespace Echoes.Triggers

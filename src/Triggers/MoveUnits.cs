@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Echoes.Units;
-using Echoes.Grids;
 using Echoes.Triggers;
 
 namespace Echoes.Triggers

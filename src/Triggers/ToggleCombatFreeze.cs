@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Echoes.Units;
 using Echoes.CameraTools;
-using Echoes.UserInput;
 
 namespace Echoes.Triggers
 {

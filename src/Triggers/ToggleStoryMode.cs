@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Echoes.UserInput;
 
 namespace Echoes.Triggers
 {

@@ -1,10 +1,7 @@
-using Echoes.Player;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Echoes.Core;
-using Echoes.Stats;
 
 namespace Echoes.Units
 {

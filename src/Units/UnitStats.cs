@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Echoes.Campaign;
 using Echoes.GameManagement;
 
 namespace Echoes.Units

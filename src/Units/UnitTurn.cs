@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Echoes.Campaign;
 
 namespace Echoes.Units
 {
