@@ -120,7 +120,7 @@ namespace UnityEngine.Audio
 	public class AudioMixerSnapshot : Object
 	{
 		/// <summary>Host side: the snapshot last transitioned to.</summary>
-		public static AudioMixerSnapshot current { get; private set; }
+		public static AudioMixerSnapshot current { get; internal set; }
 
 		public void TransitionTo(float timeToReach)
 		{
