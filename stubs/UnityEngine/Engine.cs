@@ -33,6 +33,9 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
+			foreach (GameObject go in s_Objects.ToArray())
+				if ((object)go.m_Transform.m_Parent == null)
+					DestroyNow(go);
 			s_Objects.Clear(); s_Behaviours.Clear(); s_StartQueue.Clear(); s_DestroyQueue.Clear();
 			s_Coroutines.Clear(); s_Scenes.Clear(); s_SceneOps.Clear();
 			s_Defer = s_Frame = 0; s_FixedTime = 0; s_Quit = false;
@@ -372,6 +375,25 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in SerializedFields(type))
 				f.SetValue(to, CopyValue(f.GetValue(from), map, depth));
+		}
+
+		/// <summary>As Unity's loading does: serialized arrays, lists, strings and serializable
+		/// classes left null are made empty.</summary>
+		internal static void FillDefaults(object o, int depth)
+		{
+			foreach (FieldInfo f in SerializedFields(o.GetType()))
+			{
+				Type t = f.FieldType;
+				if (f.GetValue(o) != null || typeof(Object).IsAssignableFrom(t) || depth > 7)
+					continue;
+				object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+					: t.IsClass && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : null;
+				if (v == null)
+					continue;
+				if (!t.IsArray && !(v is string) && !(v is IList))
+					FillDefaults(v, depth + 1);
+				f.SetValue(o, v);
+			}
 		}
 
 		static object CopyValue(object v, Dictionary<object, object> map, int depth)

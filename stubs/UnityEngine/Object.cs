@@ -116,6 +116,7 @@ namespace UnityEngine
 			if (typeof(Transform).IsAssignableFrom(type))
 				return type == typeof(RectTransform) && !(m_Transform is RectTransform) ? m_Transform.ToRectTransform() : null;
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Engine.FillDefaults(c, 0);
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			if (c is MonoBehaviour)
