@@ -1,0 +1,91 @@
+using Echoes.AudioTools;
+using UnityEngine;
+using Xunit;
+using MixerType = Echoes.AudioTools.ExtendedAudioSource.MixerType;
+
+namespace Echoes.Tests
+{
+	/// <summary>The audio options, the pause menu's pause and the layered music.</summary>
+	[Collection("Engine")]
+	public class AudioTests
+	{
+		public AudioTests()
+		{
+			Host.Reset();
+			ExtendedAudioSource.mute = false;
+			ExtendedAudioSource.masterVolume = 1f;
+			for (MixerType type = MixerType.CombatSFX; type <= MixerType.UISFX; type++)
+			{
+				ExtendedAudioSource.SetMixerAudible(type, true);
+				ExtendedAudioSource.SetMixerVolume(type, 1f);
+			}
+			ExtendedAudioSource.ResumeAll();
+		}
+
+		static AudioSource Source(GameObject go)
+		{
+			return Host.Add<AudioSource>(go, a => { a.playOnAwake = false; a.loop = true; a.clip = AudioClip.Create("clip", 441000, 1, 44100, false); });
+		}
+
+		static AudioSource2D Source2D(MixerType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			Source(go);
+			return Host.Add<AudioSource2D>(go, s => Host.SetField(s, "m_Mixer", type));
+		}
+
+		[Fact]
+		public void MutingAMixerSilencesItsSourcesOnly()
+		{
+			AudioSource2D ui = Source2D(MixerType.UISFX), story = Source2D(MixerType.StorySFX);
+			ui.Play();
+			story.Play();
+			ExtendedAudioSource.SetMixerAudible(MixerType.UISFX, false);
+			Assert.Equal(0f, ui.GetComponent<AudioSource>().volume);
+			Assert.Equal(1f, story.GetComponent<AudioSource>().volume);
+			ExtendedAudioSource.masterVolume = 0.5f;
+			Assert.Equal(0.5f, story.GetComponent<AudioSource>().volume);
+			ExtendedAudioSource.mute = true;
+			Assert.Equal(0f, story.GetComponent<AudioSource>().volume);
+		}
+
+		[Fact]
+		public void PauseMenuPausesAndResumesPlayingSources()
+		{
+			AudioSource2D playing = Source2D(MixerType.StorySFX), idle = Source2D(MixerType.UISFX);
+			playing.Play();
+			Host.Step();
+			ExtendedAudioSource.PauseAll();
+			float time = playing.GetComponent<AudioSource>().time;
+			Host.Run(1f);
+			Assert.False(playing.isPlaying);
+			Assert.Equal(time, playing.GetComponent<AudioSource>().time);
+			ExtendedAudioSource.ResumeAll();
+			Assert.True(playing.isPlaying);
+			Assert.False(idle.isPlaying);
+		}
+
+		[Fact]
+		public void MusicLayerFadesInWhenAddedAndOutWhenRemoved()
+		{
+			GameObject go = new GameObject("Layer");
+			AudioSource intro = Source(go);
+			MusicData data = Host.Add<MusicData>(go, d => Host.SetField(d, "m_Intro", intro));
+			MusicSource layer = Host.Add<MusicSource>(go, m => Host.SetField(m, "m_Sources", new[] { data }));
+			Host.Add<LayeredMusic>(new GameObject("Music"), l => Host.SetField(l, "m_Layers", new[] { layer }));
+			Host.Step();
+			Assert.True(intro.isPlaying);
+			Assert.Equal(0f, intro.volume);
+
+			LayeredMusic.instance.Play(layer);
+			Host.Run(1.1f);
+			Assert.Equal(1f, intro.volume);
+
+			LayeredMusic.instance.Stop(layer);
+			Host.Run(1.1f);
+			Assert.Equal(0f, intro.volume);
+			Assert.True(intro.isPlaying);
+			Assert.Empty(Host.errors);
+		}
+	}
+}
