@@ -23,7 +23,7 @@ namespace Echoes
 		private const float _HalfTileHeight = 0.48f;
 		/// <summary>
 		/// Added to a path node whose tile an enemy would deny on leaving, so a route with fewer
-		/// denials wins over any longer one.
+		/// denials wins even when it is longer.
 		/// </summary>
 		private const int _DenialCost = 100;
 
