@@ -115,7 +115,7 @@ namespace Echoes
     #endregion
 
     #region Build
-    public List<Image> BuildBorder(bool[,] area, bool[,] ignoreArea, Color color, Transform parent, bool fill, bool visibleOnAwake) {
+    public List<Image> BuildBorder(bool[,] area, bool[,] ignoreArea, Color color, Transform parent, bool fill = false, bool visibleOnAwake = false) {
       var toReturn = new List<Image>();
       color.a = visibleOnAwake ? 1 : 0;
       for (int x = 0; x < area.GetLength(0); ++x) {
@@ -148,7 +148,7 @@ namespace Echoes
       return toReturn;
     }
 
-    public List<Image> BuildBorder<T>(T[,] area, T[,] ignoreArea, Color color, Transform parent, bool fill, bool visibleOnAwake) {
+    public List<Image> BuildBorder<T>(T[,] area, T[,] ignoreArea, Color color, Transform parent, bool fill = false, bool visibleOnAwake = false) {
       var toReturn = new List<Image>();
       color.a = visibleOnAwake ? 1 : 0;
       for (int x = 0; x < area.GetLength(0); ++x) {
@@ -178,7 +178,7 @@ namespace Echoes
       return toReturn;
     }
 
-    public List<Image> BuildBorder(IntVector2 tile, Color color, Transform parent, bool fill, bool visibleOnAwake) {
+    public List<Image> BuildBorder(IntVector2 tile, Color color, Transform parent, bool fill = false, bool visibleOnAwake = false) {
       var toReturn = new List<Image>();
       if (!Grid.instance.IsInGrid(tile)) {
         return toReturn;
@@ -194,7 +194,7 @@ namespace Echoes
       return toReturn;
     }
 
-    public List<Image> BuildBorder(List<IntVector2> tiles, Color color, Transform parent, bool fill, bool visibleOnAwake) {
+    public List<Image> BuildBorder(List<IntVector2> tiles, Color color, Transform parent, bool fill = false, bool visibleOnAwake = false) {
       // Tiles outside the grid bounds are dropped rather than throwing.
       var area = new bool[Grid.instance.dimensions.x, Grid.instance.dimensions.y];
       for (int i = 0; i < tiles.Count; ++i) {
@@ -254,7 +254,7 @@ namespace Echoes
     /// <summary>
     /// A list that is already fading is retargeted rather than given a second competing fade.
     /// </summary>
-    public void Fade(List<Image> fadeList, bool fadeIn, bool recycle, bool forceFade, float timeOverride = -1) {
+    public void Fade(List<Image> fadeList, bool fadeIn, bool recycle = false, bool forceFade = false, float timeOverride = -1) {
       if (timeOverride < 0f) {
         timeOverride = _FadeTime;
       }

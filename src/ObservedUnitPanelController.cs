@@ -89,7 +89,7 @@ namespace Echoes
             {
                 if (m_HoverUnit)
                 {
-                    BorderBuilder.instance.Fade(m_HoverUnitEdge, fadeIn: false, quick: true, outerToInner: false);
+                    BorderBuilder.instance.Fade(m_HoverUnitEdge, fadeIn: false, recycle: true, forceFade: false);
                 }
 
                 m_HoverUnit = Inputs.unit;
@@ -98,13 +98,13 @@ namespace Echoes
                 {
                     if (m_HoverUnitEdge.Count > 0)
                     {
-                        BorderBuilder.instance.Fade(m_HoverUnitEdge, fadeIn: false, quick: true, outerToInner: false);
+                        BorderBuilder.instance.Fade(m_HoverUnitEdge, fadeIn: false, recycle: true, forceFade: false);
                     }
 
                     // Player units get the player colour, every other faction the enemy colour.
-                    m_HoverUnitEdge = BorderBuilder.instance.BuildBorder(m_HoverUnit.movement.position, (m_HoverUnit.faction == CombatManager.Faction.Player ? m_PlayerEdgeColor : m_EnemyEdgeColor), GridUI.instance.externalTilesParent, inside: false);
+                    m_HoverUnitEdge = BorderBuilder.instance.BuildBorder(m_HoverUnit.movement.position, (m_HoverUnit.faction == CombatManager.Faction.Player ? m_PlayerEdgeColor : m_EnemyEdgeColor), GridUI.instance.externalTilesParent, fill: false);
 
-                    BorderBuilder.instance.Fade(m_HoverUnitEdge, fadeIn: true, quick: false, outerToInner: true);
+                    BorderBuilder.instance.Fade(m_HoverUnitEdge, fadeIn: true, recycle: false, forceFade: true);
                 }
             }
 
@@ -161,7 +161,7 @@ namespace Echoes
                     // The hover border becomes the observed border and is faded out at once; hover
                     // starts again with an empty list.
                     m_ObservedUnitEdge = m_HoverUnitEdge;
-                    BorderBuilder.instance.Fade(m_ObservedUnitEdge, fadeIn: false, quick: true, outerToInner: false);
+                    BorderBuilder.instance.Fade(m_ObservedUnitEdge, fadeIn: false, recycle: true, forceFade: false);
                     m_HoverUnitEdge = new List<Image>();
 
                     GridUI.instance.ObserveUnit(m_ObservedUnit);
@@ -194,7 +194,7 @@ namespace Echoes
                 m_Animator.SetBool(_Visible, false);
             }
 
-            BorderBuilder.instance.Fade(m_ObservedUnitEdge, fadeIn: false, quick: true, outerToInner: false);
+            BorderBuilder.instance.Fade(m_ObservedUnitEdge, fadeIn: false, recycle: true, forceFade: false);
         }
     }
 }

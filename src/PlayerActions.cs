@@ -340,7 +340,7 @@ namespace Echoes
                 ClickActions[_Right] = null;
                 HoverActions[_Right] = null;
                 m_Keys[_Right] = null;
-                m_Buttons[_Right].graphic.sprite = m_BlankRed;
+                ((Image)m_Buttons[_Right].graphic).sprite = m_BlankRed;
             }
 
             if (m_CurrentUnit.specialAbility2 != null)
@@ -372,7 +372,7 @@ namespace Echoes
                 ClickActions[_Left] = null;
                 HoverActions[_Left] = null;
                 m_Keys[_Left] = null;
-                m_Buttons[_Left].graphic.sprite = m_BlankRed;
+                ((Image)m_Buttons[_Left].graphic).sprite = m_BlankRed;
             }
 
             m_Buttons[_Bottom].enabled = true;

@@ -133,7 +133,7 @@ namespace Echoes
 			// Greyed only for a player unit in combat during the player turn or stealth, when it
 			// has no action left that could move, attack or special attack. Example: hasAction
 			// true, movement 0, no attack or special gives false.
-			bool newActiveState = !(CombatManager.inCombat && m_Unit.faction == CombatManager.Faction.Player && (CombatManager.instance.activeFaction == CombatManager.Faction.Player || Echoes.Stealth.StealthManager.instance.inStealth)) || (m_Unit.turn.hasAction && (m_Unit.turn.movement > 0 || m_Unit.turn.canAttack || m_Unit.canSpecialAttack));
+			bool newActiveState = !(CombatManager.inCombat && m_Unit.faction == CombatManager.Faction.Player && (CombatManager.instance.activeFaction == CombatManager.Faction.Player || Echoes.Stealth.StealthManager.instance.inStealth)) || (m_Unit.turn.hasAction && (m_Unit.turn.movement > 0 || m_Unit.turn.canAttack || m_Unit.canSpecialAction));
 			if (m_ActiveState != newActiveState)
 			{
 				UpdateActiveState(newActiveState);
@@ -198,7 +198,7 @@ namespace Echoes
 		public void SetUnit(UnitManager unit, Transform parent)
 		{
 			m_Unit = unit;
-			if (m_Unit.stats.rank > UnitStats.Rank.Common)
+			if (m_Unit.stats.rank > UnitStats.Rank.Recruit)
 			{
 				m_RankImage.sprite = m_RankSprites[(int)m_Unit.stats.rank - 2];
 				m_RankImage.enabled = true;
@@ -236,7 +236,7 @@ namespace Echoes
 		/// </summary>
 		private void SetRank(UnitStats.Rank newRank)
 		{
-			if (m_Unit.stats.rank > UnitStats.Rank.Common)
+			if (m_Unit.stats.rank > UnitStats.Rank.Recruit)
 			{
 				m_RankImage.sprite = m_RankSprites[(int)m_Unit.stats.rank - 2];
 				m_RankImage.enabled = true;

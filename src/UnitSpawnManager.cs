@@ -179,11 +179,11 @@ namespace Echoes
 				// Kills are always taken from the stored record, with no fallback.
 				newUnit.stats.kills = data.kills;
 				// If the rank is not high enough, then upgrade it
-				if(newUnit.stats.rank < UnitStats.Rank.V)
+				if(newUnit.stats.rank < UnitStats.Rank.Hero)
 					newUnit.stats.SetRank(data.rank, false);
 			}
 			// If we're allowed to, try to request a rank-up
-			if(newUnit.stats.rank == UnitStats.Rank.base_rank && m_CanRequestRanks)
+			if(newUnit.stats.rank == UnitStats.Rank.Recruit && m_CanRequestRanks)
 				UnitKillTracker.instance.RequestRank(newUnit);
 			// The unit has already been taken from its pool and placed on the grid even though the
 			// caller may still drop it.

@@ -15,7 +15,7 @@ namespace Echoes
 		/// </summary>
 		/// <returns>A randomly selected element of the generic array type. Null if the array has length 0.</returns>
 		/// <param name="array">Array.</param>
-		public static T GetRandom<T>(T[] array)
+		public static T GetRandom<T>(this T[] array)
 		{
 			// An empty array gives default(T) instead of throwing, which is null only for
 			// reference types.

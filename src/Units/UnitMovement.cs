@@ -403,7 +403,7 @@ namespace Echoes.Units
                 }
                 yield return StartCoroutine(MoveUnit(Grid.instance.ToWorld(path.Pop())));
                 // Movement points are spent only after the tile is visually reached.
-                unit.turn.RemoveMovement();
+                unit.turn.RemoveMovement(1);
                 if (unit.freezeFlag)
                     unit.TryFreeze();
             }

@@ -139,8 +139,8 @@ namespace Echoes.Units.Abilities
 
         private void RequestAnimations()
         {
-            AssetBundleLoader.instance.RequestAnimator(m_PrimaryBeam, s_Part1Name);
-            AssetBundleLoader.instance.RequestAnimator(m_SecondaryBeam, s_Part2Name);
+            AssetBundleLoader.instance.RequestAnimator(m_PrimaryBeam, s_Part1Name, false);
+            AssetBundleLoader.instance.RequestAnimator(m_SecondaryBeam, s_Part2Name, false);
             AssetBundleLoader.OnStartLoadingBundles -= RequestAnimations;
         }
 
