@@ -1,0 +1,112 @@
+using Echoes.Units;
+using UnityEngine;
+using Xunit;
+
+namespace Echoes.Tests
+{
+	/// <summary>UnitManager: entering combat, freezing by owner, and the unit pools.</summary>
+	public class UnitTests
+	{
+		static readonly IntVector2 _Tile = new IntVector2(1, 2);
+
+		/// <summary>
+		/// A combat scene with a 3x3 ground grid and one archer. Without a save manager the
+		/// difficulty is 3, so the archer's difficulty stats are the last entries: HP 13, attack 4.
+		/// </summary>
+		static UnitManager Setup()
+		{
+			Host.Reset();
+			UnitManager unit = null;
+			Host.Build(() =>
+			{
+				new GameObject("Combat").AddComponent<CombatManager>();
+				new GameObject("Stealth").AddComponent<Stealth.StealthManager>();
+				new GameObject("Combat Events").AddComponent<CombatEventManager>();
+				new GameObject("Grid").AddComponent<Grid>();
+				new GameObject("Pools").AddComponent<UnitPoolManager>();
+
+				GameObject go = new GameObject("Archer");
+				go.AddComponent<SpriteRenderer>();
+				go.AddComponent<Animator>();
+				UnitStats stats = go.AddComponent<UnitStats>();
+				Host.SetField(stats, "m_Class", UnitStats.Class.Archer);
+				Host.SetField(stats, "m_DifficultyBasedHP", new[] { 10, 11, 12, 13 });
+				Host.SetField(stats, "m_DifficultyBasedGuard", new[] { 4, 5, 6, 7 });
+				Host.SetField(stats, "m_DifficultyBasedAttack", new[] { 2, 3, 3, 4 });
+				Host.SetField(stats, "m_DifficultyBasedWillpower", new[] { 3, 3, 2, 2 });
+				go.AddComponent<UnitTurn>();
+				go.AddComponent<UnitCombat>();
+				go.AddComponent<UnitMovement>();
+				go.AddComponent<UnitAudio>();
+				go.AddComponent<IdleAnimations>();
+				unit = go.GetComponent<UnitManager>();
+				Host.SetField(unit, "m_UnitType", UnitManager.UnitType.archer);
+			});
+			Grid.TileTypes[,] tiles = new Grid.TileTypes[3, 3];
+			for (int x = 0; x < 3; x++)
+				for (int y = 0; y < 3; y++)
+					tiles[x, y] = Grid.TileTypes.Ground;
+			Grid.instance.Setup(tiles);
+			Assert.Empty(Host.errors);
+			return unit;
+		}
+
+		[Fact]
+		public void UnitAddedToCombatTakesItsDifficultyStatsAndGridPlace()
+		{
+			UnitManager unit = Setup();
+			Assert.Equal(13, unit.stats.currentHP);
+			Assert.Equal(-1, unit.index);
+
+			// A rank set before entering combat, as a load does, is kept.
+			unit.stats.SetRank(UnitStats.Rank.Elite, false);
+			unit.AddToCombat(_Tile, IntVector2.Facing.upLeft);
+
+			Assert.Equal(13, unit.stats.currentHP);
+			Assert.Equal(4 + 2, unit.stats.baseAttack);
+			Assert.NotEqual(-1, unit.index);
+			Assert.Same(unit, CombatManager.instance.GetUnitByIndex(unit.index));
+			Assert.Same(unit, Grid.instance.GetUnit(_Tile));
+			Assert.True(unit.movement.position == _Tile);
+			Assert.True(unit.movement.facing == IntVector2.upLeft);
+		}
+
+		[Fact]
+		public void UnitStaysFrozenUntilEveryOwnerThawsIt()
+		{
+			UnitManager unit = Setup();
+			object story = new object();
+			object denier = new object();
+
+			unit.Freeze(story);
+			unit.ForceFreeze(denier);
+			Assert.Equal(0f, unit.currentSpeed);
+			Assert.Equal(0f, unit.animator.speed);
+
+			unit.Thaw(story);
+			Assert.Equal(0f, unit.currentSpeed);
+
+			unit.Thaw(denier);
+			Assert.Equal(1f, unit.currentSpeed);
+			Assert.Equal(1f, unit.animator.speed);
+		}
+
+		[Fact]
+		public void PooledUnitLeavesCombatAndReturnsWithItsDifficultyStats()
+		{
+			UnitManager unit = Setup();
+			unit.AddToCombat(_Tile, IntVector2.Facing.upLeft);
+			unit.stats.SetStats(30, 30, 5, true);
+
+			unit.RePool();
+			Assert.False(unit.activated);
+			Assert.Equal(-1, unit.index);
+			Assert.Null(Grid.instance.GetUnit(_Tile));
+
+			Assert.Same(unit, UnitPoolManager.instance.GetUnitOfType(UnitManager.UnitType.archer));
+			Assert.True(unit.activated);
+			Assert.Equal(13, unit.stats.currentHP);
+			Assert.Null(UnitPoolManager.instance.GetUnitOfType(UnitManager.UnitType.archer));
+		}
+	}
+}
