@@ -86,10 +86,7 @@ namespace Echoes.Units
 			float currentTime = 0;
 			while (currentTime < time)
 			{
-				if (unit.animator.enabled)
-				{
-					currentTime += Time.deltaTime * unit.currentSpeed;
-				}
+				if (unit.animator.enabled) currentTime += Time.deltaTime * unit.currentSpeed;
 				yield return null;
 			}
 		}
@@ -202,14 +199,8 @@ namespace Echoes.Units
 			get
 			{
 				List<ISpecialAbility> filled = new List<ISpecialAbility>();
-				if (m_SpecialAbility1 != null)
-				{
-					filled.Add(m_SpecialAbility1);
-				}
-				if (m_SpecialAbility2 != null)
-				{
-					filled.Add(m_SpecialAbility2);
-				}
+				if (m_SpecialAbility1 != null) filled.Add(m_SpecialAbility1);
+				if (m_SpecialAbility2 != null) filled.Add(m_SpecialAbility2);
 				return filled;
 			}
 		}
@@ -257,10 +248,7 @@ namespace Echoes.Units
 		{
 			UpdateSpeed();
 			// A freeze that waited on a move starts once the move has ended.
-			if (m_FreezeFlag && !movement.moving)
-			{
-				TryFreeze();
-			}
+			if (m_FreezeFlag && !movement.moving) TryFreeze();
 		}
 
 		void RequestAnimator()
@@ -271,17 +259,11 @@ namespace Echoes.Units
 		void UpdateSpeed()
 		{
 			float speed = m_Frozen ? 0 : (FastForward.fastForward && !m_Walking ? _FastForwardSpeed : 1);
-			if (speed == m_CurrentSpeed)
-			{
-				return;
-			}
+			if (speed == m_CurrentSpeed) return;
 			m_CurrentSpeed = speed;
 			animator.speed = speed;
 			// While frozen the audio is paused rather than muted.
-			if (!m_Frozen)
-			{
-				unitAudio.SetMute(speed);
-			}
+			if (!m_Frozen) unitAudio.SetMute(speed);
 		}
 
 		public void AddPassive(ISpecialAbility passive)
@@ -306,10 +288,7 @@ namespace Echoes.Units
 		/// </summary>
 		public void ChangeAnimators(UnitType newAnimator, UnitType oldAnimator)
 		{
-			if (oldAnimator != UnitType.any && oldAnimator != m_AnimatorType)
-			{
-				return;
-			}
+			if (oldAnimator != UnitType.any && oldAnimator != m_AnimatorType) return;
 			m_AnimatorType = newAnimator;
 			AssetBundleLoader.instance.GetAnimator(animator, newAnimator.ToString());
 		}
@@ -324,10 +303,7 @@ namespace Echoes.Units
 			CombatManager.instance.AddUnitToCombat(this);
 			movement.Jump(position);
 			movement.FaceDirection(facing);
-			if (OnAddUnitToCombat != null)
-			{
-				OnAddUnitToCombat(this);
-			}
+			if (OnAddUnitToCombat != null) OnAddUnitToCombat(this);
 		}
 
 		/// <summary>
@@ -336,16 +312,10 @@ namespace Echoes.Units
 		/// </summary>
 		public void ForceToIdleState()
 		{
-			if (movement.moving)
-			{
-				movement.Stop();
-			}
+			if (movement.moving) movement.Stop();
 			animationEventManager.ClearEvents();
 			idleAnimation.EndIdleAnimation();
-			if (!combat.idle)
-			{
-				combat.ForceIdle();
-			}
+			if (!combat.idle) combat.ForceIdle();
 		}
 
 		#endregion
@@ -357,18 +327,9 @@ namespace Echoes.Units
 		/// </summary>
 		public void Freeze(object freezer)
 		{
-			if (!m_Freezers.Contains(freezer))
-			{
-				m_Freezers.Add(freezer);
-			}
-			if (movement.moving)
-			{
-				m_FreezeFlag = true;
-			}
-			else
-			{
-				TryFreeze();
-			}
+			if (!m_Freezers.Contains(freezer)) m_Freezers.Add(freezer);
+			if (movement.moving) m_FreezeFlag = true;
+			else TryFreeze();
 		}
 
 		/// <summary>
@@ -376,10 +337,7 @@ namespace Echoes.Units
 		/// </summary>
 		public void ForceFreeze(object freezer)
 		{
-			if (!m_Freezers.Contains(freezer))
-			{
-				m_Freezers.Add(freezer);
-			}
+			if (!m_Freezers.Contains(freezer)) m_Freezers.Add(freezer);
 			TryFreeze();
 		}
 
@@ -389,10 +347,7 @@ namespace Echoes.Units
 		public void TryFreeze()
 		{
 			m_FreezeFlag = false;
-			if (m_Frozen || m_Freezers.Count == 0)
-			{
-				return;
-			}
+			if (m_Frozen || m_Freezers.Count == 0) return;
 			m_Frozen = true;
 			UpdateSpeed();
 			unitAudio.PauseAllAudio();
@@ -404,19 +359,13 @@ namespace Echoes.Units
 		public void Thaw(object freezer)
 		{
 			m_Freezers.Remove(freezer);
-			if (m_Freezers.Count == 0)
-			{
-				Unfreeze();
-			}
+			if (m_Freezers.Count == 0) Unfreeze();
 		}
 
 		void Unfreeze()
 		{
 			m_FreezeFlag = false;
-			if (!m_Frozen)
-			{
-				return;
-			}
+			if (!m_Frozen) return;
 			m_Frozen = false;
 			UpdateSpeed();
 			unitAudio.ResumeAllAudio();
@@ -464,10 +413,7 @@ namespace Echoes.Units
 			sprite.color = c;
 			sprite.material.SetVector(_FallMaskPosition, new Vector4());
 
-			if (OnResetUnit != null)
-			{
-				OnResetUnit(this);
-			}
+			if (OnResetUnit != null) OnResetUnit(this);
 		}
 
 		/// <summary>
@@ -479,10 +425,7 @@ namespace Echoes.Units
 			CombatManager.instance.RemoveUnitFromCombat(this);
 			UnitPoolManager.instance.AddUnit(this);
 			// The pools reset the units they take; a unit kept out of them is reset here.
-			if (activated)
-			{
-				Reset();
-			}
+			if (activated) Reset();
 		}
 
 		#endregion
