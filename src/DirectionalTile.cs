@@ -25,7 +25,7 @@ namespace Echoes
 		/// </summary>
 		public IntVector2 target { get { return this + facing; } }
 		public static DirectionalTile zero { get { return new DirectionalTile(0, 0, IntVector2.Facing.zero); } }
-		public bool facingUp { get { return m_Facing == IntVector2.Facing.up || m_Facing == IntVector2.Facing.upRight; } }
+		public bool facingUp { get { return m_Facing == IntVector2.Facing.upLeft || m_Facing == IntVector2.Facing.upRight; } }
 		/// <summary>
 		/// The opposite direction, as the facing offset multiplied by -1.
 		/// </summary>
