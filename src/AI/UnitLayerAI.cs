@@ -352,6 +352,7 @@ namespace Echoes.AI
 					targets.AddRange(currentAttack.specAttackTargets);
 				}
 
+				m_Unit.currentSpecialAttack = currentAttack.endAbility as Units.Abilities.ISpecialAttack;
 				currentAttack.endAbility.AIUseSpecialAction(currentAttack);
 
 				// This short delay gives the action time to take the unit out of idle before the

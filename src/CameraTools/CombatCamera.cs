@@ -186,6 +186,7 @@ namespace Echoes.CameraTools
 			CombatManager.instance.OnActiveUnitChange += SetCameraLock;
 			StealthManager.instance.OnStealthStart += RemoveCameraLock;
 			PlayerInteraction.OnUnitActive += PanToActiveUnit;
+			AI.UnitLayerAI.OnBecomeActive += PanToActiveUnit;
 			UnitMovement.OnStartMoveCombat += PanToUnitMove;
 			UnitCombat.OnUnitStartAttack += PanToAttack;
 			UnitCombat.OnStartDenial += Suspend;
@@ -196,6 +197,7 @@ namespace Echoes.CameraTools
 		{
 			StopAllCoroutines();
 			PlayerInteraction.OnUnitActive -= PanToActiveUnit;
+			AI.UnitLayerAI.OnBecomeActive -= PanToActiveUnit;
 			UnitMovement.OnStartMoveCombat -= PanToUnitMove;
 			UnitCombat.OnUnitStartAttack -= PanToAttack;
 
