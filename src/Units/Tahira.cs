@@ -187,7 +187,9 @@ namespace Echoes.Units
 			Animate(true, target - (Vector2)transform.position);
 			while((Vector2)transform.position != target)
 			{
-				Step(Vector2.MoveTowards(transform.position, target, speed * Time.deltaTime));
+				Vector2 offset = target - (Vector2)transform.position;
+				float step = speed * Time.deltaTime;
+				Step(offset.magnitude <= step ? target : (Vector2)transform.position + offset.normalized * step);
 				yield return null;
 			}
 			Animate(false, Vector2.zero);
