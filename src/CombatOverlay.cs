@@ -149,8 +149,8 @@ namespace Echoes
 
         private void Update()
         {
-            // Ignore input while a layer above Options blocks interaction.
-            if (TransparencyButton.highestBlockedLayer > Transparency.Layer.Options)
+            // Ignore input while a layer above the tutorial layer blocks interaction.
+            if (TransparencyButton.highestBlockedLayer > TransparencyButton.Layer.TutorialLayer)
             {
                 return;
             }

@@ -80,8 +80,8 @@ namespace Echoes
 
         private void LateUpdate()
         {
-            // Does nothing while a UI layer at or above objectives is blocking input.
-            if (TransparencyButton.highestBlockedLayer >= TransparencyButton.Layer.Objectives) { return; }
+            // Does nothing while a UI layer at or above the screen UI layer is blocking input.
+            if (TransparencyButton.highestBlockedLayer >= TransparencyButton.Layer.ScreenUILayer) { return; }
 
             // The hover border is only rebuilt when the hovered unit changes, and only while the
             // cursor is over a grid tile.

@@ -81,9 +81,9 @@ namespace Echoes {
         }
 
         private void Update() {
-            // Input is ignored while a blocking layer above Overlay is open or any pause source is
+            // Input is ignored while a blocking layer above the tutorial layer is open or any pause source is
             // held.
-            if (TransparencyButton.highestBlockedLayer > TransparencyButton.BlockLayers.Overlay || m_PauseSources.Count > 0) {
+            if (TransparencyButton.highestBlockedLayer > TransparencyButton.Layer.TutorialLayer || m_PauseSources.Count > 0) {
                 return;
             }
 

@@ -253,7 +253,7 @@ namespace Echoes.CameraTools
 			}
 
 			/// No further input can modify camera whilst AI locked, auto moving (panning) or during level clearing
-			if(m_AILock || m_PanCoroutine != null || (int)TransparencyButton.highestBlockedLayer >= (int)Map.MapLayer.LayerName.MovementGround)
+			if(m_AILock || m_PanCoroutine != null || (int)TransparencyButton.highestBlockedLayer >= (int)TransparencyButton.Layer.ScreenUILayer)
 			{
 				return;
 			}

@@ -75,9 +75,9 @@ namespace Echoes.GameManagement
 		
 		void Update()
 		{
-			// Ignores keys while a medium or higher layer is blocking, so the overlay does not
+			// Ignores keys while a tutorial or higher layer is blocking, so the overlay does not
 			// react under another menu.
-			if(TransparencyButton.highestBlockedLayer >= TransparencyButton.HoverLayer.Medium)
+			if(TransparencyButton.highestBlockedLayer >= TransparencyButton.Layer.TutorialLayer)
 			{
 				return;
 			}

@@ -160,7 +160,7 @@ namespace Echoes.GameManagement
 
 		private void Update() {
 			// Opening/closing the menu.
-			if (TransparencyButton.highestBlockedLayer >= HammerUtility.Layer.Shield || StartupMenu.instance.menuActive) { return; }
+			if (TransparencyButton.highestBlockedLayer >= TransparencyButton.Layer.InGameConfirmLayer || StartupMenu.instance.menuActive) { return; }
 
 			// During a fade, or with no trigger manager in the scene, the menu is forced shut so a
 			// transition cannot run paused.

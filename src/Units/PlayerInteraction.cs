@@ -98,14 +98,14 @@ public class PlayerInteraction : MonoBehaviour
     {
         // Input is ignored entirely while a UI layer above 4 blocks the screen; move selection
         // still runs up to layer 2, the other states only with no layer blocked.
-        if (TransparencyButton.highestBlockedLayer > 4)
+        if ((int)TransparencyButton.highestBlockedLayer > 4)
         {
             return;
         }
 
         if (m_State == State.SelectMove)
         {
-            if (Inputs.KeyUp(Inputs.Key.LeftClick, Inputs.Key.ConfirmAction) && TransparencyButton.highestBlockedLayer < 3)
+            if (Inputs.KeyUp(Inputs.Key.LeftClick, Inputs.Key.ConfirmAction) && (int)TransparencyButton.highestBlockedLayer < 3)
             {
                 // Clicking the already chosen tile or the targeted enemy's tile is left for the
                 // confirm button, so it does not re-select.
@@ -194,7 +194,7 @@ public class PlayerInteraction : MonoBehaviour
                 Inputs.EatKeys();
             }
         }
-        else if (TransparencyButton.highestBlockedLayer >= 1)
+        else if ((int)TransparencyButton.highestBlockedLayer >= 1)
         {
             return;
         }
