@@ -73,6 +73,7 @@ namespace Echoes
 		public void ForceReset()
 		{
 			StopAllCoroutines();
+			Inputs.UnblockInteraction(this);
 			SetColor(Color.black);
 			m_Overlay.color = Color.clear;
 			m_TextFix.color = m_Overlay.color;
@@ -96,6 +97,7 @@ namespace Echoes
 				m_SceneNameText.enabled = false;
 				m_SceneLocationText.enabled = false;
 				m_CurrentFade = FadeState.None;
+				Inputs.UnblockInteraction(this);
 				// FadeSceneIn raises OnFadeOutEnd: the event is named for the black overlay fading
 				// out, not for the scene.
 				if(OnFadeOutEnd != null)

@@ -149,8 +149,9 @@ namespace Echoes {
             } else {
                 ForceAdvanceConversation(0);
                 // Sets up the next timed advance using the hold time of the entry that was just
-                // shown.
-                m_ForceAdvanceCoroutine = StartCoroutine(ForceAdvanceAfterTime(m_CurrentEntry.holdTime));
+                // shown, unless that choice ended the conversation.
+                if (m_CurrentEntry != null)
+                    m_ForceAdvanceCoroutine = StartCoroutine(ForceAdvanceAfterTime(m_CurrentEntry.holdTime));
             }
         }
         public void StartConversation (int index, int rootIndex = 0) {

@@ -40,6 +40,7 @@ namespace Echoes.AudioTools
         void Awake()
         {
             OnChangeSetting += SetSourcesVolume;
+            ForceStopAll += Stop;
         }
 
         void Start()
@@ -57,6 +58,7 @@ namespace Echoes.AudioTools
         void OnDestroy()
         {
             OnChangeSetting -= SetSourcesVolume;
+            ForceStopAll -= Stop;
         }
         
         void SetSourcesVolume()

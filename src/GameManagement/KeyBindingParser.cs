@@ -50,7 +50,7 @@ namespace Echoes.GameManagement {
 			// Each element is removed after it is read, so a Binding nested under several groups
 			// is counted only once.
 			foreach (XElement element in xml.Descendants ().Where (el => el.Name == _Binding &&
-				el.Parent.Name == _General)) {
+				el.Parent.Name == _General).ToList ()) {
 				int inputType, code;
 				if (element.Attribute (_InputType) != null && element.Attribute (_KeyCode) != null &&
 					int.TryParse (element.Attribute (_InputType).Value, out inputType) &&
@@ -64,7 +64,7 @@ namespace Echoes.GameManagement {
 			}
 
 			foreach (XElement element in xml.Descendants ().Where (el => el.Name == _Binding &&
-				el.Parent.Name == _Adventure)) {
+				el.Parent.Name == _Adventure).ToList ()) {
 				int inputType, code;
 				if (element.Attribute(_InputType) != null && element.Attribute (_KeyCode) != null &&
 					int.TryParse (element.Attribute (_InputType).Value, out inputType) &&
@@ -76,7 +76,7 @@ namespace Echoes.GameManagement {
 			}
 
 			foreach (XElement element in xml.Descendants().Where (el => el.Name == _Binding &&
-				el.Parent.Name == _Combat)) {
+				el.Parent.Name == _Combat).ToList ()) {
 				int inputType, code;
 				if (element.Attribute(_InputType) != null && element.Attribute (_KeyCode) != null &&
 					int.TryParse (element.Attribute (_InputType).Value, out inputType) &&

@@ -184,7 +184,11 @@ namespace Echoes.GameManagement
 			// where the overwrite dialog was confirmed.
 			if(SaveGameManager.instance.saveExists)
 			{
+				// The fresh profile starts at difficulty 0, so the difficulty chosen in the dialog
+				// (stored in the old profile) is applied to it again.
+				int chosenDifficulty = SaveGameManager.difficulty;
 				SaveGameManager.instance.ReplaceActiveProfile();
+				SaveGameManager.instance.SetDifficulty(chosenDifficulty, true);
 			}
 			m_MenuActive = false;
 			m_DifficultySelect.HideConfirmDifficulty();

@@ -110,9 +110,10 @@ namespace Echoes.Triggers {
 			CombatManager.instance.Load(saveData);
 			if(OnLoadCombat != null){ OnLoadCombat(saveData); }
 
-			// Any element carrying an Index attribute counts, including the InactiveTrigger
-			// entries, so those triggers also get SetStateOnLoad.
-			var allIndexedXml = saveData.Descendants().Where((el) => {return el.Attribute(_Index) != null;});
+			// Any direct child carrying an Index attribute counts, including the InactiveTrigger
+			// entries, so those triggers also get SetStateOnLoad. The unit records nested in the
+			// combat state carry unit indices and are not trigger state.
+			var allIndexedXml = saveData.Elements().Where((el) => {return el.Attribute(_Index) != null;});
 			foreach(var indexedXml in allIndexedXml){
 				int index = -1;
 				if(int.TryParse(indexedXml.Attribute(_Index).Value, out index)){

@@ -95,9 +95,10 @@ namespace Echoes.Triggers
                 {
                     if (m_Interactions[i].interacted)
                     {
-                        // Each completed interaction is saved as a child element named by its
-                        // array index, so reordering m_Interactions breaks old saves.
-                        XElement interaction = new XElement(i.ToString());
+                        // Each completed interaction is saved as a child element named
+                        // "Interaction" plus its array index, so reordering m_Interactions breaks
+                        // old saves.
+                        XElement interaction = new XElement("Interaction" + i);
                         parent.Add(interaction);
                     }
                 }
@@ -115,7 +116,7 @@ namespace Echoes.Triggers
             for (int i = 0; i < m_Interactions.Length; ++i)
             {
                 // Presence of the element named by the index is enough; its content is ignored.
-                if (loadData.Descendants().Where(el => el.Name == i.ToString()).Count() > 0)
+                if (loadData.Descendants().Where(el => el.Name == "Interaction" + i).Count() > 0)
                     m_Interactions[i].interacted = true;
             }
         }

@@ -15,11 +15,14 @@ namespace Echoes.Triggers
             // Forcing idle first stops any action in progress before the kill.
             m_Unit.ForceToIdleState();
 
-            m_Unit.combat.Kill(-1, false);
-
+            // Subscribed before the kill, because Kill raises OnUnitDeath at once unless combat
+            // is suspended.
             if(m_HoldForDuration)
                 UnitCombat.OnUnitDeath += CheckUnitDeath;
-            else
+
+            m_Unit.combat.Kill(-1, false);
+
+            if(!m_HoldForDuration)
             {
                 // Fires OnFinish directly and clears it so that listeners are called only once.
                 if(OnFinish != null)

@@ -26,12 +26,9 @@ namespace Echoes.Triggers
 			
 			m_Unit.combat.AltSpecialAttack();
 			
-			if (m_HoldForDuration)
-			{
-				UnitCombat.OnUnitBecomeIdle += UnitToIdle;
-			}
+			UnitCombat.OnUnitBecomeIdle += UnitToIdle;
 			
-			else
+			if (!m_HoldForDuration)
 			{
 				Finish();
 			}
@@ -52,9 +49,9 @@ namespace Echoes.Triggers
 			// Clearing the unit marks the attack as over for the on-hit finish check.
 			m_Unit = null;
 			
-			// Both this and the on-hit finish check require not holding, so each side first checks
+			// Both this and the on-hit finish check finish a held trigger, so each side first checks
 			// whether the other is already done.
-			if (m_OnHitSequence == null && !m_HoldForDuration)
+			if (m_OnHitSequence == null && m_HoldForDuration)
 			{
 				Finish();
 			}
@@ -63,7 +60,7 @@ namespace Echoes.Triggers
 		private void OnHitSequenceFinish()
 		{
 			m_OnHitSequence = null;
-			if (m_Unit == null && !m_HoldForDuration)
+			if (m_Unit == null && m_HoldForDuration)
 			{
 				Finish();
 			}
