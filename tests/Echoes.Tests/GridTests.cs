@@ -52,9 +52,8 @@ namespace Echoes.Tests
 			Host.Build(() =>
 			{
 				unit = Need<UnitManager>(go);
-				Need<UnitStats>(go);
 				Need<UnitCombat>(go);
-				Host.SetField(unit, "m_Faction", faction);
+				Host.SetField(Need<UnitStats>(go), "m_Class", faction == CombatManager.Faction.Player ? UnitStats.Class.Knight : UnitStats.Class.Footsoldier);
 			});
 			grid.MoveUnit(unit, new IntVector2(x, y));
 			return unit;
