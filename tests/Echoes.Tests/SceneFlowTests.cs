@@ -44,12 +44,10 @@ namespace Echoes.Tests
 				Host.SetField(root.AddComponent<SaveGameManager>(), "m_VersionData", new TextAsset("<Version><Major>1</Major><Minor>0</Minor><Revision>5</Revision></Version>"));
 				root.AddComponent<LevelLoader>();
 				Host.SetField(root.AddComponent<Inputs>(), "m_DefaultBindings", new TextAsset(_Bindings));
-				GameObject icons = new GameObject("Icons");
-				icons.transform.SetParent(root.transform);
-				SaveLoadIcons saveIcons = icons.AddComponent<SaveLoadIcons>();
-				Host.SetField(saveIcons, "m_LoadingScreenParent", new GameObject("Loading"));
-				Host.SetField(saveIcons, "m_AutosaveParent", new GameObject("Autosave"));
-				Host.SetField(saveIcons, "m_LoadingAudio", icons.AddComponent<AudioSource2D>());
+				SaveLoadIcons icons = root.AddComponent<SaveLoadIcons>();
+				Host.SetField(icons, "m_LoadingScreenParent", new GameObject("Loading"));
+				Host.SetField(icons, "m_AutosaveParent", new GameObject("Autosave"));
+				Host.SetField(icons, "m_LoadingAudio", root.AddComponent<AudioSource2D>());
 			});
 			Host.AddScene(() =>
 			{
@@ -63,7 +61,6 @@ namespace Echoes.Tests
 		}
 
 		static StepCheckpoint Checkpoint(int index) { return UnityEngine.Object.FindObjectsOfType<StepCheckpoint>().First(c => c.index == index); }
-
 		static XElement Saved(string file) { return XElement.Parse(Encoding.UTF32.GetString(File.ReadAllBytes(Path.Combine(_Folder, "SaveGames", file)))); }
 
 		[Fact]
@@ -103,11 +100,7 @@ namespace Echoes.Tests
 				Assert.Contains(Host.objects, o => o.name == "Level 2");
 				Assert.Null(SceneTriggerManager.instance);
 			}
-			finally
-			{
-				SceneTriggerManager.OnHitCheckpoint -= onHit;
-				SceneTriggerManager.OnEndTriggers -= onEnd;
-			}
+			finally { SceneTriggerManager.OnHitCheckpoint -= onHit; SceneTriggerManager.OnEndTriggers -= onEnd; }
 		}
 
 		[Fact]
