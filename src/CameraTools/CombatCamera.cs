@@ -186,6 +186,7 @@ namespace Echoes.CameraTools
 			CombatManager.instance.OnActiveUnitChange += SetCameraLock;
 			StealthManager.instance.OnStealthStart += RemoveCameraLock;
 			PlayerInteraction.OnUnitActive += PanToActiveUnit;
+			AI.UnitLayerAI.OnBecomeActive += PanToActiveUnit;
 			UnitMovement.OnStartMoveCombat += PanToUnitMove;
 			UnitCombat.OnUnitStartAttack += PanToAttack;
 			UnitCombat.OnStartDenial += Suspend;
@@ -196,6 +197,7 @@ namespace Echoes.CameraTools
 		{
 			StopAllCoroutines();
 			PlayerInteraction.OnUnitActive -= PanToActiveUnit;
+			AI.UnitLayerAI.OnBecomeActive -= PanToActiveUnit;
 			UnitMovement.OnStartMoveCombat -= PanToUnitMove;
 			UnitCombat.OnUnitStartAttack -= PanToAttack;
 
@@ -253,7 +255,7 @@ namespace Echoes.CameraTools
 			}
 
 			/// No further input can modify camera whilst AI locked, auto moving (panning) or during level clearing
-			if(m_AILock || m_PanCoroutine != null || (int)TransparencyButton.highestBlockedLayer >= (int)Map.MapLayer.LayerName.MovementGround)
+			if(m_AILock || m_PanCoroutine != null || (int)TransparencyButton.highestBlockedLayer >= (int)TransparencyButton.Layer.ScreenUILayer)
 			{
 				return;
 			}
