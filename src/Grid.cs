@@ -153,9 +153,18 @@ namespace Echoes
 		}
 		public bool IsInGrid(int x, int y) { return IsInGrid(new IntVector2(x, y)); }
 		/// <summary>
-		/// Whether the unit stands on the grid, i.e. it is not pooled, stealthed or removed.
+		/// Whether the unit stands on the grid, i.e. it is not pooled, stealthed or removed. The grid's
+		/// own record counts, so it holds while MoveUnit reports the move, before the unit's position
+		/// is updated.
 		/// </summary>
-		public bool IsInGrid(UnitManager unit) { return unit && GetUnit(unit.movement.position) == unit; }
+		public bool IsInGrid(UnitManager unit)
+		{
+			if(unit && m_Units != null)
+				foreach(UnitManager u in m_Units)
+					if(ReferenceEquals(u, unit))
+						return true;
+			return false;
+		}
 
 		public bool IsCliffTile(IntVector2 position) { return IsInBounds(position) && m_Tiles[position.x, position.y] == TileTypes.Cliff; }
 		public bool IsLedgeTile(IntVector2 position) { return IsInBounds(position) && m_Tiles[position.x, position.y] == TileTypes.Ledge; }
