@@ -53,7 +53,10 @@ namespace Echoes.Tests
 			{
 				unit = Need<UnitManager>(go);
 				Need<UnitCombat>(go);
-				Host.SetField(Need<UnitStats>(go), "m_Class", faction == CombatManager.Faction.Player ? UnitStats.Class.Knight : UnitStats.Class.Footsoldier);
+				UnitStats stats = Need<UnitStats>(go);
+				Host.SetField(stats, "m_Class", faction == CombatManager.Faction.Player ? UnitStats.Class.Knight : UnitStats.Class.Footsoldier);
+				// As on the game's unit prefabs: UnitManager.Awake takes the HP from the difficulty table.
+				Host.SetField(stats, "m_DifficultyBasedHP", new[] { 10 });
 			});
 			grid.MoveUnit(unit, new IntVector2(x, y));
 			return unit;
