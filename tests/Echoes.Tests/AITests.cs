@@ -6,6 +6,7 @@ using Echoes.Stealth;
 using Echoes.Units;
 using Echoes.Units.Abilities;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Echoes.Tests
@@ -24,7 +25,17 @@ namespace Echoes.Tests
 				combat.AddComponent<StealthManager>();
 				combat.AddComponent<CombatEventManager>();
 				combat.AddComponent<StrategyLayerAI>();
-				combat.AddComponent<UnitUI>();
+				// The scene's UnitUI has its confirm button and popup templates set.
+				UnitUI ui = combat.AddComponent<UnitUI>();
+				GameObject button = new GameObject("Confirm Move");
+				button.AddComponent<Image>();
+				Host.SetField(ui, "m_ConfirmMove", button.AddComponent<WorldSpaceButton>());
+				GameObject popup = new GameObject("Popup");
+				popup.SetActive(false);
+				popup.AddComponent<FloatUp>();
+				Text text = popup.AddComponent<Text>();
+				foreach (string field in new[] { "m_HealthPopup", "m_CritPopup", "m_GuardPopup", "m_WillpowerPopup" })
+					Host.SetField(ui, field, text);
 				Grid.TileTypes[,] tiles = new Grid.TileTypes[6, 3];
 				for (int i = 0; i < 18; i++)
 					tiles[i % 6, i / 6] = Grid.TileTypes.Ground;

@@ -51,6 +51,7 @@ namespace Echoes.Tests
 			UnitManager unit = null;
 			Host.Build(() =>
 			{
+				Need<Animator>(go);
 				unit = Need<UnitManager>(go);
 				Need<UnitCombat>(go);
 				UnitStats stats = Need<UnitStats>(go);
