@@ -51,10 +51,13 @@ namespace Echoes.Tests
 			UnitManager unit = null;
 			Host.Build(() =>
 			{
+				Need<Animator>(go);
 				unit = Need<UnitManager>(go);
-				Need<UnitStats>(go);
 				Need<UnitCombat>(go);
-				Host.SetField(unit, "m_Faction", faction);
+				UnitStats stats = Need<UnitStats>(go);
+				Host.SetField(stats, "m_Class", faction == CombatManager.Faction.Player ? UnitStats.Class.Knight : UnitStats.Class.Footsoldier);
+				// As on the game's unit prefabs: UnitManager.Awake takes the HP from the difficulty table.
+				Host.SetField(stats, "m_DifficultyBasedHP", new[] { 10 });
 			});
 			grid.MoveUnit(unit, new IntVector2(x, y));
 			return unit;
