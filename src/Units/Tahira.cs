@@ -187,9 +187,7 @@ namespace Echoes.Units
 			Animate(true, target - (Vector2)transform.position);
 			while((Vector2)transform.position != target)
 			{
-				Vector2 offset = target - (Vector2)transform.position;
-				float step = speed * Time.deltaTime;
-				Step(offset.magnitude <= step ? target : (Vector2)transform.position + offset.normalized * step);
+				Step(Vector2.MoveTowards(transform.position, target, speed * Time.deltaTime));
 				yield return null;
 			}
 			Animate(false, Vector2.zero);

@@ -18,11 +18,11 @@ namespace Echoes.Tests
 
 		readonly Tahira m_Tahira;
 
-		/// <summary>Inputs with the game's bindings file, Tahira at (5, 0), and an idle StoryManager.</summary>
+		/// <summary>Inputs with Interact on E and Right on D, Tahira at (5, 0), and an idle StoryManager.</summary>
 		public AdventureTests()
 		{
 			Host.Reset();
-			string bindings = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "KeyBindings.xml"));
+			string bindings = "<Bindings><Adventure><Binding InputType=\"6\" KeyCode=\"101\"/><Binding InputType=\"11\" KeyCode=\"100\"/></Adventure></Bindings>";
 			Host.Add<Inputs>(new GameObject("Inputs"), i => Host.SetField(i, "m_DefaultBindings", new TextAsset(bindings)));
 			m_Tahira = Host.Add<Tahira>(new GameObject("Tahira"), null);
 			m_Tahira.transform.position = new Vector3(5, 0, -3);
@@ -69,8 +69,10 @@ namespace Echoes.Tests
 		[InlineData(true, 2)]
 		public void ObjectInReachHighlightsAndRunsItsInteraction(bool repeatable, int runs)
 		{
+			Sprite shut = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
 			Sprite hover = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
 			GameObject thing = new GameObject("Chest");
+			thing.AddComponent<SpriteRenderer>().sprite = shut;
 			thing.AddComponent<Collider2D>();
 			InteractableObject interactable = Host.Add<InteractableObject>(thing, o => Host.SetField(o, "m_HoverSprite", hover));
 			CountTrigger done = new GameObject("Done").AddComponent<CountTrigger>();
@@ -88,9 +90,10 @@ namespace Echoes.Tests
 				Host.Step();
 				m_Tahira.transform.position = new Vector3(0.8f, 0, -3);
 				Host.Step();
-				Assert.Equal(press == 0 || repeatable ? hover : null, thing.GetComponent<SpriteRenderer>().sprite);
+				Assert.Equal(press == 0 || repeatable ? hover : shut, thing.GetComponent<SpriteRenderer>().sprite);
 				Host.Tap(Key(Inputs.Key.Interact));
 				Host.Step(2);
+				Assert.Equal(shut, thing.GetComponent<SpriteRenderer>().sprite);
 			}
 			Assert.Equal(runs, done.count);
 		}
