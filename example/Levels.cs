@@ -1,8 +1,14 @@
 // Build indexes 1 to 3: small made-up levels that put the jobs on a path.
+using System.Collections.Generic;
+using System.Linq;
 using Echoes.AudioTools;
+using Echoes.CameraTools;
+using Echoes.Units;
 using Echoes.GameManagement;
 using Echoes.Triggers;
 using UnityEngine;
+using UnityEngine.UI;
+using Layer = Echoes.TransparencyButton.Layer;
 
 namespace Echoes.Example
 {
@@ -12,7 +18,9 @@ namespace Echoes.Example
 		static GameObject Actors()
 		{
 			GameObject go = Host.Prefab("StoryActors");
-			go.AddComponent<StoryActors>();
+			Add<StoryActors>(go, "m_DefaultPortrait", Sprite.Blank("NoPortrait", 200, 200), "m_Actors", ArrayOf<StoryActors>("Actor",
+				Nested<StoryActors>("Actor", "m_Name", "tahira", "m_InGameName", "Tahira", "m_Portraits", new List<Sprite> { Sprite.Blank("TahiraCalm", 200, 200), Sprite.Blank("TahiraResolute", 200, 200) }),
+				Nested<StoryActors>("Actor", "m_Name", "elder", "m_InGameName", "Elder", "m_Portraits", new List<Sprite> { Sprite.Blank("ElderCalm", 200, 200), Sprite.Blank("ElderGrave", 200, 200) })));
 			return go;
 		}
 
@@ -21,23 +29,129 @@ namespace Echoes.Example
 			return Add<SceneSettings>(Obj("SceneSettings"), "m_SceneIndex", index, "m_CombatIndex", combatIndex);
 		}
 
+		/// <summary>
+		/// The menu backdrop and first level: Tahira walks to a standing stone, its flashback
+		/// plays the stone's conversation, and the path east ends the level. The setup plays the
+		/// ambience, which fades the scene in and starts the music, then waits for the menu.
+		/// </summary>
 		public static void Wilds()
 		{
 			s_Slot = 200;
-			MainCamera();
+			MainCamera(40f, 0f).gameObject.AddComponent<StoryCamera>();
 			Settings(1);
-			GameObject triggers = Obj("Triggers");
-			triggers.AddComponent<SceneTriggerManager>();
-			MusicSource music = Music("WildsMusic", triggers.transform, 60f);
-			ChangeMusic play = Add<ChangeMusic>(Obj("PlayMusic", triggers.transform), "m_NewSources", new[] { music });
-			SplitOnStartupMenuState hold = Add<SplitOnStartupMenuState>(Obj("HoldForMenu", triggers.transform), "m_SequenceIfActive", play, "m_SequenceIfInactive", play);
-			Add<AdventureCheckpoint>(Obj("Checkpoint1", triggers.transform), "m_Index", 1, "m_SetupTrigger", hold);
+			Transform ui = Canvas("LevelUI");
+			Fader(ui);
+			Story(ui);
+			Adventure(ui);
+			GameObject tahira = Prop("Tahira", null, 36f, 0f, -3f);
+			tahira.AddComponent<Animator>();
+			tahira.AddComponent<Tahira>();
+			GameObject stone = Prop("StandingStone", null, 40f, 0.5f, 0f);
+			stone.AddComponent<Collider2D>();
+			GameObject mark = Prop("StoneMark", stone.transform, 40f, 1.5f, 0f);
+			InteractableObject interactable = Add<InteractableObject>(stone, "m_DisplayName", "Standing stone", "m_HoverSprite", Sprite.Blank("StandingStoneLit", 64, 128),
+				"m_Indicator", Add<InteractionIndicator>(mark, "m_InactiveSprite", mark.GetComponent<SpriteRenderer>().sprite, "m_ActiveSprite", Sprite.Blank("StoneMarkLit", 32, 32)));
+			GameObject path = Obj("PathEast");
+			path.transform.position = new Vector3(46f, 0f, 0f);
+			Collider2D pathEnd = path.AddComponent<Collider2D>();
+			pathEnd.size = new Vector2(1f, 6f);
+			GameObject memory = Prop("BurningValley", null, 40f, 0f, 1f);
+			memory.SetActive(false);
+
+			Transform triggers = Obj("Triggers").transform;
+			triggers.gameObject.AddComponent<SceneTriggerManager>();
+			AudioSource2D ambience = Sound("Ambience", triggers, ExtendedAudioSource.MixerType.Soundscape, 30f);
+			ambience.GetComponent<AudioSource>().loop = true;
+			Add<ActionOnPlayClip>(Obj("FadeInOnAmbience", triggers), "m_EnableOnAwake", true, "m_Audio", ambience,
+				"m_PlaySequence", Add<FadeScene>(Obj("FadeIn", triggers), "m_FadeIn", true, "m_FadeTime", 1f, "m_ForceHoldForStart", false));
+			Add<ActionOnPlayClip>(Obj("MusicOnAmbience", triggers), "m_EnableOnAwake", true, "m_Audio", ambience,
+				"m_PlaySequence", Add<ChangeMusic>(Obj("PlayMusic", triggers), "m_FadeTime", 1f, "m_NewSources", new[] { Music("WildsMusic", triggers, 60f) }));
+			PlayAudioSources start = Add<PlayAudioSources>(Obj("PlayAmbience", triggers), "m_AudioSources", new List<AudioSource2D> { ambience });
+			Flashback flashback = Add<Flashback>(Obj("StoneFlashback", triggers), "m_ConversationIndex", 1, "m_CameraPosition", new Vector2(40f, 0f),
+				"m_FlashbackObjects", new[] { memory }, "m_ObjectsToHide", new[] { stone }, "m_AmbientSoundscape", ambience,
+				"m_FlashbackSoundscape", Sound("MemorySoundscape", triggers, ExtendedAudioSource.MixerType.Soundscape, 30f),
+				"m_FlashbackEffect", Sound("MemoryIn", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f), "m_EndFlashbackEffect", Sound("MemoryOut", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f));
+			CheckpointTrigger look = Add<ObjectInteraction>(Obj("LookAtStone", triggers), "m_Index", 1, "m_HoldForDuration", true, "m_InteractableObject", interactable, "m_CompletionSequence", flashback);
+			CheckpointTrigger leave = Add<CollisionInteraction>(Obj("LeaveEast", triggers), "m_Index", 2, "m_HoldForDuration", true, "m_Collider", pathEnd,
+				"m_CompletionSequence", Add<FadeScene>(Obj("FadeOut", triggers), "m_FadeTime", 1f));
+			Add<AdventureCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", new List<CheckpointTrigger> { look, leave },
+				"m_SetupTrigger", Add<SplitOnStartupMenuState>(Obj("WaitForMenu", triggers), "m_SequenceIfActive", start, "m_SequenceIfInactive", start), "m_ResumeTrigger", start);
 		}
 
+		/// <summary>The map interlude between the levels: it preloads and moves on by itself.</summary>
 		public static void Map()
 		{
 			s_Slot = 400;
 			MainCamera();
+			GameObject map = Prop("Map", null, 0f, 0f, 1f);
+			map.AddComponent<Animator>();
+			Image black = Pic("MapOverlay", Canvas("MapUI"), 1920, 1080);
+			black.color = Color.black;
+			Add<MapLevelAdvancer>(map, "m_BlackOverlay", black, "m_Music", Music("MapMusic", map.transform, 20f), "m_Animator", map.GetComponent<Animator>(), "m_MapDuration", 4f);
+		}
+
+		/// <summary>A world object drawn with a blank sprite named after it.</summary>
+		static GameObject Prop(string name, Transform parent, float x, float y, float z)
+		{
+			GameObject go = Obj(name, parent);
+			go.transform.position = new Vector3(x, y, z);
+			go.AddComponent<SpriteRenderer>().sprite = Sprite.Blank(name, 64, 64);
+			return go;
+		}
+
+		static void Fader(Transform ui)
+		{
+			GameObject go = Obj("Fader", ui);
+			Image overlay = Pic("FaderOverlay", go.transform, 1920, 1080);
+			Add<Fader>(go, "m_Overlay", overlay, "m_SceneNameText", Label("SceneName", go.transform, ""), "m_SceneLocationText", Label("SceneLocation", go.transform, ""),
+				"m_TextFix", Label("FaderTextFix", go.transform, ""));
+		}
+
+		/// <summary>The dialogue scroll: speaker and line texts by speaker slot, two options with
+		/// the Option1 and Option2 keys, the portraits.</summary>
+		static void Story(Transform ui)
+		{
+			GameObject go = Obj("Dialogue", ui);
+			Sound("InteractSound", go.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f);
+			go.AddComponent<AudioSource>().playOnAwake = false;
+			Add<AudioSource2D>(go, "m_Mixer", ExtendedAudioSource.MixerType.UISFX);
+			GameObject scroll = UI("DialogueScroll", go.transform, 800, 200);
+			scroll.AddComponent<Animator>();
+			string[] slots = { "Line", "Speaker", "IbaLine", "IbaName", "MysticLine", "MysticName", "TariqName", "TariqLine" };
+			Text[] texts = slots.Select(n => Label(n, scroll.transform, "")).ToArray();
+			ImagelessButton[] options = new[] { 1, 2 }.Select(i => TextButton("DialogueOption" + i, scroll.transform, "", Layer.ScreenUILayer)).ToArray();
+			Set(options[0], "m_ClickInt", 0, "m_Hotkey", Inputs.Key.Option1, "m_AltHotkey", Inputs.Key.Option1Alt);
+			Set(options[1], "m_ClickInt", 1, "m_Hotkey", Inputs.Key.Option2, "m_AltHotkey", Inputs.Key.Option2Alt);
+			Add<StoryManager>(go, "m_StoryScript", Data("Dialogue.xml"), "m_Scroll", scroll.GetComponent<Animator>(),
+				"m_TextClones", Enumerable.Range(0, 10).Select(i => Label("Previous" + i, scroll.transform, "")).ToArray(), "m_TextObjects", texts,
+				"m_CurrentImage", Pic("Portrait", go.transform, 200, 200), "m_PreviousImage", Pic("PreviousPortrait", go.transform, 200, 200), "m_Options", options,
+				"m_ScrollOpen", Sound("ScrollOpen", go.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f), "m_ScrollAdvance", Sound("ScrollAdvance", go.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f),
+				"m_ScrollClose", Sound("ScrollClose", go.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f));
+		}
+
+		/// <summary>The adventure HUD: help and menu buttons, help overlay, the name scroll of the
+		/// highlighted object and the objectives panel.</summary>
+		static void Adventure(Transform ui)
+		{
+			GameObject hud = Obj("AdventureHUD", ui);
+			GameObject help = Obj("HelpOverlay", hud.transform, false);
+			Label("HelpText", help.transform, "Move with W A S D or the arrows, run or walk with Shift, interact with E or Space, F1 for help, Esc for the menu.");
+			ScreenSpaceButton helpButton = Button("HelpButton", hud.transform, "Help", Layer.ScreenUILayer), menuButton = Button("MenuButton", hud.transform, "Menu", Layer.ScreenUILayer);
+			Add<AdventureMenu>(hud, "m_HelpButton", helpButton, "m_MenuButton", menuButton, "m_HelpOverlay", help,
+				"m_Graphics", Graphics(helpButton).Concat(Graphics(menuButton)).ToArray());
+
+			GameObject name = Obj("ObjectName", ui);
+			Image scroll = Pic("NameScroll", name.transform, 300, 60);
+			Add<InteractableObjectName>(name, "m_ObjectNameText", Label("NameText", scroll.transform, ""), "m_ObjectPanel", scroll.gameObject,
+				"m_SmallScroll", Sprite.Blank("SmallScroll", 300, 60), "m_LargeScroll", Sprite.Blank("LargeScroll", 500, 60));
+
+			ScreenSpaceButton toggle = Button("ObjectivesButton", ui, null, Layer.ScreenUILayer);
+			GameObject panel = UI("Objectives", ui, 400, 200);
+			Add<Animator>(panel);
+			Add<StoryObjectivePanel>(panel, "m_ObjectivesXML", Data("Objectives.xml"), "m_ObjectiveText", Label("ObjectivesText", panel.transform, ""),
+				"m_UpdateSound", Sound("ObjectiveUpdate", panel.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f), "m_OpenSound", Sound("ObjectiveOpen", panel.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f),
+				"m_CloseSound", Sound("ObjectiveClose", panel.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f), "m_ToggleButton", toggle, "m_ButtonImage", toggle.GetComponent<Image>(),
+				"m_Animator", panel.GetComponent<Animator>(), "m_OpenPosition", new Vector2(-700f, 300f), "m_ClosedPosition", new Vector2(-1100f, 300f));
 		}
 
 		public static void Battle()
