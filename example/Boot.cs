@@ -31,8 +31,7 @@ namespace Echoes.Example
 			game.AddComponent<SteamManager>();
 			Add<BundlePreloadRequests>(game);
 			Transform ui = Canvas("Menus", game.transform);
-			MainMenu(ui);
-			OptionsMenu(ui);
+			MainMenu(ui, OptionsMenu(ui));
 			PauseMenu(ui);
 			DefeatScreen(ui);
 			Icons(ui);
@@ -51,13 +50,13 @@ namespace Echoes.Example
 			Add<StartupSequence>(go, "m_BootLogo", g[0], "m_BootText", g[1], "m_Overlay", g[2], "m_AutosaveText", g[3], "m_AutosaveIcon", g[4]);
 		}
 
-		static void MainMenu(Transform ui)
+		static void MainMenu(Transform ui, OptionsMenu options)
 		{
 			GameObject root = Obj("MainMenu", ui);
 			GameObject panel = Obj("MenuPanel", root.transform);
 			Layer l = Layer.ScreenUILayer;
 			ScreenSpaceButton resume = Button("ResumeButton", panel.transform, "Resume", l), newGame = Button("NewGameButton", panel.transform, "New Game", l),
-				load = Button("LoadGameButton", panel.transform, "Load Game", l), options = Button("OptionsButton", panel.transform, "Options", l),
+				load = Button("LoadGameButton", panel.transform, "Load Game", l), optionsButton = Button("OptionsButton", panel.transform, "Options", l),
 				credits = Button("CreditsButton", panel.transform, "Credits", l), quit = Button("QuitButton", panel.transform, "Quit", l);
 			Text version = Label("VersionText", panel.transform, "");
 			FadeImageGroup fade = Add<FadeImageGroup>(panel, "m_FadeObjects", Graphics(panel.transform), "m_ManageObjectActiveState", true, "m_BlockInteractionForDuration", true);
@@ -77,11 +76,11 @@ namespace Echoes.Example
 			ScreenSpaceButton begin = Button("BeginButton", dialog.transform, "Begin", l), cancel = Button("CancelDifficultyButton", dialog.transform, "Cancel", l);
 			Set(select, "m_Fade", Add<FadeImageGroup>(dialog, "m_FadeObjects", Graphics(dialog.transform), "m_ManageObjectActiveState", true));
 
-			Add<StartupMenu>(root, "m_Resume", resume, "m_NewGame", newGame, "m_LoadGame", load, "m_Options", options, "m_Credits", credits, "m_QuitGame", quit,
+			Add<StartupMenu>(root, "m_Resume", resume, "m_NewGame", newGame, "m_LoadGame", load, "m_Options", optionsButton, "m_Credits", credits, "m_QuitGame", quit,
 				"m_ConfirmDifficulty", begin, "m_CancelDifficulty", cancel,
 				"m_ConfirmQuit", Button("ConfirmQuitButton", quitDialog, "Quit", l), "m_CancelQuit", Button("CancelQuitButton", quitDialog, "Stay", l),
 				"m_ConfirmOverwrite", Button("ConfirmOverwriteButton", overwrite, "Continue", l), "m_CancelOverwrite", Button("CancelOverwriteButton", overwrite, "Back", l),
-				"m_Profiles", Profiles(root.transform), "m_DifficultySelect", select, "m_ConfirmQuitObject", quitDialog.gameObject, "m_ConfirmOverwriteObject", overwrite.gameObject,
+				"m_OptionsMenu", options, "m_Profiles", Profiles(root.transform), "m_DifficultySelect", select, "m_ConfirmQuitObject", quitDialog.gameObject, "m_ConfirmOverwriteObject", overwrite.gameObject,
 				"m_VersionText", version, "m_CreditsSequence", Credits(root.transform), "m_MenuFade", fade);
 		}
 
@@ -135,7 +134,7 @@ namespace Echoes.Example
 				"m_MoveDistance", 500f, "m_Skippable", true);
 		}
 
-		static void OptionsMenu(Transform ui)
+		static OptionsMenu OptionsMenu(Transform ui)
 		{
 			Transform window = Panel("OptionsWindow", ui, Layer.InGameConfirmLayer, true);
 			Layer l = Layer.OptionsMenuLayer, c = Layer.OptionsConfirmLayer;
@@ -190,7 +189,7 @@ namespace Echoes.Example
 				Add<KeyBindingButton>(b.gameObject, "m_BindingText", Label("Binding", b.transform, ""), "m_Key", k, "m_DescriptionText", "Key for " + k, "m_Menu", menu);
 			}
 
-			Add<OptionsMenu>(Obj("Options", ui), "m_Buttons", tabs, "m_OkayButton", ok, "m_Tabs", new[] { audio, video, gameplay, keys }, "m_MenuRoot", window.gameObject);
+			return Add<OptionsMenu>(Obj("Options", ui), "m_Buttons", tabs, "m_OkayButton", ok, "m_Tabs", new[] { audio, video, gameplay, keys }, "m_MenuRoot", window.gameObject);
 		}
 
 		static void PauseMenu(Transform ui)

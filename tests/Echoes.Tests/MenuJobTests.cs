@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Xml.Linq;
+using Echoes.AudioTools;
+using Echoes.Example;
+using Echoes.GameManagement;
+using UnityEngine;
+using Xunit;
+
+namespace Echoes.Tests
+{
+	/// <summary>
+	/// The program as a player starts it: a fresh data folder, the example's build scenes, build
+	/// index 0, then typed commands (";" between them).
+	/// </summary>
+	public abstract class GameTest : IDisposable
+	{
+		protected const string Boot = "wait 20", NewGame = "click NewGameButton; wait 0.5; click BeginButton; wait 2";
+		protected readonly string m_Data = Path.Combine(Path.GetTempPath(), "echoes-" + Guid.NewGuid().ToString("N"));
+
+		protected GameTest(string steam = null)
+		{
+			Directory.CreateDirectory(m_Data);
+			Environment.SetEnvironmentVariable("ECHOES_DATA_PATH", m_Data);
+			Environment.SetEnvironmentVariable("ECHOES_STEAM_DIR", steam);
+			Host.Reset();
+			ForgetEarlierRuns();
+			Scenes.Register();
+			Host.Start();
+		}
+
+		/// <summary>
+		/// A launch of its own, as a new process would have: the game's statics let go of the
+		/// objects earlier tests destroyed (singletons and event handlers), and the logo plays.
+		/// </summary>
+		static void ForgetEarlierRuns()
+		{
+			foreach(FieldInfo f in typeof(Inputs).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)).Where(f => !f.IsLiteral && !f.IsInitOnly))
+			{
+				object value = f.GetValue(null);
+				if(value is UnityEngine.Object o && !o)
+					f.SetValue(null, null);
+				else if(value is Delegate d)
+					f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object x) || x).ToArray()));
+			}
+			typeof(StartupSequence).GetField("_StartupHasRun", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		}
+
+		public void Dispose()
+		{
+			Host.Reset();
+			Environment.SetEnvironmentVariable("ECHOES_STEAM_DIR", null);
+			Directory.Delete(m_Data, true);
+		}
+
+		/// <summary>Runs the commands and returns what they printed.</summary>
+		protected static string Play(string commands)
+		{
+			StringWriter output = new StringWriter();
+			Driver.Run(new StringReader(commands.Replace(";", "\n")), output);
+			return output.ToString();
+		}
+
+		protected static string Screen { get { return Host.DumpScreen(); } }
+
+		/// <summary>A save file (UTF-32 XML) of the data folder.</summary>
+		protected XElement Save(string file)
+		{
+			return XElement.Parse(File.ReadAllText(Path.Combine(m_Data, "SaveGames", file), Encoding.UTF32));
+		}
+	}
+
+	/// <summary>Jobs 1-8, 11 and 13: the boot and the menus.</summary>
+	public class MenuJobTests : GameTest
+	{
+		[Fact]
+		public void BootShowsTheLogoThenTheMainMenuWithTheVersionOverTheFirstLevel()
+		{
+			Assert.Contains("BootLogo", Play("wait 2; screen"));
+			Play(Boot);
+			Assert.Contains("VersionText: \"Version 1.0.05\"", Screen);
+			Assert.Contains("NewGameButton", Screen);
+			Assert.Contains("Tahira: sprite:Tahira", Screen);
+			Assert.DoesNotContain("BootLogo", Screen);
+			Assert.Empty(Host.errors);
+		}
+
+		[Fact]
+		public void NewGameSavesTheChosenDifficultyAndOptionsAndAsksBeforeOverwriting()
+		{
+			Play(Boot + "; click NewGameButton; wait 0.5; click Difficulty2; click FadeBodiesBox; click BeginButton; wait 2");
+			XElement profile = Save("Profile1.sav");
+			Assert.Equal(new[] { "True", "2", "2", "1" }, new[] { "Initialised", "Difficulty", "LowestDifficulty", "Scene" }.Select(e => profile.Element(e).Value));
+			Assert.Equal("True", Save("Settings.sav").Descendants("FadeBodies").Single().Value);
+			Assert.DoesNotContain("NewGameButton", Screen);
+
+			Play("key Escape; click StoryQuitButton; " + Boot + "; click NewGameButton; wait 0.5");
+			Assert.Contains("OverwriteDialog", Screen);
+			Play("click ConfirmOverwriteButton; wait 0.5; click Difficulty3; click BeginButton; wait 2");
+			Assert.Equal("3", Save("Profile1.sav").Element("Difficulty").Value);
+		}
+
+		[Fact]
+		public void ProfilesListSelectAndDeleteSlots()
+		{
+			Play(Boot + "; click LoadGameButton");
+			Assert.Contains("Location: \"The Wilds\" #000000FF", Screen);
+			Play("click ProfileSlot3");
+			Assert.Contains("NewProfileNotice", Screen);
+			Assert.Equal("True", Save("Profile3.sav").Element("LastLoaded").Value);
+			Assert.Equal("False", Save("Profile1.sav").Element("LastLoaded").Value);
+			Play("click NewProfileOkButton; click DeleteProfileButton; click ConfirmDeleteButton");
+			Assert.False(File.Exists(Path.Combine(m_Data, "SaveGames", "Profile3.sav")));
+			Assert.Equal(1, SaveGameManager.instance.profileIndex);
+		}
+
+		[Fact]
+		public void AudioOptionsApplyAndAreKeptWhenTheWindowCloses()
+		{
+			Play(Boot + "; click OptionsButton; click MuteBox; click MusicBox; click VolumeSlider 50 0");
+			Assert.True(ExtendedAudioSource.mute);
+			Assert.False(ExtendedAudioSource.IsAudible(ExtendedAudioSource.MixerType.Music));
+			Assert.Equal(0.75f, ExtendedAudioSource.masterVolume);
+			Play("click OptionsOkButton");
+			XElement settings = Save("Settings.sav");
+			Assert.Equal(new[] { "True", "False", "0.75" }, new[] { "Mute", "Music", "Volume" }.Select(k => settings.Descendants(k).Single().Value));
+			Play("click MuteBox");
+			Assert.True(ExtendedAudioSource.mute);
+		}
+
+		[Fact]
+		public void VideoChangesAskForConfirmationAndRevertAfterFifteenSeconds()
+		{
+			Play(Boot + "; click OptionsButton; click VideoTab; click FullscreenBox; wait 1");
+			Assert.False(UnityEngine.Screen.fullScreen);
+			Assert.Contains("RevertCountdown: \"14\"", Screen);
+			Play("wait 16");
+			Assert.True(UnityEngine.Screen.fullScreen);
+			Assert.DoesNotContain("ConfirmVideoDialog", Screen);
+
+			Play("click ResolutionButton; click Resolution1280x720; click AcceptVideoButton");
+			Assert.Equal(1280, UnityEngine.Screen.width);
+			Assert.Equal("0", Save("Settings.sav").Descendants("Resolution").Single().Value);
+			Assert.Contains("ResolutionText: \"1280 x 720\"", Screen);
+		}
+
+		[Fact]
+		public void GameplayOptionsAreKeptAndDifficultyChangesAtOnceOnTheMenuAndAfterAWarningInGame()
+		{
+			Play(Boot + "; click OptionsButton; click GameplayTab; click EdgeScrollBox; click DifficultyOption2");
+			Assert.Equal("False", Save("Settings.sav").Descendants("EdgeScroll").Single().Value);
+			Assert.Equal(2, SaveGameManager.difficulty);
+			Play("click OptionsOkButton; " + NewGame + "; key Escape; click StoryOptionsButton; click GameplayTab; click DifficultyOption3");
+			Assert.Contains("DifficultyWarningText", Screen);
+			Assert.Equal(1, SaveGameManager.difficulty);
+			Play("click ConfirmDifficultyChange");
+			Assert.Equal(3, SaveGameManager.difficulty);
+			Assert.DoesNotContain("DifficultyWarningText", Screen);
+		}
+
+		[Fact]
+		public void KeyRebindClearsTheConflictRefusesEscapeAndResets()
+		{
+			Play(Boot + "; click OptionsButton; click KeysTab; click AdventureKeysTab; click KeyInteract");
+			Assert.Contains("\"Press any key to bind it to this action.\"", Screen);
+			Play("key W");
+			Assert.Equal(KeyCode.W, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
+			Assert.Equal(KeyCode.None, Inputs.instance.GetKeyCode(Inputs.Key.Up));
+			Assert.Equal(KeyCode.W, Inputs.instance.GetKeyCode(Inputs.Key.ActionPanelUp));
+			Assert.Contains(Save("Settings.sav").Descendants("Binding"), b => b.Attribute("InputType").Value == "6" && b.Attribute("KeyCode").Value == "119");
+			Play("click KeyInteract; key Escape");
+			Assert.Equal(KeyCode.W, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
+			Play("click ResetBindingsButton; click ConfirmResetButton");
+			Assert.Equal(KeyCode.E, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
+			Assert.Equal(KeyCode.W, Inputs.instance.GetKeyCode(Inputs.Key.Up));
+		}
+
+		[Fact]
+		public void PauseMenuPausesResumesAndQuitsToTheMainMenuWhichQuitsTheGame()
+		{
+			Play(Boot + "; " + NewGame + "; key Escape");
+			Assert.Contains("StoryResumeButton", Screen);
+			Assert.Equal(0f, Time.timeScale);
+			Play("click StoryResumeButton");
+			Assert.Equal(1f, Time.timeScale);
+			Play("key Escape; click StoryQuitButton; " + Boot);
+			Assert.Contains("ResumeButton", Screen);
+			Play("click QuitButton; click ConfirmQuitButton");
+			Assert.True(Host.quit);
+		}
+
+		[Fact]
+		public void CreditsRollAndAreSkippedBackToTheMenuMusic()
+		{
+			Play(Boot + "; click CreditsButton; wait 6");
+			Assert.Contains("\"Thanks for playing\"", Screen);
+			MusicSource menuMusic = UnityEngine.Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "WildsMusic");
+			Assert.Equal(0f, menuMusic.volume);
+			Play("key Escape; wait 3");
+			Assert.DoesNotContain("CreditsScreen", Screen);
+			Assert.Equal(1f, menuMusic.volume);
+		}
+	}
+}
