@@ -154,11 +154,5 @@ namespace Echoes.Example
 				"m_Animator", panel.GetComponent<Animator>(), "m_OpenPosition", new Vector2(-700f, 300f), "m_ClosedPosition", new Vector2(-1100f, 300f));
 		}
 
-		public static void Battle()
-		{
-			s_Slot = 600;
-			MainCamera();
-			Settings(3, 1);
-		}
 	}
 }

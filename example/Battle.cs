@@ -1,0 +1,298 @@
+// Build index 3: the battle, the last level; its end returns to build index 0.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Echoes.AI;
+using Echoes.AudioTools;
+using Echoes.CameraTools;
+using Echoes.GameManagement;
+using Echoes.Stealth;
+using Echoes.Triggers;
+using Echoes.Units;
+using Echoes.Units.Abilities;
+using UnityEngine;
+using UnityEngine.UI;
+using Class = Echoes.Units.UnitStats.Class;
+using Layer = Echoes.TransparencyButton.Layer;
+using Mixer = Echoes.AudioTools.ExtendedAudioSource.MixerType;
+using Type = Echoes.Units.UnitManager.UnitType;
+
+namespace Echoes.Example
+{
+	public static partial class Scenes
+	{
+		/// <summary>The grid's origin: tile (x, y) sits at world (100 + 0.96 (x - y), 0.48 (x + y)).</summary>
+		static readonly Vector3 _Grid = new Vector3(100f, 0f, 0f);
+
+		/// <summary>
+		/// A 7 by 5 field. Tahira, a knight, a light and a heavy mercenary deploy on the west
+		/// column (x 0); barbarians, their chief and an archer drop in on the east as one AI squad.
+		/// Between them a control zone, a supply cache, a stealth ambush tile and two linked
+		/// transit tiles. The setup plays the battle horn, whose listeners set the field up one
+		/// after another. The chief's death wins (the exit sequence grants the story achievement;
+		/// on Wayfarer the pause menu can skip to it), Tahira's brings the defeat screen; the
+		/// ending checkpoint rolls the credits, and the level after the last is build index 0.
+		/// </summary>
+		public static void Battle()
+		{
+			s_Slot = 600;
+			MainCamera(_Grid.x + 1f, 2.4f).gameObject.AddComponent<CombatCamera>();
+			Settings(3, 1);
+			Transform ui = Canvas("BattleUI");
+			Fader(ui);
+
+			GameObject combat = Obj("Combat");
+			combat.transform.position = _Grid;
+			Transform players = Obj("PlayerUnits", combat.transform).transform;
+			Add<CombatManager>(combat, "m_Player", players, "m_Enemy", Obj("EnemyUnits", combat.transform).transform, "m_DeadUnits", Obj("DeadUnits", combat.transform).transform,
+				"m_AdvanceTurnCycle", Sound("TurnSound", combat.transform, Mixer.UISFX, 1f), "m_AdvanceTurnQueue", Sound("RoundSound", combat.transform, Mixer.UISFX, 1f),
+				"m_RightClickSound", Sound("BackSound", combat.transform, Mixer.UISFX, 0.5f), "m_RankUpSound", Sound("RankUpSound", combat.transform, Mixer.UISFX, 1f));
+			Add<StealthManager>(combat, "m_TilesParent", Obj("StealthTiles", combat.transform).transform, "m_GlintSync", Obj("Glints", combat.transform).AddComponent<AnimatorSynchroniser>());
+			foreach(System.Type t in new[] { typeof(CombatEventManager), typeof(PlayerTurnManager), typeof(StrategyLayerAI), typeof(Grid) })
+				combat.AddComponent(t);
+			Add<BorderBuilder>(combat, "m_Sprites", Enumerable.Range(0, 5).Select(i => Sprite.Blank("Border" + i, 64, 32)).ToArray());
+			GridData deployment = Tiles(combat, Grid.TileTypes.Deployment, new IntRect(0, 0, 1, 5));
+			GridSetup grid = Add<GridSetup>(combat, "m_GridData", new[] { Tiles(combat, Grid.TileTypes.Ground, new IntRect(0, 0, 7, 5)), deployment });
+			BattleUI(ui, deployment);
+
+			UnitManager tahira = Unit("Tahira", Class.Tahira, Type.tahira, players, typeof(LaserBeam), typeof(MagicMortar), typeof(Slippery));
+			tahira.gameObject.AddComponent<Tahira>();
+			Set(tahira.GetComponent<MagicMortar>(), "m_PrimaryBeam", Add<Animator>(Obj("MortarBeam", tahira.transform)), "m_SecondaryBeam", Add<Animator>(Obj("MortarPulse", tahira.transform)),
+				"m_BeamUp", Obj("BeamUp", tahira.transform).transform, "m_PulseUp", Obj("PulseUp", tahira.transform).transform);
+			Set(tahira.GetComponent<LaserBeam>(), "m_BeamAudio", Sound("BeamSound", tahira.transform, Mixer.CombatSFX, 1f));
+			UnitManager[] party = { tahira, Unit("Knight", Class.Knight, Type.any, players, typeof(Charge), typeof(CrushingBlow), typeof(KnightOfAvestan), typeof(SuperiorTraining)),
+				Unit("LightMercenary", Class.LightMerc, Type.light_mercenary, players, typeof(Sprint), typeof(KillerInstinct), typeof(LoneWarrior)),
+				Unit("HeavyMercenary", Class.HeavyMerc, Type.any, players, typeof(Earthquake), typeof(HeavyMetal), typeof(Stun)) };
+
+			// The raiders wait in pools until the drop spawns them as one squad.
+			GameObject pools = Obj("UnitPools", combat.transform);
+			UnitPooler[] poolers = new[] { Type.barbarian, Type.barbarian_chief, Type.archer }.Select(t => Add<UnitPooler>(Obj(t + "Pool", pools.transform), "m_AddChildrenOnStart", true, "m_UnitClass", t)).ToArray();
+			for(int i = 1; i <= 2; i++)
+				Unit("Barbarian" + i, Class.Barbarian, Type.barbarian, poolers[0].transform, typeof(BruteStrength), typeof(Cannibalism), typeof(DefensiveFormation));
+			UnitManager chief = Unit("Chief", Class.Barbarian, Type.barbarian_chief, poolers[1].transform, typeof(BattleCry));
+			Unit("Archer", Class.Archer, Type.archer, poolers[2].transform, typeof(Ranged), typeof(Slippery));
+			Add<UnitPoolManager>(pools, "m_UnitPools", poolers.ToList());
+
+			Transform triggers = Obj("Triggers").transform;
+			triggers.gameObject.AddComponent<SceneTriggerManager>();
+			GameObject raiders = Obj("Raiders", triggers);
+			IList spawns = ListOf<UnitSpawnManager>("CombatSpawnInfo");
+			foreach(var (x, y, type) in new[] { (1, 2, Type.barbarian_chief), (0, 1, Type.barbarian), (0, 3, Type.barbarian), (1, 4, Type.archer) })
+				spawns.Add(Nested<UnitSpawnManager>("CombatSpawnInfo", "unitType", type, "position", new IntVector2(x, y)));
+			UnitSpawnManager spawner = Add<UnitSpawnManager>(raiders, "m_Spawns", spawns, "m_SpawnAnchor", new IntVector2(5, 0), "m_BaseFacing", IntVector2.Facing.downLeft);
+			Add<SquadAssigner>(raiders, "m_Objective", Add<Objective>(Obj("TakeTheShrine", triggers), "m_SquadName", "Raiders"));
+			Func<string, int, Animator[]> drops = (n, k) => Enumerable.Range(1, k).Select(i => Add<Animator>(n == "Crack" ? Obj(n + i, triggers) : Prop(n + i, triggers, 0f, 0f, -1f))).ToArray();
+
+			ControlZone zone = Add<ControlZone>(Obj("Shrine", triggers), "m_Area", new IntRect(3, 2, 1, 1), "m_Faction", CombatManager.Faction.Enemy);
+			Sprite[] cacheSprites = Trio("Supplies");
+			GuardRestorePoint cache = Add<GuardRestorePoint>(Obj("SupplyCache", triggers), "m_ButtonSprites", cacheSprites, "m_GridPosition", new IntVector2(2, 0),
+				"m_GridSprite", Sprite.Blank("CacheTile", 64, 32), "m_GridSpriteLit", Sprite.Blank("CacheTileLit", 64, 32));
+			TransitionTile[] transit = new[] { (1, 4, IntVector2.Facing.upLeft), (4, 0, IntVector2.Facing.downRight) }.Select((t, i) => Add<TransitionTile>(Obj("Passage" + (i + 1), triggers),
+				"m_ButtonSprites", Trio("Transit"), "m_GridSprite", Sprite.Blank("PassageTile", 64, 32), "m_GridSpriteLit", Sprite.Blank("PassageTileLit", 64, 32),
+				"m_Position", new IntVector2(t.Item1, t.Item2), "m_Facing", t.Item3, "m_EntryMask", Obj("PassageMaskIn" + (i + 1), triggers), "m_ExitMask", Obj("PassageMaskOut" + (i + 1), triggers))).ToArray();
+			Set(transit[0], "m_TileOut", transit[1]);
+			Set(transit[1], "m_TileOut", transit[0]);
+			Image glint = Pic("AmbushGlint", triggers, 64, 32);
+			StealthGridTile hide = Add<StealthGridTile>(Pic("AmbushTile", triggers, 64, 32).gameObject, "m_Position", new DirectionalTile(2, 3, IntVector2.Facing.upRight),
+				"m_InactiveImages", Four("Ambush"), "m_ActiveImages", Four("AmbushActive"), "m_HighlitImages", Four("AmbushLit"), "m_Animator", Add<Animator>(glint.gameObject),
+				"m_BlockedImage", Sprite.Blank("AmbushBlocked", 64, 32), "m_AmbushSightedImage", Sprite.Blank("AmbushSighted", 64, 32));
+			StealthGroup stealth = Add<StealthGroup>(Obj("Ambush", triggers), "m_Tiles", new[] { hide }, "m_ButtonSprites", Trio("Stealth"));
+
+			// The horn's listeners run in this order when the battle starts.
+			AudioSource2D horn = Sound("BattleHorn", triggers, Mixer.Soundscape, 2f);
+			BaseTrigger[] setup = new BaseTrigger[]
+			{
+				Add<FadeScene>(Obj("FadeIn", triggers), "m_FadeIn", true, "m_FadeTime", 1f, "m_ForceHoldForStart", false),
+				Add<ChangeMusic>(Obj("PlayMusic", triggers), "m_FadeTime", 1f, "m_NewSources", new[] { Music("BattleMusic", triggers, 90f) }),
+				Add<SetupCombat>(Obj("SetupGrid", triggers), "m_Setup", grid, "m_Tiers", new List<Class> { Class.Tahira, Class.Knight, Class.LightMerc, Class.HeavyMerc, Class.Barbarian, Class.Archer }),
+				Add<ToggleStoryMode>(Obj("ShowCombat", triggers), "m_Enable", false),
+			}.Concat(party.Select((u, i) => Add<AddUnitToCombat>(Obj("Deploy" + u.name, triggers), "m_Unit", u, "m_Target", new DirectionalTile(0, new[] { 2, 1, 3, 0 }[i], IntVector2.Facing.upRight), "m_HoldForDuration", false)))
+			.Concat(new BaseTrigger[]
+			{
+				Add<BarbarianDrop>(Obj("RaidersDrop", triggers), "m_Spawner", spawner, "m_Barbarians", drops("BarbarianDrop", 2), "m_Chiefs", drops("ChiefDrop", 1), "m_Cracks", drops("Crack", 4),
+					"m_ImpactSounds", Sound("DropImpact", triggers, Mixer.CombatSFX, 1f)),
+				Add<AddControlZones>(Obj("AddShrine", triggers), "m_Zones", new[] { zone }),
+				Add<AddGuardRestorePoint>(Obj("AddCache", triggers), "m_GuardRestorePoints", new[] { cache }),
+				Add<AddTransitionTiles>(Obj("AddPassages", triggers), "m_Tiles", transit),
+				Add<SetupStealthGroups>(Obj("AddAmbush", triggers), "m_Tiles", new[] { stealth }),
+				Add<SetDefeatScreenText>(Obj("DefeatMessage", triggers), "m_DefeatMessage", "Tahira has fallen. The valley burns."),
+				triggers.gameObject.AddComponent<StartDeployment>(),
+			}).ToArray();
+			foreach(BaseTrigger t in setup)
+				Add<ActionOnPlayClip>(Obj("OnHorn" + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", horn, "m_PlaySequence", t);
+
+			CheckpointTrigger[] conditions =
+			{
+				Add<TakeZoneOfControl>(Obj("HoldTheShrine", triggers), "m_Index", 1, "m_ControlZone", zone, "m_TriggerFaction", CombatManager.Faction.Player,
+					"m_PlayerTakesSequence", Add<PlayAudioSources>(Obj("ShrineTaken", triggers), "m_AudioSources", new List<AudioSource2D> { Sound("ShrineBell", triggers, Mixer.StorySFX, 2f) })),
+				Add<OnKillUnit>(Obj("TahiraFalls", triggers), "m_Index", 2, "m_Unit", tahira, "m_CompletionTrigger", triggers.gameObject.AddComponent<ShowDefeatScreen>()),
+				Add<OnKillUnit>(Obj("ChiefFalls", triggers), "m_Index", 3, "m_HoldForDuration", true, "m_Unit", chief),
+			};
+			Add<CombatCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", conditions.ToList(),
+				"m_SetupTrigger", Add<PlayAudioSources>(Obj("SoundTheHorn", triggers), "m_AudioSources", new List<AudioSource2D> { horn }),
+				"m_ExitTrigger", Add<StoryAchievement>(Obj("StoryComplete", triggers), "m_Trigger", AchievementManager.StoryAchievementTriggers.CompleteStory));
+			CreditsSequence credits = Credits(ui);
+			Set(credits, "m_Skippable", false);
+			Add<AdventureCheckpoint>(Obj("Checkpoint2", triggers), "m_Index", 2, "m_SetupTrigger", credits);
+		}
+
+		static GridData Tiles(GameObject go, Grid.TileTypes type, IntRect area)
+		{
+			return Add<GridData>(go, "m_TileType", type, "m_Areas", new[] { area }, "m_Ranges", new GridRange[0], "m_SingleTiles", new IntVector2[0]);
+		}
+
+		/// <summary>Main, hover and inactive sprites of a button.</summary>
+		static Sprite[] Trio(string name)
+		{
+			return new[] { Sprite.Blank(name, 64, 64), Sprite.Blank(name + "Hover", 64, 64), Sprite.Blank(name + "Off", 64, 64) };
+		}
+
+		static Sprite[] Four(string name)
+		{
+			return Enumerable.Range(0, 4).Select(i => Sprite.Blank(name + i, 64, 32)).ToArray();
+		}
+
+		static IList ListOf<T>(string type)
+		{
+			return (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(T).GetNestedType(type, BindingFlags.NonPublic)));
+		}
+
+		/// <summary>A unit of the class: attack 3, guard 2, willpower 3 and HP by difficulty, its
+		/// abilities, player control for the player's side and the AI for the enemy's.</summary>
+		static UnitManager Unit(string name, Class c, Type type, Transform parent, params System.Type[] abilities)
+		{
+			GameObject go = Prop(name, parent, 0f, 0f, 0f);
+			go.AddComponent<Animator>();
+			bool player = UnitStats.GetFactionByClass(c) == CombatManager.Faction.Player;
+			UnitManager unit = Add<UnitManager>(go, "m_UnitType", type, "m_Control", player ? UnitManager.UnitController.Player : UnitManager.UnitController.EnemyAI,
+				"m_DisplayName", name, "m_HelpTextName", name, "m_LargePortrait", Sprite.Blank(name + "Portrait", 128, 128), "m_OptionsOffset", new Vector2(0f, 1.5f));
+			Add<UnitStats>(go, "m_Class", c, "m_Rank", UnitStats.Rank.Recruit, "m_RankNames", new[] { "Recruit", "Veteran", "Elite", "Hero" }, "m_Speed", UnitQueue.GetUnitSpeedByClass(c), "m_AttackRange", c == Class.Archer ? 3 : 1,
+				"m_DifficultyBasedAttack", new[] { 3, 3, 3, 4 }, "m_DifficultyBasedGuard", new[] { 2, 2, 3, 3 }, "m_DifficultyBasedWillpower", new[] { 3, 3, 3, 3 },
+				"m_DifficultyBasedHP", player ? new[] { 14, 12, 10, 8 } : new[] { 6, 8, 10, 12 });
+			Add<UnitCombat>(go, "m_FrameDelays", Nested<UnitCombat>("CombatTimings", "m_TimingArray", new[] { 6, 6, 12, 12, 12, 12, 6, 6 }));
+			Add<UnitTurn>(go, "m_BaseMovement", 3);
+			go.AddComponent<UnitMovement>();
+			go.AddComponent<IdleAnimations>();
+			Add<UnitAudio>(go, "m_ReactClips", new UnitAudio.UnitSpecificSoundEffect[0]);
+			go.AddComponent(player ? typeof(PlayerInteraction) : typeof(UnitLayerAI));
+			foreach(System.Type a in abilities)
+			{
+				Component ability = go.AddComponent(a);
+				if(a.GetField("m_ButtonSprites", BindingFlags.Instance | BindingFlags.NonPublic) != null)
+					Set(ability, "m_ButtonSprites", Trio(a.Name));
+			}
+			return unit;
+		}
+
+		/// <summary>The battle's interface: grid tiles, the action menu, the confirm and attack
+		/// buttons, deployment, the turn button, the overlay, help and the unit displays.</summary>
+		static void BattleUI(Transform ui, GridData deployment)
+		{
+			// World-space parts sit on the grid; their local units are world units.
+			Transform world = Obj("BattleWorldUI").transform;
+			GameObject grid = Obj("GridUI", world), units = Obj("UnitUI", world);
+			GameObject tile = Host.Prefab("GridTile");
+			Image tileImage = Pic("TileImage", tile.transform, 64, 32);
+			tile.AddComponent<RectTransform>();
+			tile.AddComponent<Image>().sprite = Sprite.Blank("GridTile", 64, 32);
+			Add<UITileManager>(tile, "m_GridImage", tileImage);
+			Text flankText = Label("FlankingText", tile.transform, "");
+			GridUI gridUI = Add<GridUI>(grid, "m_TilePrefab", tile.GetComponent<UITileManager>(), "m_FlankingTextPrefab", flankText, "m_PathingSound", Sound("PathSound", grid.transform, Mixer.UISFX, 0.3f),
+				"m_PathHeads", Four("PathHead"), "m_FlankingSprites", Four("Flank"), "m_EnemyFlankingSprites", Four("EnemyFlank"), "m_AmbushSprites", Four("AmbushArrow"));
+			foreach(string s in new[] { "m_MoveSprite", "m_AttackSprite", "m_FocusSprite", "m_DenialSprite", "m_DenialPathSprite", "m_PlayerPathSprite" })
+				Set(gridUI, s, Sprite.Blank(s.Substring(2), 64, 32));
+			foreach(string parent in new[] { "m_GridParent", "m_FlankingParent", "m_FlankingTextParent", "m_ExternalTilesParent", "m_PlayerEdgeParent", "m_EnemyEdgeParent", "m_PlayerPathParent" })
+				Set(gridUI, parent, UI(parent.Substring(2), grid.transform).GetComponent<RectTransform>());
+
+			// The radial action menu follows the active unit; the context button moves onto its tile.
+			GameObject menu = Obj("ActionMenu", world);
+			WorldSpaceButton[] slots = new[] { "ActionTop", "ActionLeft", "ActionRight", "ActionBottom", "ActionContext" }.Select((n, i) => WorldButton(n, menu.transform, new Vector3(new[] { 0f, -1f, 1f, 0f, 0f }[i], new[] { 1f, 0f, 0f, -1f, -2f }[i], 0f))).ToArray();
+			Add<PlayerActions>(menu, "m_Buttons", slots, "m_Graphics", slots.SelectMany(b => Graphics(b)).ToArray(), "m_Text", Label("ActionName", menu.transform, ""),
+				"m_BlankRed", Sprite.Blank("BlankRed", 64, 64), "m_AttackSound", Sound("AttackChoice", menu.transform, Mixer.UISFX, 0.5f), "m_CouterSound", Sound("CounterChoice", menu.transform, Mixer.UISFX, 0.5f),
+				"m_SpecAttackSound", Sound("SpecialChoice", menu.transform, Mixer.UISFX, 0.5f), "m_Move", Trio("MoveIcon"), "m_Attack", Trio("AttackIcon"), "m_GuardBoost", Trio("GuardBoostIcon"),
+				"m_SpecOptions", Trio("SpecialIcon"), "m_Sleep", Trio("WaitIcon"), "m_EndStealth", Trio("EndStealthIcon"), "m_Back", Trio("BackIcon"));
+
+			// Confirm buttons and the popups over the units.
+			WorldSpaceButton attack = WorldButton("ConfirmAttack", units.transform, Vector3.zero);
+			attack.gameObject.SetActive(false);
+			Text damage = Label("PredictedDamage", attack.transform, "");
+			damage.gameObject.AddComponent<FloatUp>();
+			Add<ConfirmAttackText>(damage.gameObject, "confirmAttackButton", attack);
+			UnitUI unitUI = Add<UnitUI>(units, "m_ConfirmMove", WorldButton("ConfirmMove", units.transform, Vector3.zero), "m_AttackButton", attack);
+			foreach(string popup in new[] { "m_DamageIcon", "m_HealthPopup", "m_CritPopup", "m_GuardPopup", "m_WillpowerPopup", "m_GuardRegenPopup", "m_RankUpPopup" })
+				Set(unitUI, popup, damage);
+
+			Layer l = Layer.ScreenUILayer;
+			Add<Deployment>(Obj("Deployment", ui), "m_Tiles", deployment, "m_StartButton", Button("StartBattleButton", ui, "Start battle", l));
+			GameObject turn = Obj("TurnControls", ui);
+			ScreenSpaceButton end = Button("EndTurnButton", turn.transform, "End turn", l, null, Inputs.Key.AdvanceTurn);
+			Add<AdvanceTurnSequence>(turn, "m_Button", end, "m_Animator", end.gameObject.AddComponent<ButtonAnimator>(), "m_TimerText", Label("TurnTimer", turn.transform, ""),
+				"m_TurnPhaseIndicators", Enumerable.Range(1, 7).Select(i => Sprite.Blank(((Class)i) + "Turn", 300, 60)).ToArray(), "m_StopButton", Button("StopCountdownButton", turn.transform, "Stop", l),
+				"m_CountdownIndicator", UI("Countdown", turn.transform).GetComponent<RectTransform>(), "m_TurnPhaseIndicator", Pic("PhaseBanner", turn.transform, 300, 60).GetComponent<RectTransform>(),
+				"m_AdvanceReady", Sound("TurnReady", turn.transform, Mixer.UISFX, 0.5f), "m_CountdownAudio", Sound("CountdownTick", turn.transform, Mixer.UISFX, 0.5f), "m_StopCountdownAudio", Sound("CountdownStop", turn.transform, Mixer.UISFX, 0.5f));
+
+			GameObject overlay = Obj("CombatOverlay", ui);
+			GameObject tutorial = Obj("BattleHelpOverlay", overlay.transform, false);
+			Label("BattleHelpText", tutorial.transform, "Click a unit, then an action. Enter ends the turn. Tab shows the objectives.");
+			Image[] queue = Enumerable.Range(1, 8).Select(i => Pic("QueuePortrait" + i, overlay.transform, 64, 64)).ToArray();
+			ScreenSpaceButton helpButton = Button("BattleHelpButton", overlay.transform, "Help", l);
+			Add<CombatOverlay>(overlay, "m_PortraitLookup", ArrayOf<CombatOverlay>("ClassPortraits", Enum.GetValues(typeof(Class)).Cast<Class>().Select(c => Nested<CombatOverlay>("ClassPortraits",
+					"portrait", Sprite.Blank(c + "Queue", 64, 64), "greyedPortrait", Sprite.Blank(c + "QueueDone", 64, 64), "characterClass", c)).ToArray()),
+				"m_Portraits", queue, "m_ActiveGroupIndicators", Enumerable.Range(1, 8).Select(i => Pic("QueueMarker" + i, overlay.transform, 64, 8)).ToArray(),
+				"m_ActivePortrait", Pic("ActivePortrait", overlay.transform, 128, 128), "m_DefaultQueueImage", Sprite.Blank("EmptyQueue", 64, 64), "m_TutorialOverlay", tutorial,
+				"m_FullStats", Stats("ActiveUnitStats", overlay.transform), "m_HelpButton", helpButton, "m_HealthButton", Button("ShieldsButton", overlay.transform, "Shields", l),
+				"m_OptionsButton", Button("BattleMenuButton", overlay.transform, "Menu", l), "m_ActiveUnitPortrait", Button("ActiveUnitButton", overlay.transform, null, l),
+				"m_HelpSwitcher", Add<ButtonImageSwitcher>(helpButton.gameObject, "m_AltSprites", Trio("HelpOn")));
+			Add<EnemyRangeIndicator>(Obj("EnemyRange", world), "m_EnemyRangeTile", Pic("EnemyRangeTile", Obj("RangeTemplates", world, false).transform, 64, 32),
+				"m_ImagesParent", Obj("RangeTiles", world).transform, "m_Button", Button("EnemyRangeButton", overlay.transform, "Enemy range", l, null, Inputs.Key.EnemyRange));
+			Add<GridEdgeIndicator>(Obj("GridEdge", world), "m_Button", Button("GridEdgeButton", overlay.transform, "Grid edge", l, null, Inputs.Key.ShowGridEdge),
+				"m_Parent", Obj("EdgeTiles", world).transform, "m_EdgeColor", Color.yellow);
+			GameObject shield = Host.Prefab("UnitShield");
+			Add<UnitShieldManager>(shield, "m_Health", Label("ShieldHP", shield.transform, ""), "m_Guard", Label("ShieldGuard", shield.transform, ""), "m_Willpower", Label("ShieldWillpower", shield.transform, ""),
+				"m_Movement", Label("ShieldMovement", shield.transform, ""), "m_RankSprites", Trio("Rank"), "m_RankImage", Pic("ShieldRank", shield.transform, 16, 16),
+				"m_BaseSprite", Sprite.Blank("Shield", 32, 32), "m_GuardBroken", Sprite.Blank("ShieldBroken", 32, 32), "m_RankUpAnimatiom", shield.AddComponent<Animator>());
+			shield.AddComponent<Image>().sprite = Sprite.Blank("Shield", 32, 32);
+			shield.AddComponent<TransparencySetter>();
+			Add<UnitShieldSpawner>(Obj("Shields", world), "m_Prefab", shield);
+			GameObject observed = UI("ObservedUnit", ui);
+			Add<ObservedUnitPanelController>(observed, "m_Animator", observed.AddComponent<Animator>(), "m_StatTracker", Stats("ObservedStats", observed.transform),
+				"m_UnitPortrait", Pic("ObservedPortrait", observed.transform, 128, 128), "m_UnitName", Label("ObservedName", observed.transform, ""),
+				"m_PassivePanels", Enumerable.Range(1, 3).Select(i => Pic("Passives" + i, observed.transform, 200, 64)).Select((p, i) => Add<UnitPassivesPanel>(p.gameObject,
+					"m_Buttons", Enumerable.Range(1, 3).Select(j => Button("Passive" + (i + 1) + j, p.transform, null, l)).ToArray(),
+					"m_PassiveIcons", Trio("PassiveIcon"), "m_AbilityIcons", Trio("AbilityIcon"))).ToArray());
+
+			GameObject help = UI("HelpBox", ui, 400, 200);
+			Add<HelpBoxController>(help, "m_HelpTextData", new[] { Data("HelpText.xml") }, "m_Title", Label("HelpTitle", help.transform, ""), "m_HotkeyTitle", Label("HelpHotkeyTitle", help.transform, "Hotkey"),
+				"m_Hotkey", Label("HelpHotkey", help.transform, ""), "m_Subtitle", Label("HelpSubtitle", help.transform, ""), "m_Body", Label("HelpBody", help.transform, ""),
+				"m_BodyNoSub", Label("HelpText", help.transform, ""), "m_PassivesIcon", Obj("HelpPassiveIcon", help.transform), "m_AbilitiesIcon", Obj("HelpAbilityIcon", help.transform));
+
+			ScreenSpaceButton toggle = Button("BattleObjectivesButton", ui, null, l, null, Inputs.Key.Objective);
+			GameObject panel = UI("BattleObjectives", ui, 400, 200);
+			Add<CombatObjectivePanel>(panel, "m_ObjectivesXML", Data("Objectives.xml"), "m_ObjectiveText", Label("BattleObjectivesText", panel.transform, ""),
+				"m_UpdateSound", Sound("BattleObjectiveUpdate", panel.transform, Mixer.UISFX, 0.5f), "m_OpenSound", Sound("BattleObjectiveOpen", panel.transform, Mixer.UISFX, 0.5f),
+				"m_CloseSound", Sound("BattleObjectiveClose", panel.transform, Mixer.UISFX, 0.5f), "m_ToggleButton", toggle, "m_ButtonImage", toggle.GetComponent<Image>(),
+				"m_Animator", panel.AddComponent<Animator>(), "m_OpenPosition", new Vector2(-700f, 300f), "m_ClosedPosition", new Vector2(-1100f, 300f));
+		}
+
+		/// <summary>A button of the world-space interface at the local position.</summary>
+		static WorldSpaceButton WorldButton(string name, Transform parent, Vector3 position)
+		{
+			Image image = Pic(name, parent, 64, 64);
+			image.transform.localPosition = position;
+			return Add<WorldSpaceButton>(image.gameObject, "m_Layer", Layer.WorldUILayer);
+		}
+
+		static UnitStatTracker Stats(string name, Transform parent)
+		{
+			GameObject go = UI(name, parent);
+			UnitStatTracker stats = go.AddComponent<UnitStatTracker>();
+			foreach(FieldInfo f in typeof(UnitStatTracker).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Text)))
+				f.SetValue(stats, Label(name + f.Name.Substring(2), go.transform, ""));
+			foreach(FieldInfo f in typeof(UnitStatTracker).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Color[])))
+				f.SetValue(stats, new[] { Color.red, Color.yellow, Color.white });
+			return stats;
+		}
+	}
+}
