@@ -36,7 +36,7 @@ namespace Echoes.Tests
 		/// A launch of its own, as a new process would have: the game's statics let go of the
 		/// objects earlier tests destroyed (singletons and event handlers), and the logo plays.
 		/// </summary>
-		static void ForgetEarlierRuns()
+		internal static void ForgetEarlierRuns()
 		{
 			foreach(FieldInfo f in typeof(Inputs).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
 				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)).Where(f => !f.IsLiteral && !f.IsInitOnly))

@@ -35,6 +35,7 @@ namespace Echoes.Tests
 		static void Boot(bool keepSaves = false)
 		{
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			Environment.SetEnvironmentVariable("ECHOES_DATA_PATH", _Folder);
 			if (!keepSaves && Directory.Exists(_Folder)) Directory.Delete(_Folder, true);
 			StepCheckpoint.log.Clear();
