@@ -23,8 +23,9 @@ namespace Echoes.Example
 {
 	public static partial class Scenes
 	{
-		/// <summary>The grid's origin: tile (x, y) sits at world (100 + 0.96 (x - y), 0.48 (x + y)).</summary>
-		static readonly Vector3 _Grid = new Vector3(100f, 0f, 0f);
+		/// <summary>The grid's origin, so that its centre tile (3, 2) is at the world origin: tile
+		/// (x, y) sits at world (0.96 (x - y - 1), 0.48 (x + y - 5)).</summary>
+		static readonly Vector3 _Grid = new Vector3(-0.96f, -2.4f, 0f);
 
 		/// <summary>
 		/// A 7 by 5 field. Tahira, a knight, a light and a heavy mercenary deploy on the west
@@ -37,8 +38,8 @@ namespace Echoes.Example
 		/// </summary>
 		public static void Battle()
 		{
-			s_Slot = 600;
-			MainCamera(_Grid.x + 1f, 2.4f).gameObject.AddComponent<CombatCamera>();
+			s_Slot = 180;
+			MainCamera().gameObject.AddComponent<CombatCamera>();
 			Settings(3, 1);
 			Transform ui = Canvas("BattleUI");
 			Fader(ui);
@@ -59,6 +60,8 @@ namespace Echoes.Example
 
 			UnitManager tahira = Unit("Tahira", Class.Tahira, Type.tahira, players, typeof(LaserBeam), typeof(MagicMortar), typeof(Slippery));
 			tahira.gameObject.AddComponent<Tahira>();
+			// The mortar is enabled only while its target is being picked.
+			tahira.GetComponent<MagicMortar>().enabled = false;
 			Set(tahira.GetComponent<MagicMortar>(), "m_PrimaryBeam", Add<Animator>(Obj("MortarBeam", tahira.transform)), "m_SecondaryBeam", Add<Animator>(Obj("MortarPulse", tahira.transform)),
 				"m_BeamUp", Obj("BeamUp", tahira.transform).transform, "m_PulseUp", Obj("PulseUp", tahira.transform).transform);
 			Set(tahira.GetComponent<LaserBeam>(), "m_BeamAudio", Sound("BeamSound", tahira.transform, Mixer.CombatSFX, 1f));
@@ -291,7 +294,7 @@ namespace Echoes.Example
 			foreach(FieldInfo f in typeof(UnitStatTracker).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Text)))
 				f.SetValue(stats, Label(name + f.Name.Substring(2), go.transform, ""));
 			foreach(FieldInfo f in typeof(UnitStatTracker).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Color[])))
-				f.SetValue(stats, new[] { Color.red, Color.yellow, Color.white });
+				f.SetValue(stats, new[] { Color.white, Color.green, Color.yellow, new Color(1f, 0.5f, 0f), Color.red });
 			return stats;
 		}
 	}

@@ -36,26 +36,26 @@ namespace Echoes.Example
 		/// </summary>
 		public static void Wilds()
 		{
-			s_Slot = 200;
-			MainCamera(40f, 0f).gameObject.AddComponent<StoryCamera>();
+			s_Slot = 183;
+			MainCamera().gameObject.AddComponent<StoryCamera>();
 			Settings(1);
 			Transform ui = Canvas("LevelUI");
 			Fader(ui);
 			Story(ui);
 			Adventure(ui);
-			GameObject tahira = Prop("Tahira", null, 36f, 0f, -3f);
+			GameObject tahira = Prop("Tahira", null, 0f, 0f, -3f);
 			tahira.AddComponent<Animator>();
 			tahira.AddComponent<Tahira>();
-			GameObject stone = Prop("StandingStone", null, 40f, 0.5f, 0f);
+			GameObject stone = Prop("StandingStone", null, 3f, 0.5f, 0f);
 			stone.AddComponent<Collider2D>();
-			GameObject mark = Prop("StoneMark", stone.transform, 40f, 1.5f, 0f);
+			GameObject mark = Prop("StoneMark", stone.transform, 3f, 1.5f, 0f);
 			InteractableObject interactable = Add<InteractableObject>(stone, "m_DisplayName", "Standing stone", "m_HoverSprite", Sprite.Blank("StandingStoneLit", 64, 128),
 				"m_Indicator", Add<InteractionIndicator>(mark, "m_InactiveSprite", mark.GetComponent<SpriteRenderer>().sprite, "m_ActiveSprite", Sprite.Blank("StoneMarkLit", 32, 32)));
 			GameObject path = Obj("PathEast");
-			path.transform.position = new Vector3(46f, 0f, 0f);
+			path.transform.position = new Vector3(7f, 0f, 0f);
 			Collider2D pathEnd = path.AddComponent<Collider2D>();
 			pathEnd.size = new Vector2(1f, 6f);
-			GameObject memory = Prop("BurningValley", null, 40f, 0f, 1f);
+			GameObject memory = Prop("BurningValley", null, 3f, 0f, 1f);
 			memory.SetActive(false);
 
 			Transform triggers = Obj("Triggers").transform;
@@ -67,7 +67,7 @@ namespace Echoes.Example
 			Add<ActionOnPlayClip>(Obj("MusicOnAmbience", triggers), "m_EnableOnAwake", true, "m_Audio", ambience,
 				"m_PlaySequence", Add<ChangeMusic>(Obj("PlayMusic", triggers), "m_FadeTime", 1f, "m_NewSources", new[] { Music("WildsMusic", triggers, 60f) }));
 			PlayAudioSources start = Add<PlayAudioSources>(Obj("PlayAmbience", triggers), "m_AudioSources", new List<AudioSource2D> { ambience });
-			Flashback flashback = Add<Flashback>(Obj("StoneFlashback", triggers), "m_ConversationIndex", 1, "m_CameraPosition", new Vector2(40f, 0f),
+			Flashback flashback = Add<Flashback>(Obj("StoneFlashback", triggers), "m_ConversationIndex", 1, "m_CameraPosition", new Vector2(3f, 0f),
 				"m_FlashbackObjects", new[] { memory }, "m_ObjectsToHide", new[] { stone }, "m_AmbientSoundscape", ambience,
 				"m_FlashbackSoundscape", Sound("MemorySoundscape", triggers, ExtendedAudioSource.MixerType.Soundscape, 30f),
 				"m_FlashbackEffect", Sound("MemoryIn", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f), "m_EndFlashbackEffect", Sound("MemoryOut", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f));
@@ -81,7 +81,6 @@ namespace Echoes.Example
 		/// <summary>The map interlude between the levels: it preloads and moves on by itself.</summary>
 		public static void Map()
 		{
-			s_Slot = 400;
 			MainCamera();
 			GameObject map = Prop("Map", null, 0f, 0f, 1f);
 			map.AddComponent<Animator>();

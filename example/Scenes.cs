@@ -13,9 +13,11 @@ namespace Echoes.Example
 {
 	/// <summary>
 	/// Build index 0 is the boot scene (Boot.cs); 1 the menu backdrop and first level, 2 the map
-	/// interlude and 3 the battle (Levels.cs). UI sits under canvases scaled 0.01, so its local
-	/// units are pixels of a 1920x1080 screen seen by a camera of size 5.4; every clickable
-	/// element gets a slot of its own so that no two overlap.
+	/// interlude (Levels.cs) and 3 the battle (Battle.cs). UI sits under canvases scaled 0.01, so
+	/// its local units are pixels of a 1920x1080 screen seen by a camera of size 5.4 at the
+	/// origin, where every level's camera starts. Each clickable element gets a slot of its own
+	/// (the boot scene's take rows 0 to 17, a level's from row 18 at the bottom) so that none
+	/// overlap and clicks stay on the screen, where the battle camera does not edge-scroll.
 	/// </summary>
 	public static partial class Scenes
 	{

@@ -20,12 +20,15 @@ namespace Echoes.Tests
 	{
 		protected const string Boot = "wait 20", NewGame = "click NewGameButton; wait 0.5; click BeginButton; wait 2";
 		protected readonly string m_Data = Path.Combine(Path.GetTempPath(), "echoes-" + Guid.NewGuid().ToString("N"));
+		/// <summary>The Steam stand-in's folder, or null with Steam off.</summary>
+		protected readonly string m_Steam;
 
-		protected GameTest(string steam = null)
+		protected GameTest(bool steam = false)
 		{
 			Directory.CreateDirectory(m_Data);
+			m_Steam = steam ? Directory.CreateDirectory(m_Data + "-steam").FullName : null;
 			Environment.SetEnvironmentVariable("ECHOES_DATA_PATH", m_Data);
-			Environment.SetEnvironmentVariable("ECHOES_STEAM_DIR", steam);
+			Environment.SetEnvironmentVariable("ECHOES_STEAM_DIR", m_Steam);
 			Host.Reset();
 			ForgetEarlierRuns();
 			Scenes.Register();
@@ -34,7 +37,8 @@ namespace Echoes.Tests
 
 		/// <summary>
 		/// A launch of its own, as a new process would have: the game's statics let go of the
-		/// objects earlier tests destroyed (singletons and event handlers), and the logo plays.
+		/// objects destroyed by earlier runs (singletons and event handlers), and the logo plays.
+		/// Run after each test too, so that other tests do not meet this one's leftovers.
 		/// </summary>
 		static void ForgetEarlierRuns()
 		{
@@ -53,8 +57,11 @@ namespace Echoes.Tests
 		public void Dispose()
 		{
 			Host.Reset();
+			ForgetEarlierRuns();
 			Environment.SetEnvironmentVariable("ECHOES_STEAM_DIR", null);
 			Directory.Delete(m_Data, true);
+			if(m_Steam != null)
+				Directory.Delete(m_Steam, true);
 		}
 
 		/// <summary>Runs the commands and returns what they printed.</summary>
