@@ -70,10 +70,10 @@ namespace Echoes.Example
 				Host.SetField(target, (string)fields[i], fields[i + 1]);
 		}
 
-		/// <summary>An instance of a private serializable class nested in T, with fields set.</summary>
+		/// <summary>An instance of a serializable class nested in T, with fields set.</summary>
 		static object Nested<T>(string type, params object[] fields)
 		{
-			object o = Activator.CreateInstance(typeof(T).GetNestedType(type, BindingFlags.NonPublic), true);
+			object o = Activator.CreateInstance(typeof(T).GetNestedType(type, BindingFlags.Public | BindingFlags.NonPublic), true);
 			Set(o, fields);
 			return o;
 		}
