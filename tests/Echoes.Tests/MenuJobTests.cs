@@ -40,7 +40,7 @@ namespace Echoes.Tests
 		/// objects destroyed by earlier runs (singletons and event handlers), and the logo plays.
 		/// Run after each test too, so that other tests do not meet this one's leftovers.
 		/// </summary>
-		static void ForgetEarlierRuns()
+		internal static void ForgetEarlierRuns()
 		{
 			foreach(FieldInfo f in typeof(Inputs).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
 				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)).Where(f => !f.IsLiteral && !f.IsInitOnly))
