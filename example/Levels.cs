@@ -1,4 +1,4 @@
-// Build indexes 1 to 3: small made-up levels that put the jobs on a path.
+// Build indexes 1 and 2: the menu backdrop and first level, and the map interlude; small made-up places.
 using System.Collections.Generic;
 using System.Linq;
 using Echoes.AudioTools;
