@@ -172,6 +172,15 @@ namespace UnityEngine
 			FlushDestroy();
 		}
 
+		/// <summary>Whether the object or one above it waits to be destroyed (no Start then).</summary>
+		static bool Dying(GameObject go)
+		{
+			for (Transform t = go.m_Transform; (object)t != null; t = t.m_Parent)
+				if (t.m_GameObject.m_PendingDestroy)
+					return true;
+			return false;
+		}
+
 		/// <summary>Start for every component enabled since, before its first Update.</summary>
 		static void RunStarts()
 		{
@@ -180,7 +189,7 @@ namespace UnityEngine
 				MonoBehaviour[] list = s_StartQueue.ToArray();
 				s_StartQueue.Clear();
 				foreach (MonoBehaviour b in list)
-					if (!b.m_Started && b.m_OnEnabled && !b.m_PendingDestroy && !b.m_Destroyed)
+					if (!b.m_Started && b.m_OnEnabled && !b.m_PendingDestroy && !b.m_Destroyed && !Dying(b.m_GameObject))
 					{
 						b.m_Started = true;
 						Send(b, "Start");
