@@ -30,6 +30,9 @@ namespace Echoes.Tests
 			Assert.Contains("Tahira: sprite:Tahira @(2.31,0)", Screen);
 			Assert.DoesNotContain("NewGameButton", Screen);
 			Assert.NotNull(Save("Profile1.sav").Element("SuspendedState"));
+			// Input works after the load: Escape opens the story pause menu.
+			Play("key Escape");
+			Assert.Contains("StoryQuitButton", Screen);
 		}
 
 		[Fact]
