@@ -62,9 +62,9 @@ namespace Echoes.Example
 			tahira.gameObject.AddComponent<Tahira>();
 			// The mortar is enabled only while its target is being picked.
 			tahira.GetComponent<MagicMortar>().enabled = false;
-			Set(tahira.GetComponent<MagicMortar>(), "m_PrimaryBeam", Add<Animator>(Obj("MortarBeam", tahira.transform)), "m_SecondaryBeam", Add<Animator>(Obj("MortarPulse", tahira.transform)),
-				"m_BeamUp", Obj("BeamUp", tahira.transform).transform, "m_PulseUp", Obj("PulseUp", tahira.transform).transform);
-			Set(tahira.GetComponent<LaserBeam>(), "m_BeamAudio", Sound("BeamSound", tahira.transform, Mixer.CombatSFX, 1f));
+			Set(tahira.GetComponent<MagicMortar>(), "m_PrimaryBeam", Add<Animator>(Obj("MortarBeam", tahira.transform)), "m_SecondaryBeam", Add<Animator>(Sound("MortarPulse", tahira.transform, Mixer.CombatSFX, 1f).gameObject),
+				"m_BeamUp", Sound("BeamUp", tahira.transform, Mixer.CombatSFX, 1f).transform, "m_PulseUp", Obj("PulseUp", tahira.transform).transform);
+			Set(tahira.GetComponent<LaserBeam>(), "m_BeamAudio", Sound("BeamSound", tahira.transform, Mixer.CombatSFX, 1f), "m_FrameDelays", new[] { 0, 2, 4, 6, 8, 10 });
 			UnitManager[] party = { tahira, Unit("Knight", Class.Knight, Type.any, players, typeof(Charge), typeof(CrushingBlow), typeof(KnightOfAvestan), typeof(SuperiorTraining)),
 				Unit("LightMercenary", Class.LightMerc, Type.light_mercenary, players, typeof(Sprint), typeof(KillerInstinct), typeof(LoneWarrior)),
 				Unit("HeavyMercenary", Class.HeavyMerc, Type.any, players, typeof(Earthquake), typeof(HeavyMetal), typeof(Stun)) };
@@ -178,6 +178,7 @@ namespace Echoes.Example
 			Add<UnitTurn>(go, "m_BaseMovement", 3);
 			go.AddComponent<UnitMovement>();
 			go.AddComponent<IdleAnimations>();
+			go.AddComponent<Sparks>();
 			Add<UnitAudio>(go, "m_ReactClips", new UnitAudio.UnitSpecificSoundEffect[0]);
 			go.AddComponent(player ? typeof(PlayerInteraction) : typeof(UnitLayerAI));
 			foreach(System.Type a in abilities)
@@ -185,6 +186,9 @@ namespace Echoes.Example
 				Component ability = go.AddComponent(a);
 				if(a.GetField("m_ButtonSprites", BindingFlags.Instance | BindingFlags.NonPublic) != null)
 					Set(ability, "m_ButtonSprites", Trio(a.Name));
+				// Hit and end frames of the special animation, back and front.
+				if(a.GetField("m_AnimationTiming", BindingFlags.Instance | BindingFlags.NonPublic) != null)
+					Set(ability, "m_AnimationTiming", new[] { 6, 6, 14, 14 });
 			}
 			return unit;
 		}
