@@ -30,8 +30,9 @@ namespace Echoes.Example
 		/// <summary>
 		/// A 7 by 5 field. Tahira, a knight, a light and a heavy mercenary deploy on the west
 		/// column (x 0); barbarians, their chief and an archer drop in on the east as one AI squad.
-		/// Between them a control zone, a supply cache, a stealth ambush tile and two linked
-		/// transit tiles. The setup plays the battle horn, whose listeners set the field up one
+		/// Between them a control zone, a supply cache and two linked transit tiles; a stealth
+		/// ambush tile on a hideout (0, 5) out of the raiders' sight until they advance; a ladder
+		/// the raiders' reinforcements would climb, placed on the east corner when asked for. The setup plays the battle horn, whose listeners set the field up one
 		/// after another. The chief's death wins (the exit sequence grants the story achievement;
 		/// on Wayfarer the pause menu can skip to it), Tahira's brings the defeat screen; the
 		/// ending checkpoint rolls the credits, and the level after the last is build index 0.
@@ -55,7 +56,7 @@ namespace Echoes.Example
 				combat.AddComponent(t);
 			Add<BorderBuilder>(combat, "m_Sprites", Enumerable.Range(0, 5).Select(i => Sprite.Blank("Border" + i, 64, 32)).ToArray());
 			GridData deployment = Tiles(combat, Grid.TileTypes.Deployment, new IntRect(0, 0, 1, 5));
-			GridSetup grid = Add<GridSetup>(combat, "m_GridData", new[] { Tiles(combat, Grid.TileTypes.Ground, new IntRect(0, 0, 7, 5)), deployment });
+			GridSetup grid = Add<GridSetup>(combat, "m_GridData", new[] { Tiles(combat, Grid.TileTypes.Ground, new IntRect(0, 0, 7, 5), new IntVector2(0, 5)), deployment });
 			BattleUI(ui, deployment);
 
 			UnitManager tahira = Unit("Tahira", Class.Tahira, Type.tahira, players, typeof(LaserBeam), typeof(MagicMortar), typeof(Slippery));
@@ -85,7 +86,8 @@ namespace Echoes.Example
 			foreach(var (x, y, type) in new[] { (1, 2, Type.barbarian_chief), (0, 1, Type.barbarian), (0, 3, Type.barbarian), (1, 4, Type.archer) })
 				spawns.Add(Nested<UnitSpawnManager>("CombatSpawnInfo", "unitType", type, "position", new IntVector2(x, y)));
 			UnitSpawnManager spawner = Add<UnitSpawnManager>(raiders, "m_Spawns", spawns, "m_SpawnAnchor", new IntVector2(5, 0), "m_BaseFacing", IntVector2.Facing.downLeft);
-			Add<SquadAssigner>(raiders, "m_Objective", Add<Objective>(Obj("TakeTheShrine", triggers), "m_SquadName", "Raiders"));
+			Objective shrine = Add<Objective>(Obj("TakeTheShrine", triggers), "m_SquadName", "Raiders");
+			Add<SquadAssigner>(raiders, "m_Objective", shrine);
 			Func<string, int, Animator[]> drops = (n, k) => Enumerable.Range(1, k).Select(i => Add<Animator>(n == "Crack" ? Obj(n + i, triggers) : Prop(n + i, triggers, 0f, 0f, -1f))).ToArray();
 
 			ControlZone zone = Add<ControlZone>(Obj("Shrine", triggers), "m_Area", new IntRect(3, 2, 1, 1), "m_Faction", CombatManager.Faction.Enemy);
@@ -98,10 +100,13 @@ namespace Echoes.Example
 			Set(transit[0], "m_TileOut", transit[1]);
 			Set(transit[1], "m_TileOut", transit[0]);
 			Image glint = Pic("AmbushGlint", triggers, 64, 32);
-			StealthGridTile hide = Add<StealthGridTile>(Pic("AmbushTile", triggers, 64, 32).gameObject, "m_Position", new DirectionalTile(2, 3, IntVector2.Facing.upRight),
+			StealthGridTile hide = Add<StealthGridTile>(Pic("AmbushTile", triggers, 64, 32).gameObject, "m_Position", new DirectionalTile(0, 5, IntVector2.Facing.downRight),
 				"m_InactiveImages", Four("Ambush"), "m_ActiveImages", Four("AmbushActive"), "m_HighlitImages", Four("AmbushLit"), "m_Animator", Add<Animator>(glint.gameObject),
 				"m_BlockedImage", Sprite.Blank("AmbushBlocked", 64, 32), "m_AmbushSightedImage", Sprite.Blank("AmbushSighted", 64, 32));
 			StealthGroup stealth = Add<StealthGroup>(Obj("Ambush", triggers), "m_Tiles", new[] { hide }, "m_ButtonSprites", Trio("Stealth"));
+			Ladder ladder = Add<Ladder>(Add<Animator>(Obj("Ladder", triggers)).gameObject, "m_ButtonSprites", Trio("Ladder"), "m_GridSprite", Sprite.Blank("LadderTile", 64, 32),
+				"m_GridSpriteLit", Sprite.Blank("LadderTileLit", 64, 32), "m_LadderUpAudio", Sound("LadderUp", triggers, Mixer.CombatSFX, 1f), "m_LadderDownAudio", Sound("LadderDown", triggers, Mixer.CombatSFX, 1f));
+			Add<LadderManager>(Obj("Ladders", combat.transform), "m_DefaultObjective", shrine, "m_SpawnRange", new IntRect(6, 0, 1, 1), "m_AllLadders", new[] { ladder });
 
 			// The horn's listeners run in this order when the battle starts.
 			AudioSource2D horn = Sound("BattleHorn", triggers, Mixer.Soundscape, 2f);
@@ -141,9 +146,9 @@ namespace Echoes.Example
 			Add<AdventureCheckpoint>(Obj("Checkpoint2", triggers), "m_Index", 2, "m_SetupTrigger", credits);
 		}
 
-		static GridData Tiles(GameObject go, Grid.TileTypes type, IntRect area)
+		static GridData Tiles(GameObject go, Grid.TileTypes type, IntRect area, params IntVector2[] singles)
 		{
-			return Add<GridData>(go, "m_TileType", type, "m_Areas", new[] { area }, "m_Ranges", new GridRange[0], "m_SingleTiles", new IntVector2[0]);
+			return Add<GridData>(go, "m_TileType", type, "m_Areas", new[] { area }, "m_Ranges", new GridRange[0], "m_SingleTiles", singles);
 		}
 
 		/// <summary>Main, hover and inactive sprites of a button.</summary>
