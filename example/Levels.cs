@@ -31,13 +31,18 @@ namespace Echoes.Example
 
 		/// <summary>
 		/// The menu backdrop and first level: Tahira walks to a standing stone, its flashback
-		/// plays the stone's conversation, and the path east ends the level. The setup plays the
-		/// ambience, which fades the scene in and starts the music, then waits for the menu.
+		/// (with a rumble) plays the stone's conversation, she may leave a stone on the cairn, and
+		/// the path east pans the camera ahead and ends the level: on a title card if she left a
+		/// stone, else on a fade. The setup plays the ambience, which fades the scene in and starts
+		/// the music, then waits for the menu.
 		/// </summary>
 		public static void Wilds()
 		{
 			s_Slot = 200;
-			MainCamera(40f, 0f).gameObject.AddComponent<StoryCamera>();
+			GameObject camera = MainCamera(40f, 0f).gameObject;
+			camera.AddComponent<StoryCamera>();
+			// Shakes from the start, so the story camera moves the shake's container, not the camera.
+			camera.AddComponent<ScreenShake>();
 			Settings(1);
 			Transform ui = Canvas("LevelUI");
 			Fader(ui);
@@ -57,6 +62,10 @@ namespace Echoes.Example
 			pathEnd.size = new Vector2(1f, 6f);
 			GameObject memory = Prop("BurningValley", null, 40f, 0f, 1f);
 			memory.SetActive(false);
+			Add<Parallax>(Prop("DistantHills", null, 40f, 3f, 5f), "m_Multiplier", -0.5f, "m_CameraAnchor", new Vector2(40f, 0f));
+			GameObject cairn = Prop("Cairn", null, 33f, 0.5f, 0f);
+			cairn.AddComponent<Collider2D>();
+			InteractableObject cairnStones = Add<InteractableObject>(cairn, "m_DisplayName", "Cairn of the fallen", "m_HoverSprite", Sprite.Blank("CairnLit", 64, 64));
 
 			Transform triggers = Obj("Triggers").transform;
 			triggers.gameObject.AddComponent<SceneTriggerManager>();
@@ -67,15 +76,26 @@ namespace Echoes.Example
 			Add<ActionOnPlayClip>(Obj("MusicOnAmbience", triggers), "m_EnableOnAwake", true, "m_Audio", ambience,
 				"m_PlaySequence", Add<ChangeMusic>(Obj("PlayMusic", triggers), "m_FadeTime", 1f, "m_NewSources", new[] { Music("WildsMusic", triggers, 60f) }));
 			PlayAudioSources start = Add<PlayAudioSources>(Obj("PlayAmbience", triggers), "m_AudioSources", new List<AudioSource2D> { ambience });
+			AudioSource2D memoryIn = Sound("MemoryIn", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f);
 			Flashback flashback = Add<Flashback>(Obj("StoneFlashback", triggers), "m_ConversationIndex", 1, "m_CameraPosition", new Vector2(40f, 0f),
 				"m_FlashbackObjects", new[] { memory }, "m_ObjectsToHide", new[] { stone }, "m_AmbientSoundscape", ambience,
 				"m_FlashbackSoundscape", Sound("MemorySoundscape", triggers, ExtendedAudioSource.MixerType.Soundscape, 30f),
-				"m_FlashbackEffect", Sound("MemoryIn", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f), "m_EndFlashbackEffect", Sound("MemoryOut", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f));
+				"m_FlashbackEffect", memoryIn, "m_EndFlashbackEffect", Sound("MemoryOut", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f));
+			Add<ActionOnPlayClip>(Obj("ShakeOnMemory", triggers), "m_EnableOnAwake", true, "m_Audio", memoryIn, "m_PlaySequence", Add<AddScreenShake>(Obj("MemoryRumble", triggers),
+				"m_ScreenShake", new[] { new ScreenShakeData { type = ScreenShake.ShakeType.Horizontal, speed = 40f, intensity = 0.2f, duration = 1f, decay = true } }));
 			CheckpointTrigger look = Add<ObjectInteraction>(Obj("LookAtStone", triggers), "m_Index", 1, "m_HoldForDuration", true, "m_InteractableObject", interactable, "m_CompletionSequence", flashback);
+			// Optional: armed after the flashback, it holds nothing up; leaving the level asks whether it was done.
+			CheckpointTrigger honour = Add<ObjectInteraction>(Obj("HonourTheFallen", triggers), "m_Index", 3, "m_InteractableObject", cairnStones,
+				"m_CompletionSequence", Add<ChangeGlobalInteger>(Obj("LeaveAStone", triggers), "m_IntName", "CairnStones", "m_ChangeAmount", 1));
 			CheckpointTrigger leave = Add<CollisionInteraction>(Obj("LeaveEast", triggers), "m_Index", 2, "m_HoldForDuration", true, "m_Collider", pathEnd,
-				"m_CompletionSequence", Add<FadeScene>(Obj("FadeOut", triggers), "m_FadeTime", 1f));
-			Add<AdventureCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", new List<CheckpointTrigger> { look, leave },
-				"m_SetupTrigger", Add<SplitOnStartupMenuState>(Obj("WaitForMenu", triggers), "m_SequenceIfActive", start, "m_SequenceIfInactive", start), "m_ResumeTrigger", start);
+				"m_CompletionSequence", Add<CameraPan>(Obj("LookEast", triggers), "m_Pan", new CameraMoveData(new Vector2(50f, 0f), 1.5f, 8.1f)));
+			Add<AdventureCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", new List<CheckpointTrigger> { look, honour, leave },
+				"m_SetupTrigger", Add<SplitOnStartupMenuState>(Obj("WaitForMenu", triggers), "m_SequenceIfActive", start, "m_SequenceIfInactive", start), "m_ResumeTrigger", start,
+				"m_ExitTrigger", Add<CheckGlobalInteger>(Obj("IfAStoneWasLeft", triggers), "m_Key", "CairnStones", "m_CheckValue", 1,
+					"m_NextIfPass", Add<FadeSceneWithText>(Obj("TitleCard", triggers), "m_TextFadeTime", 1f, "m_TitleText", "The Wilds", "m_LocationText", "A stone left for the fallen"),
+					"m_NextIfFail", Add<FadeScene>(Obj("FadeOut", triggers), "m_FadeTime", 1f)));
+			// The level ends once the fader is idle, after the title card.
+			Add<AdventureCheckpoint>(Obj("Checkpoint2", triggers), "m_Index", 2, "m_SetupTrigger", Add<FadeScene>(Obj("AfterTheCard", triggers), "m_FadeTime", 0f));
 		}
 
 		/// <summary>The map interlude between the levels: it preloads and moves on by itself.</summary>

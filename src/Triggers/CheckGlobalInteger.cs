@@ -43,6 +43,9 @@ namespace Echoes.Triggers
         public static bool CheckCondition(string key, Comparison checkType, int checkValue)
         {
             bool success = false;
+			// Reading a missing key would store the default in the decisions, so it fails unread.
+			if (!GlobalVariableManager.decisions.HasIntKey(key))
+				return false;
 			switch (checkType)
 			{
 				case Comparison.EqualTo:

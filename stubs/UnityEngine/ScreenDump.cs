@@ -12,7 +12,8 @@ namespace UnityEngine
 		/// <summary>What the screen shows, one line per active object in hierarchy order (indented by
 		/// depth) that shows something itself or below it: its enabled Texts ("text"), Images
 		/// (image:sprite) and SpriteRenderers (sprite:name @(x,y) world position), each with its
-		/// colour as #RRGGBBAA. Fully transparent ones are left out.</summary>
+		/// colour as #RRGGBBAA. Fully transparent ones are left out. Enabled cameras show where
+		/// they look (view @(x,y) and orthographic size).</summary>
 		public static string DumpScreen()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -32,12 +33,15 @@ namespace UnityEngine
 				Text text = c as Text;
 				Image image = c as Image;
 				SpriteRenderer sprite = c as SpriteRenderer;
+				Camera camera = c as Camera;
 				if (text != null && text.enabled && text.color.a > 0f && !string.IsNullOrEmpty(text.text))
 					parts.Add("\"" + text.text.Replace("\n", "\\n") + "\" " + Hex(text.color));
 				else if (image != null && image.enabled && image.color.a > 0f)
 					parts.Add("image:" + (image.sprite != null ? image.sprite.name : "none") + " " + Hex(image.color));
 				else if (sprite != null && sprite.enabled && sprite.sprite != null && sprite.color.a > 0f)
 					parts.Add(string.Format(CultureInfo.InvariantCulture, "sprite:{0} @({1:0.##},{2:0.##}) {3}", sprite.sprite.name, sprite.transform.position.x, sprite.transform.position.y, Hex(sprite.color)));
+				else if (camera != null && camera.enabled)
+					parts.Add(string.Format(CultureInfo.InvariantCulture, "view @({0:0.##},{1:0.##}) size {2:0.##}", camera.transform.position.x, camera.transform.position.y, camera.orthographicSize));
 			}
 			int start = sb.Length;
 			sb.Append(' ', depth * 2).Append(go.name);

@@ -1,0 +1,79 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Echoes.Tests
+{
+	/// <summary>
+	/// Jobs 16, 18 and 25 in the Wilds: the standing stone's flashback conversation, the level's
+	/// checkpoint steps with the cairn decision at its end, the story camera and the fades.
+	/// </summary>
+	public class StoryJobTests : GameTest
+	{
+		const string Start = Boot + "; " + NewGame, Stone = "key D 0.8; key E; wait 3",
+			ShortTalk = "key E; wait 1.5; key Alpha2; wait 1.5; key E; wait 1.5; key E; wait 3";
+
+		static void Shows(params string[] lines)
+		{
+			string screen = Screen;
+			foreach(string line in lines)
+				Assert.Contains(line, screen);
+		}
+
+		[Fact]
+		public void StoneConversationShowsSpeakersMoodsAndChoicesAndALockedQuestionOpens()
+		{
+			Play(Start + "; " + Stone);
+			Shows("Line: \"The stone has stood here since before the first raid. It remembers.\"", "Speaker: \"~ Elder\"", "Portrait: image:ElderCalm");
+			Play("key E; wait 1.5; key E; wait 1.5");
+			Shows("Speaker: \"~ Tahira\"", "DialogueOption1: \"1 - Ask about the raiders\"", "DialogueOption2: \"2 - Ask about the path\"", "Portrait: image:TahiraResolute");
+			Play("key Alpha1; wait 1.5; key E; wait 1.5");
+			Shows("Line: \"Men of the camp to the east. They will come again.\"", "Portrait: image:ElderGrave");
+			Play("key E; wait 1.5");
+			Shows("DialogueOption1: \"1 - Ask about the cairn\"", "DialogueOption2: \"2 - Ask about the path\"");
+			Assert.DoesNotContain("Ask about the raiders", Screen);
+			Play("key Alpha1; wait 1.5; key E; wait 1.5");
+			Shows("Line: \"Raised for those they took. Leave a stone on it, if you would remember them.\"");
+			Play("key E; wait 1.5; key E; wait 3");
+			Assert.DoesNotContain("DialogueScroll", Screen);
+			Shows("StandingStone: sprite:StandingStone", "HelpButton");
+			Assert.Empty(Host.errors);
+		}
+
+		[Fact]
+		public void LevelStepsRunInOrderAndWithoutAStoneOnTheCairnTheLevelFadesOut()
+		{
+			Play(Start + "; key D 2.5; wait 1.5");
+			Shows("Tahira: sprite:Tahira @(47.53,0)");
+			Assert.DoesNotContain("FaderOverlay", Screen);
+			Play("key A 1.5; key E; wait 3; " + ShortTalk + "; key D 2; wait 1.5");
+			Shows("FaderOverlay: image:FaderOverlay #000000");
+			Assert.DoesNotContain("SceneName", Screen);
+			Play("wait 1.5");
+			Shows("Map: sprite:Map");
+			Assert.Empty(Save("Profile1.sav").Descendants("CairnStones"));
+			Assert.Equal("2", Save("Profile1.sav").Element("Scene").Value);
+		}
+
+		[Fact]
+		public void CameraFollowsJumpsShakesPansAndZoomsAndALeftStoneEndsTheLevelOnATitleCard()
+		{
+			Play(Start);
+			Shows("Main Camera: view @(36,0) size 5.4", "DistantHills: sprite:DistantHills @(38,3)");
+			Play("key D 0.8; key E; wait 0.3");
+			Assert.NotEqual(Vector3.zero, Camera.main.transform.localPosition);
+			Play("wait 2.7");
+			Assert.Equal(Vector3.zero, Camera.main.transform.localPosition);
+			Shows("Main Camera: view @(40,0) size 5.4", "BurningValley");
+			Play(ShortTalk + "; key A 1.3; key E; wait 0.5");
+			Shows("Main Camera: view @(33.69,0) size 5.4", "DistantHills: sprite:DistantHills @(36.85,3)");
+			Play("key D 3; wait 1.5");
+			Shows("Main Camera: view @(50,0) size 8.1");
+			Play("wait 1");
+			Shows("FaderOverlay: image:FaderOverlay #000000FF", "SceneName: \"The Wilds\" #FFFFFFFF", "SceneLocation: \"A stone left for the fallen\" #FFFFFFFF");
+			Play("wait 3");
+			Shows("Map: sprite:Map");
+			Assert.Equal("1", Save("Profile1.sav").Descendants("CairnStones").Single().Value);
+		}
+	}
+}
