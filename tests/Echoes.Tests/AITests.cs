@@ -18,6 +18,7 @@ namespace Echoes.Tests
 		public AITests()
 		{
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			Host.Build(() =>
 			{
 				GameObject combat = new GameObject("Combat");

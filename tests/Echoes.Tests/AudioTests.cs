@@ -12,6 +12,7 @@ namespace Echoes.Tests
 		public AudioTests()
 		{
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			ExtendedAudioSource.mute = false;
 			ExtendedAudioSource.masterVolume = 1f;
 			for (MixerType type = MixerType.CombatSFX; type <= MixerType.UISFX; type++)

@@ -122,6 +122,7 @@ namespace Echoes.Tests
 		public void DeployedUnitsFightFromTheFastestTierOn()
 		{
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			TransparencyButton start = null;
 			WorldSpaceButton confirmMove = null;
 			UnitManager merc = null, knight = null, archer = null;

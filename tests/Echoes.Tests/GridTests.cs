@@ -22,6 +22,7 @@ namespace Echoes.Tests
 				Object.Destroy(old);
 			Host.Step();
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			GameObject go = new GameObject("Grid");
 			go.transform.position = new Vector3(10f, 5f, 0f);
 			Grid grid = go.AddComponent<Grid>();

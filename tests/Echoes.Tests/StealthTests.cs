@@ -22,9 +22,12 @@ namespace Echoes.Tests
 		static UnitManager Setup()
 		{
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			UnitManager merc = null;
 			Host.Build(() =>
 			{
+				Host.SetField(new GameObject("Inputs").AddComponent<Inputs>(), "m_DefaultBindings", new TextAsset("<Bindings/>"));
+				new GameObject("Camera").AddComponent<Camera>();
 				new GameObject("Combat").AddComponent<CombatManager>();
 				new GameObject("Stealth").AddComponent<StealthManager>();
 				new GameObject("Grid").AddComponent<Grid>();

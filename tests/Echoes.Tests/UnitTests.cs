@@ -16,6 +16,7 @@ namespace Echoes.Tests
 		static UnitManager Setup()
 		{
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			UnitManager unit = null;
 			Host.Build(() =>
 			{
