@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Echoes.CameraTools;
+using Echoes.GameManagement;
 using UnityEngine;
 
 namespace Echoes.Units
@@ -81,7 +82,8 @@ namespace Echoes.Units
 
 		void Update()
 		{
-			if(m_PlayerControl && m_Move == null)
+			// The main menu lies over the first level: she stays put under it.
+			if(m_PlayerControl && m_Move == null && !(StartupMenu.instance && StartupMenu.instance.menuActive))
 			{
 				if(Inputs.KeyUp(Inputs.Key.ToggleRun, Inputs.Key.ToggleRunAlt))
 					m_Walking = !m_Walking;

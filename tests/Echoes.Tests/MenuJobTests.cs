@@ -91,8 +91,10 @@ namespace Echoes.Tests
 			Play(Boot);
 			Assert.Contains("VersionText: \"Version 1.0.05\"", Screen);
 			Assert.Contains("NewGameButton", Screen);
-			Assert.Contains("Tahira: sprite:Tahira", Screen);
 			Assert.DoesNotContain("BootLogo", Screen);
+			// Under the menu the level's avatar does not walk.
+			Play("key D 1");
+			Assert.Contains("Tahira: sprite:Tahira @(0,0)", Screen);
 			Assert.Empty(Host.errors);
 		}
 
