@@ -95,8 +95,9 @@ public class DifficultySelect : MonoBehaviour
 
     private void SetDifficulty(int index)
     {
-        // The true flag differs from the false used in the in-game menus.
-        SaveGameManager.instance.SetDifficulty(index, true);
+        // Only a fresh save takes the choice as its lowest difficulty; over an existing save
+        // NewGame applies it to the new profile, so opening or cancelling leaves the old one's.
+        SaveGameManager.instance.SetDifficulty(index, !SaveGameManager.instance.saveExists);
 
         for (int i = 0; i < m_DifficultyButtons.Length; i++)
         {
