@@ -109,6 +109,7 @@ namespace Echoes.GameManagement {
 			if (m_LevelLoading != null)
 				return;
 			m_BlockAdvance = true;
+			m_LoadedLevel = target;
 			m_LevelLoading = StartCoroutine (LoadLevel (target));
 		}
 
@@ -146,8 +147,8 @@ namespace Echoes.GameManagement {
 		public void AdvanceToLevel (int target) {
 			BaseTrigger.CleanupAllTriggers ();
 			m_BlockAdvance = false;
+			m_LoadedLevel = target % SceneManager.sceneCountInBuildSettings;
 			if (m_LevelLoading == null) {
-				m_LoadedLevel = target % SceneManager.sceneCountInBuildSettings;
 				m_LevelLoading = StartCoroutine (LoadLevel (m_LoadedLevel));
 				SaveLoadIcons.instance.ShowLoadingScreen ();
 				Inputs.BlockInteraction (this);
@@ -181,6 +182,13 @@ namespace Echoes.GameManagement {
 				yield return null;
 
 			currentLoad.allowSceneActivation = true;
+			// A held load cannot be dropped, so when another level was asked for meanwhile, that
+			// level loads over this one once it opens.
+			if (target != m_LoadedLevel) {
+				m_LevelLoading = null;
+				AdvanceToLevel (m_LoadedLevel);
+				yield break;
+			}
 			OnLoadLevel (target);
 			TransparencyButton.ClearBlockers ();
 			Inputs.UnblockInteraction (this);
