@@ -18,27 +18,28 @@ namespace Echoes.Triggers
 
         public override void Activate()
 		{
+            float panTime = m_PanTime;
             if (CombatManager.instance.activeUnit)
             {
                 // A pan time of zero asks the camera for a dynamic pan and keeps the duration it
-                // returns for the wait below.
+                // returns for the wait below, for this activation only.
                 if (m_PanTime == 0 || m_DynamicPan)
                 {
-                    m_PanTime = StoryCamera.instance.MoveDynamic((Vector2)CombatManager.instance.activeUnit.transform.position, 0f);
+                    panTime = StoryCamera.instance.MoveDynamic((Vector2)CombatManager.instance.activeUnit.transform.position, 0f);
                 }
 
                 else
                 {
                     StoryCamera.instance.Move((Vector2)CombatManager.instance.activeUnit.transform.position, m_PanTime);
                 }
-                if (m_HoldForDuration && m_PanTime > 0)
+                if (m_HoldForDuration && panTime > 0)
                 {
-                    StartCoroutine(EndAfterWait(m_PanTime));
+                    StartCoroutine(EndAfterWait(panTime));
                 }
             }
             // Finishes at once when not holding, when the pan takes no time, or when there is no
             // active unit to pan to.
-            if (!m_HoldForDuration || m_PanTime == 0 || !CombatManager.instance.activeUnit)
+            if (!m_HoldForDuration || panTime == 0 || !CombatManager.instance.activeUnit)
             {
                 Finish();
             }
