@@ -666,7 +666,7 @@ namespace Echoes.Units
         if(CheckCanCrit != null) { CheckCanCrit(ref critsPermitted); }
 
         // If crits are permitted
-        if(critsPermitted && UnityEngine.Random.Range(0, 100) <= m_CritPercent) {
+        if(critsPermitted && UnityEngine.Random.Range(0, 100) < m_CritPercent) {
           damage *= 2;
           crit = true;
         }
