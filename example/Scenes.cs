@@ -205,8 +205,10 @@ namespace Echoes.Example
 
 		static Camera MainCamera(float x = 0f, float y = 0f)
 		{
-			GameObject go = Obj("Main Camera");
-			go.transform.position = new Vector3(x, y, -10f);
+			// Under a container, as in the scenes' camera rig: pans move the container, and a screen
+			// shake added later moves only the camera inside it.
+			GameObject go = Obj("Main Camera", Obj("Camera Container").transform);
+			go.transform.parent.position = new Vector3(x, y, -10f);
 			go.AddComponent<AudioListener>();
 			Camera camera = go.AddComponent<Camera>();
 			camera.orthographicSize = 5.4f;
