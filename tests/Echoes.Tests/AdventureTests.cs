@@ -22,6 +22,7 @@ namespace Echoes.Tests
 		public AdventureTests()
 		{
 			Host.Reset();
+			GameTest.ForgetEarlierRuns();
 			string bindings = "<Bindings><Adventure><Binding InputType=\"6\" KeyCode=\"101\"/><Binding InputType=\"11\" KeyCode=\"100\"/></Adventure></Bindings>";
 			Host.Add<Inputs>(new GameObject("Inputs"), i => Host.SetField(i, "m_DefaultBindings", new TextAsset(bindings)));
 			m_Tahira = Host.Add<Tahira>(new GameObject("Tahira"), null);
