@@ -32,10 +32,11 @@ namespace Echoes.Example
 		/// column (x 0); barbarians, their chief and an archer drop in on the east as one AI squad.
 		/// Between them a control zone, a supply cache and two linked transit tiles; a stealth
 		/// ambush tile on a hideout (0, 5) out of the raiders' sight until they advance; a ladder
-		/// the raiders' reinforcements would climb, placed on the east corner when asked for. The setup plays the battle horn, whose listeners set the field up one
-		/// after another. The chief's death wins (the exit sequence grants the story achievement;
-		/// on Wayfarer the pause menu can skip to it), Tahira's brings the defeat screen; the
-		/// ending checkpoint rolls the credits, and the level after the last is build index 0.
+		/// the raiders' reinforcements would climb, placed east of the south passage when asked
+		/// for. The setup plays the battle horn, whose listeners set the field up one after
+		/// another. The chief's death wins (the exit sequence grants the story achievement; on
+		/// Wayfarer the pause menu can skip to it), Tahira's brings the defeat screen; the ending
+		/// checkpoint rolls the credits, and the level after the last is build index 0.
 		/// </summary>
 		public static void Battle()
 		{
@@ -106,7 +107,7 @@ namespace Echoes.Example
 			StealthGroup stealth = Add<StealthGroup>(Obj("Ambush", triggers), "m_Tiles", new[] { hide }, "m_ButtonSprites", Trio("Stealth"));
 			Ladder ladder = Add<Ladder>(Add<Animator>(Obj("Ladder", triggers)).gameObject, "m_ButtonSprites", Trio("Ladder"), "m_GridSprite", Sprite.Blank("LadderTile", 64, 32),
 				"m_GridSpriteLit", Sprite.Blank("LadderTileLit", 64, 32), "m_LadderUpAudio", Sound("LadderUp", triggers, Mixer.CombatSFX, 1f), "m_LadderDownAudio", Sound("LadderDown", triggers, Mixer.CombatSFX, 1f));
-			Add<LadderManager>(Obj("Ladders", combat.transform), "m_DefaultObjective", shrine, "m_SpawnRange", new IntRect(6, 0, 1, 1), "m_AllLadders", new[] { ladder });
+			Add<LadderManager>(Obj("Ladders", combat.transform), "m_DefaultObjective", shrine, "m_SpawnRange", new IntRect(5, 0, 1, 1), "m_AllLadders", new[] { ladder });
 
 			// The horn's listeners run in this order when the battle starts.
 			AudioSource2D horn = Sound("BattleHorn", triggers, Mixer.Soundscape, 2f);
