@@ -79,12 +79,15 @@ namespace Echoes.Tests
 			Assert.True(U("Chief").stats.currentHP < 7);
 			Assert.Equal(0, U("Tahira").stats.willpower);
 
-			// The knight's Charge pushes the chief off the shrine and takes his place.
+			// The knight's Charge pushes the chief off the shrine and takes his place: the shrine
+			// passes to the player, which completes the battle's condition of holding it.
 			int chief = U("Chief").stats.currentHP;
 			Play("key Return; wait 8; " + MoveTo(2, 2) + "; " + Special1 + "; click Chief; wait 0.5; click ConfirmAttack(Clone); wait 4");
 			AssertAt("Knight", 3, 2);
 			AssertAt("Chief", 4, 2);
 			Assert.True(U("Chief").stats.currentHP < chief);
+			Assert.Equal(CombatManager.Faction.Player, Object.FindObjectOfType<ControlZone>().faction);
+			Assert.True(Object.FindObjectOfType<TakeZoneOfControl>().complete);
 			Assert.Equal(2, U("Knight").stats.willpower);
 
 			// Heavy Metal: +2 attack for the round and knockback; then Earthquake hits the
@@ -108,7 +111,8 @@ namespace Echoes.Tests
 			Assert.Contains("image:LadderTile", Screen);
 
 			// The light mercenary enters stealth on the hideout, out of the raiders' sight;
-			// ending the stealth turn hides it there, off the grid.
+			// ending the stealth turn hides it there, off the grid. (StealthTests checks the same
+			// hiding and revealing, and the save of a hidden unit, in a scene of its own.)
 			Play(MoveTo(0, 5) + "; click ActionContext; wait 0.5");
 			Assert.True(StealthManager.instance.inStealth);
 			Assert.Contains("ActionBottom: image:EndStealthIcon", Screen);
