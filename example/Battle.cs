@@ -110,6 +110,8 @@ namespace Echoes.Example
 				Add<FadeScene>(Obj("FadeIn", triggers), "m_FadeIn", true, "m_FadeTime", 1f, "m_ForceHoldForStart", false),
 				Add<ChangeMusic>(Obj("PlayMusic", triggers), "m_FadeTime", 1f, "m_NewSources", new[] { Music("BattleMusic", triggers, 90f) }),
 				Add<SetupCombat>(Obj("SetupGrid", triggers), "m_Setup", grid, "m_Tiers", new List<Class> { Class.Tahira, Class.Knight, Class.LightMerc, Class.HeavyMerc, Class.Barbarian, Class.Archer }),
+				// With no bounds set the battle camera could not zoom out; this lets it, half as far again.
+				Add<SetCombatCameraBounds>(Obj("CameraZoom", triggers), "m_MaxZoom", 8.1f),
 				Add<ToggleStoryMode>(Obj("ShowCombat", triggers), "m_Enable", false),
 			}.Concat(party.Select((u, i) => Add<AddUnitToCombat>(Obj("Deploy" + u.name, triggers), "m_Unit", u, "m_Target", new DirectionalTile(0, new[] { 2, 1, 3, 0 }[i], IntVector2.Facing.upRight), "m_HoldForDuration", false)))
 			.Concat(new BaseTrigger[]
@@ -243,7 +245,7 @@ namespace Echoes.Example
 			ScreenSpaceButton helpButton = Button("BattleHelpButton", overlay.transform, "Help", l);
 			Add<CombatOverlay>(overlay, "m_PortraitLookup", ArrayOf<CombatOverlay>("ClassPortraits", Enum.GetValues(typeof(Class)).Cast<Class>().Select(c => Nested<CombatOverlay>("ClassPortraits",
 					"portrait", Sprite.Blank(c + "Queue", 64, 64), "greyedPortrait", Sprite.Blank(c + "QueueDone", 64, 64), "characterClass", c)).ToArray()),
-				"m_Portraits", queue, "m_ActiveGroupIndicators", Enumerable.Range(1, 8).Select(i => Pic("QueueMarker" + i, overlay.transform, 64, 8)).ToArray(),
+				"m_Portraits", queue, "m_ActiveGroupIndicators", Enumerable.Range(1, 8).Select(i => Pic("QueueMarker" + i, overlay.transform, 64, 8, false)).ToArray(),
 				"m_ActivePortrait", Pic("ActivePortrait", overlay.transform, 128, 128), "m_DefaultQueueImage", Sprite.Blank("EmptyQueue", 64, 64), "m_TutorialOverlay", tutorial,
 				"m_FullStats", Stats("ActiveUnitStats", overlay.transform), "m_HelpButton", helpButton, "m_HealthButton", Button("ShieldsButton", overlay.transform, "Shields", l),
 				"m_OptionsButton", Button("BattleMenuButton", overlay.transform, "Menu", l), "m_ActiveUnitPortrait", Button("ActiveUnitButton", overlay.transform, null, l),

@@ -195,7 +195,7 @@ namespace Echoes
       int timer = 3;
       while (m_CurrentTime > 0f && m_Visible) {
         m_CurrentTime = m_CurrentTime - Time.deltaTime;
-        int newTimer = Mathf.FloorToInt(m_CurrentTime);
+        int newTimer = Mathf.Max(Mathf.FloorToInt(m_CurrentTime), 0);
         if (newTimer != timer) {
           m_CountdownAudio.Play();
           m_TimerText.text = newTimer.ToString();

@@ -169,6 +169,7 @@ namespace UnityEngine
 					Advance(c);
 			foreach (MonoBehaviour b in s_Behaviours.ToArray())
 				if (Live(b)) Send(b, "LateUpdate");
+			Canvas.FollowCamera();
 			FlushDestroy();
 		}
 

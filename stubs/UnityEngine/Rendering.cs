@@ -158,13 +158,35 @@ namespace UnityEngine
 		WorldSpace = 2
 	}
 
-	/// <summary>Holds its settings; UI objects under it keep the positions the scene gives them.</summary>
+	/// <summary>Holds its settings. As drawing does, a screen-space root canvas follows the main
+	/// camera after each frame: it sits on the camera's x and y, scaled so that one of its units is
+	/// a pixel of a 1080-high screen at the camera's size (0.01 at size 5.4).</summary>
 	public class Canvas : Behaviour
 	{
 		public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
 		public Camera worldCamera;
 		public float planeDistance = 100f;
 		public float scaleFactor = 1f;
+
+		internal static void FollowCamera()
+		{
+			Camera camera = Camera.main;
+			if (camera == null)
+				return;
+			Vector3 at = camera.transform.position;
+			foreach (Canvas canvas in FindObjectsOfType<Canvas>())
+			{
+				Transform t = canvas.transform, up = t.parent;
+				while ((object)up != null && up.GetComponent<Canvas>() == null)
+					up = up.parent;
+				if (canvas.renderMode == RenderMode.WorldSpace || (object)up != null)
+					continue;
+				t.position = new Vector3(at.x, at.y, t.position.z);
+				float scale = camera.orthographicSize / 540f;
+				Vector3 parent = (object)t.parent == null ? Vector3.one : t.parent.lossyScale;
+				t.localScale = new Vector3(scale / parent.x, scale / parent.y, t.localScale.z);
+			}
+		}
 	}
 
 	/// <summary>An animator controller; the stand-in plays no animation.</summary>

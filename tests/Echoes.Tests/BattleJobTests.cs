@@ -1,0 +1,162 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace Echoes.Tests
+{
+	/// <summary>
+	/// Jobs 19, 20, 22, 24 and the battle part of 25, in the example's battle (build index 3) on
+	/// the default difficulty. Tile (x, y) lies at world 0.96 (x - y - 1), 0.48 (x + y - 5); the
+	/// party deploys on x 0 (heavy mercenary, knight, Tahira, light mercenary from y 0 up), the
+	/// raiders drop on x 5 and 6. The turn order is LightMerc, Tahira, Archer, Knight, HeavyMerc,
+	/// Barbarian.
+	/// </summary>
+	public class BattleJobTests : GameTest
+	{
+		/// <summary>New game, the standing stone, the path east, the map: the battle waits for its start.</summary>
+		const string ToBattle = Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13";
+		const string Start = ToBattle + "; click StartBattleButton; wait 3";
+		/// <summary>Every player tier ends its turn and the raiders take theirs.</summary>
+		const string Round = "key Return; wait 3; key Return; wait 3; key Return; wait 3; key Return; wait 10";
+
+		static int Count(string name)
+		{
+			return Regex.Matches(Screen, "^ *" + Regex.Escape(name) + "[:\n]", RegexOptions.Multiline).Count;
+		}
+
+		static void At(float x, float y, Transform t)
+		{
+			Assert.True(Mathf.Abs(t.position.x - x) < 0.1f && Mathf.Abs(t.position.y - y) < 0.1f, "camera at " + t.position);
+		}
+
+		/// <summary>The observed panel's HP and guard of the clicked unit.</summary>
+		static string Observe(string unit)
+		{
+			Play("click " + unit + "; wait 0.5");
+			Assert.Contains("ObservedName: \"" + unit + "\"", Screen);
+			return Regex.Match(Screen, "ObservedStatsCurrentHP: \"(\\d+)\"").Groups[1].Value + "/" + Regex.Match(Screen, "ObservedStatsCurrentGuard: \"(\\d+)\"").Groups[1].Value;
+		}
+
+		[Fact]
+		public void DeploymentThenSpeedTiersCountdownEndTurnByKeyAndButtonSelectionAndCycling()
+		{
+			Play(ToBattle + "; click Tahira; clickat -4.8 -0.48");
+			Assert.Contains("Tahira: sprite:Tahira @(-4.8,-0.48)", Screen);
+			Play("click StartBattleButton; wait 3");
+			Assert.DoesNotContain("StartBattleButton", Screen);
+			string[] queue = { "LightMerc", "Tahira", "Archer", "Knight", "HeavyMerc", "Barbarian", "Empty" };
+			for(int i = 0; i < queue.Length; i++)
+				Assert.Contains("QueuePortrait" + (i + 1) + ": image:" + queue[i] + "Queue", Screen);
+			Assert.Equal(1, Count("QueueMarker1") + Count("QueueMarker2"));
+			Assert.Contains("ActivePortrait: image:LightMercenaryPortrait", Screen);
+
+			// Once no unit of the tier can act, the turn ends by itself after 3, 2, 1.
+			Play("click LightMercenary; click ActionBottom; wait 1.5");
+			Assert.Contains("TurnTimer: \"2\"", Screen);
+			Play("wait 4");
+			Assert.Contains("TurnTimer: \"0\"", Screen);
+			Assert.Contains("PhaseBanner: image:TahiraTurn", Screen);
+			Assert.Equal(1, Count("QueueMarker1") + Count("QueueMarker2"));
+			Play("key Return; wait 3");
+			Assert.Contains("ActivePortrait: image:KnightPortrait", Screen);
+			// Tahira kept her action, so she can still be picked; cycling goes back to the knight.
+			Play("click Tahira");
+			Assert.Contains("ActivePortrait: image:TahiraPortrait", Screen);
+			Play("key C");
+			Assert.Contains("ActivePortrait: image:KnightPortrait", Screen);
+			Play("click EndTurnButton; wait 1");
+			Assert.Contains("ActivePortrait: image:HeavyMercenaryPortrait", Screen);
+			Assert.Empty(Host.errors);
+		}
+
+		[Fact]
+		public void MoveWithPathAndDenialPreviewThenAttackGuardHealthFlankingCountersAndDeath()
+		{
+			// The chief's shout broke the light mercenary's guard; leaving (1,3) next to a
+			// barbarian costs a hit of 3, shown on the path, taken from health.
+			Play(Start + "; " + Round + "; clickat -1.92 -0.96; wait 0.5");
+			Assert.Contains("image:DenialPathSprite", Screen);
+			Assert.Contains("PredictedDamage(Clone): \"3\"", Screen);
+			Assert.Contains("ConfirmMove", Screen);
+			Play("click ConfirmMove; wait 3");
+			Assert.Contains("LightMercenary: sprite:LightMercenary @(-1.92,-0.96)", Screen);
+			Assert.Contains("ActiveUnitStatsCurrentHP: \"9\"", Screen);
+
+			// Move on and attack: without guard it strikes for 2, which the barbarian's guard takes.
+			Play("click ActionTop; click Barbarian2; wait 0.5");
+			Assert.Contains("PredictedDamage: \"2\"", Screen);
+			Play("click ConfirmAttack(Clone); wait 3");
+			Assert.Equal("13/0", Observe("Barbarian2"));
+
+			// The raiders close in: the chief hits for 4 with a barbarian beside the target, the
+			// light mercenary falls, and the knight, who kept his action, counters.
+			Play(Round);
+			Assert.Contains("DeadUnits\n    LightMercenary: sprite:LightMercenary", Screen);
+			Assert.DoesNotContain("PlayerUnits\n    LightMercenary", Screen);
+			Assert.Equal("9/0", Observe("Knight"));
+			Assert.Equal("13/0", Observe("Barbarian1"));
+			Assert.Empty(Host.errors);
+		}
+
+		[Fact]
+		public void RaidersCloseInUseTheirAbilitiesAndAttack()
+		{
+			Play(Start + "; " + Round);
+			// They head for the party; the chief's shout breaks three guards, a barbarian grows stronger.
+			Assert.Contains("Chief: sprite:Chief @(0,0)", Screen);
+			Assert.Contains("Barbarian2: sprite:Barbarian2 @(-1.92,0)", Screen);
+			Assert.Equal("12/0", Observe("Tahira"));
+			Assert.Equal("12/2", Observe("HeavyMercenary"));
+			Assert.Equal("13/2", Observe("Barbarian2"));
+			Assert.Contains("ObservedStatsWill: \"2\"", Screen);
+
+			Play(Round);
+			Assert.Contains("Chief: sprite:Chief @(-1.92,-0.96)", Screen);
+			Assert.Equal("9/0", Observe("Tahira"));
+			Assert.Empty(Host.errors);
+		}
+
+		[Fact]
+		public void EnemyRangeGridEdgeShieldsObservedUnitTooltipHelpOverlay()
+		{
+			Play(Start + "; key R; wait 0.5");
+			Assert.Equal(29, Count("EnemyRangeTile(Clone)"));
+			Play("key R; wait 0.5; key G; wait 0.5");
+			Assert.Equal(0, Count("EnemyRangeTile(Clone)"));
+			Assert.Equal(24, Regex.Matches(Screen, "Tile: image:Border\\d #FFEB04FF").Count);
+			Assert.Equal(1, Count("UnitShield(Clone)"));
+			Play("click ShieldsButton");
+			Assert.Equal(8, Count("UnitShield(Clone)"));
+
+			Play("click Chief; wait 0.5; click Passive11; wait 0.5");
+			Assert.Contains("ObservedPortrait: image:ChiefPortrait", Screen);
+			Assert.Contains("HelpTitle: \"Thundering Shout\"", Screen);
+			Play("click BattleHelpButton");
+			Assert.Contains("BattleHelpText", Screen);
+			Play("clickat 0 0");
+			Assert.DoesNotContain("BattleHelpText", Screen);
+			Assert.Empty(Host.errors);
+		}
+
+		[Fact]
+		public void CameraPansToTheActiveUnitScrollsByKeyAndEdgeAndZooms()
+		{
+			Play(Start);
+			Transform camera = Camera.main.transform;
+			At(-3.84f, -0.96f, camera);
+			Play("key UpArrow 0.2; key RightArrow 0.2");
+			At(0.31f, 1.37f, camera);
+			// The active unit's portrait pans back to it; the interface stays on the screen.
+			Play("click ActiveUnitButton; wait 2");
+			At(-3.84f, -0.96f, camera);
+			Play("key PageDown 1");
+			Assert.Equal(8.1f, Camera.main.orthographicSize, 3);
+			Play("key PageUp 1");
+			Assert.Equal(5.4f, Camera.main.orthographicSize, 3);
+			// The mouse on the right edge scrolls right.
+			Play("clickat " + (camera.position.x + 9.6f) + " " + camera.position.y + "; wait 0.5");
+			Assert.True(camera.position.x > 5f, "camera at " + camera.position);
+			Assert.Empty(Host.errors);
+		}
+	}
+}
