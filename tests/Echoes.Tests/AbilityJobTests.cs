@@ -105,23 +105,39 @@ namespace Echoes.Tests
 		public void StealthTransitLadderAndSupplyCacheOfTheBattle()
 		{
 			Play(ToBattle);
+			// The ambush tile (2,3) is in sight of the raiders from the start (every tile of the
+			// field is within 6 of them), so its Enter Stealth is offered but greyed.
+			Play(MoveTo(2, 3));
+			Assert.Contains("AmbushGlint: image:AmbushSighted", Screen);
+			Assert.Contains("ActionContext: image:StealthOff", Screen);
+
+			// Out of their sight (here: the raiders taken off the grid) the light mercenary enters
+			// stealth; ending the stealth turn hides it there, off the grid. Back in sight, the
+			// raiders reveal it on the tile, facing the ambush. (StealthTests checks the same
+			// hiding and revealing, and the save of a hidden unit, in a scene of its own.)
+			UnitManager[] raiders = { U("Chief"), U("Barbarian1"), U("Barbarian2"), U("Archer") };
+			foreach(UnitManager r in raiders)
+				Grid.instance.RemoveUnit(r);
+			// (Move, then a click on its own tile, brings the menu back up to date.)
+			Play("click ActionTop; wait 0.3; " + Tile(2, 3) + "; click ActionContext; wait 0.5");
+			Assert.True(StealthManager.instance.inStealth);
+			Assert.Contains("ActionBottom: image:EndStealthIcon", Screen);
+			Play("click ActionBottom; wait 6");
+			Assert.True(StealthManager.instance.Contains(U("LightMercenary")) && !Grid.instance.IsInGrid(U("LightMercenary")));
+			Assert.DoesNotContain("LightMercenary: sprite", Screen);
+			foreach(UnitManager r in raiders)
+				r.movement.Jump(r.movement.position);
+			AssertAt("LightMercenary", 2, 3);
+			Assert.True(U("LightMercenary").movement.facing == IntVector2.upRight);
+			Assert.False(StealthManager.instance.Contains(U("LightMercenary")));
+
 			// No trigger of the game places ladders; the battle's ladder manager does it here.
 			LadderManager.instance.CreateLadders(1);
 			Play("wait 1.5");
 			Assert.Contains("image:LadderTile", Screen);
-
-			// The light mercenary enters stealth on the hideout, out of the raiders' sight;
-			// ending the stealth turn hides it there, off the grid. (StealthTests checks the same
-			// hiding and revealing, and the save of a hidden unit, in a scene of its own.)
-			Play(MoveTo(0, 5) + "; click ActionContext; wait 0.5");
-			Assert.True(StealthManager.instance.inStealth);
-			Assert.Contains("ActionBottom: image:EndStealthIcon", Screen);
-			Play("click ActionBottom; wait 5");
-			Assert.True(StealthManager.instance.Contains(U("LightMercenary")) && !Grid.instance.IsInGrid(U("LightMercenary")));
-			Assert.DoesNotContain("LightMercenary: sprite", Screen);
-
 			// Tahira takes the north passage to the south one and goes on with 2 movement; one
 			// step east she throws the ladder down (+1 willpower) and comes back the same way.
+			Assert.Same(U("Tahira"), CombatManager.instance.activeUnit);
 			Play(MoveTo(1, 4) + "; click ActionContext; wait 4");
 			AssertAt("Tahira", 4, 0);
 			Assert.Equal(2, U("Tahira").turn.movement);
@@ -140,13 +156,6 @@ namespace Echoes.Tests
 			Assert.Equal(2, knight.currentGuard);
 			Assert.True(U("Knight").turn.hasAction);
 			Assert.Equal(2, Object.FindObjectOfType<GuardRestorePoint>().charges);
-
-			// The raiders advance into sight of the hideout: the light mercenary is back on it,
-			// facing the ambush tile.
-			Play("key Return; wait 3; key Return; wait 12");
-			AssertAt("LightMercenary", 0, 5);
-			Assert.True(U("LightMercenary").movement.facing == IntVector2.downRight);
-			Assert.False(StealthManager.instance.Contains(U("LightMercenary")));
 			Assert.Empty(Host.errors);
 		}
 	}
