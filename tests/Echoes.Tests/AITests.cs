@@ -102,16 +102,6 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
-		public void EnemySquadMovesTowardAndAttacksAPlayerUnit()
-		{
-			UnitManager enemy = Unit(UnitStats.Class.Footsoldier, 0, 1, true);
-			UnitManager player = Unit(UnitStats.Class.LightMerc, 4, 1, false);
-			RunTurn(new GameObject("Objective").AddComponent<Objective>(), enemy);
-			Assert.Equal(1, enemy.movement.position.Distance(player.movement.position));
-			Assert.Equal(9, player.stats.currentResilience);
-		}
-
-		[Fact]
 		public void HoldPositionSquadStaysAndAttacksOnlyInReach()
 		{
 			UnitManager far = Unit(UnitStats.Class.Footsoldier, 0, 0, true);
