@@ -19,7 +19,6 @@ namespace Echoes.AudioTools
 		float m_Volume = 1f;
 
 		AudioSource m_Source;
-		bool m_Paused = false;
 
 		AudioSource source
 		{
@@ -74,7 +73,7 @@ namespace Echoes.AudioTools
 			source.outputAudioMixerGroup = SceneSettings.GetMixer(m_Mixer);
 			SetVolume();
 			source.Play();
-			m_Paused = false;
+			m_SourcePaused = false;
 
 			if (OnPlay != null)
 			{
@@ -85,7 +84,7 @@ namespace Echoes.AudioTools
 		public void Stop()
 		{
 			source.Stop();
-			m_Paused = false;
+			m_SourcePaused = false;
 		}
 
 		/// <summary>
@@ -97,25 +96,14 @@ namespace Echoes.AudioTools
 			Play();
 		}
 
-		/// <summary>
-		/// Pauses only a playing source, so Resume never starts one that had stopped.
-		/// </summary>
 		public override void Pause()
 		{
-			if (source.isPlaying)
-			{
-				source.Pause();
-				m_Paused = true;
-			}
+			PauseSource(source);
 		}
 
 		public override void Resume()
 		{
-			if (m_Paused)
-			{
-				source.UnPause();
-				m_Paused = false;
-			}
+			ResumeSource(source);
 		}
 	}
 }

@@ -140,5 +140,31 @@ namespace Echoes.AudioTools
 		public abstract void Pause();
 
 		public abstract void Resume();
+
+		/// <summary>
+		/// Whether PauseSource paused the source, so ResumeSource never starts one that had stopped.
+		/// </summary>
+		protected bool m_SourcePaused = false;
+
+		/// <summary>
+		/// Pauses the source only while it plays.
+		/// </summary>
+		protected void PauseSource(AudioSource source)
+		{
+			if (source.isPlaying)
+			{
+				source.Pause();
+				m_SourcePaused = true;
+			}
+		}
+
+		protected void ResumeSource(AudioSource source)
+		{
+			if (m_SourcePaused)
+			{
+				source.UnPause();
+				m_SourcePaused = false;
+			}
+		}
 	}
 }

@@ -12,7 +12,6 @@ namespace Echoes.AudioTools
 	{
 		AudioSource m_Source;
 		float m_GroupVolume = 1f;
-		bool m_Paused = false;
 
 		AudioSource source
 		{
@@ -65,31 +64,23 @@ namespace Echoes.AudioTools
 			player.clip = clip.clip;
 			player.volume = SettingsVolume(clip.volume * m_GroupVolume);
 			player.Play();
-			m_Paused = false;
+			m_SourcePaused = false;
 		}
 
 		public void Stop()
 		{
 			source.Stop();
-			m_Paused = false;
+			m_SourcePaused = false;
 		}
 
 		public override void Pause()
 		{
-			if (source.isPlaying)
-			{
-				source.Pause();
-				m_Paused = true;
-			}
+			PauseSource(source);
 		}
 
 		public override void Resume()
 		{
-			if (m_Paused)
-			{
-				source.UnPause();
-				m_Paused = false;
-			}
+			ResumeSource(source);
 		}
 	}
 }
