@@ -85,7 +85,10 @@ namespace Echoes.Example
 			foreach(var (x, y, type) in new[] { (1, 2, Type.barbarian_chief), (0, 1, Type.barbarian), (0, 3, Type.barbarian), (1, 4, Type.archer) })
 				spawns.Add(Nested<UnitSpawnManager>("CombatSpawnInfo", "unitType", type, "position", new IntVector2(x, y)));
 			UnitSpawnManager spawner = Add<UnitSpawnManager>(raiders, "m_Spawns", spawns, "m_SpawnAnchor", new IntVector2(5, 0), "m_BaseFacing", IntVector2.Facing.downLeft);
-			Add<SquadAssigner>(raiders, "m_Objective", Add<Objective>(Obj("TakeTheShrine", triggers), "m_SquadName", "Raiders"));
+			Objective shrine = Add<Objective>(Obj("TakeTheShrine", triggers), "m_SquadName", "Raiders");
+			Add<SquadAssigner>(raiders, "m_Objective", shrine);
+			// A resumed squad finds its objective among the AI's base objectives by id.
+			Set(combat.GetComponent<StrategyLayerAI>(), "m_BaseObjectives", new List<Objective> { shrine });
 			Func<string, int, Animator[]> drops = (n, k) => Enumerable.Range(1, k).Select(i => Add<Animator>(n == "Crack" ? Obj(n + i, triggers) : Prop(n + i, triggers, 0f, 0f, -1f))).ToArray();
 
 			ControlZone zone = Add<ControlZone>(Obj("Shrine", triggers), "m_Area", new IntRect(3, 2, 1, 1), "m_Faction", CombatManager.Faction.Enemy);
@@ -127,6 +130,11 @@ namespace Echoes.Example
 			}).ToArray();
 			foreach(BaseTrigger t in setup)
 				Add<ActionOnPlayClip>(Obj("OnHorn" + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", horn, "m_PlaySequence", t);
+			// A resume sets the same field up without the deployment and the drop: the party joins
+			// the pools first, so that CombatManager.Load puts every unit back where it was saved.
+			AudioSource2D rally = Sound("RallyHorn", triggers, Mixer.Soundscape, 2f);
+			foreach(BaseTrigger t in new[] { Add<AddUnitsToPool>(Obj("PoolParty", triggers), "m_Parents", new[] { players }) }.Concat(setup.Where(t => !(t is AddUnitToCombat || t is BarbarianDrop || t is StartDeployment))))
+				Add<ActionOnPlayClip>(Obj("OnRally" + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", rally, "m_PlaySequence", t);
 
 			CheckpointTrigger[] conditions =
 			{
@@ -137,6 +145,7 @@ namespace Echoes.Example
 			};
 			Add<CombatCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", conditions.ToList(),
 				"m_SetupTrigger", Add<PlayAudioSources>(Obj("SoundTheHorn", triggers), "m_AudioSources", new List<AudioSource2D> { horn }),
+				"m_ResumeTrigger", Add<PlayAudioSources>(Obj("SoundTheRally", triggers), "m_AudioSources", new List<AudioSource2D> { rally }),
 				"m_ExitTrigger", Add<StoryAchievement>(Obj("StoryComplete", triggers), "m_Trigger", AchievementManager.StoryAchievementTriggers.CompleteStory));
 			CreditsSequence credits = Credits(ui);
 			Set(credits, "m_Skippable", false);

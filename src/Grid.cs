@@ -155,11 +155,11 @@ namespace Echoes
 		/// <summary>
 		/// Whether the unit stands on the grid, i.e. it is not pooled, stealthed or removed. The grid's
 		/// own record counts, so it holds while MoveUnit reports the move, before the unit's position
-		/// is updated.
+		/// is updated; a unit entering from off the grid counts once its position is on it.
 		/// </summary>
 		public bool IsInGrid(UnitManager unit)
 		{
-			if(unit && m_Units != null)
+			if(unit && m_Units != null && IsInBounds(unit.movement.position))
 				foreach(UnitManager u in m_Units)
 					if(ReferenceEquals(u, unit))
 						return true;
