@@ -99,6 +99,26 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void QuitBattleResumesFromTheLastTurnSaveAndPlayGoesOn()
+		{
+			// The new round saves: the light mercenary's move, the raiders' advance and the chief's shout.
+			Play(Start + "; click LightMercenary; click ActionTop; clickat -1.92 -0.96; wait 0.5; click ConfirmMove; wait 3; " + Round);
+			string[] stats = { Observe("Tahira"), Observe("LightMercenary"), Observe("Barbarian2") };
+			Play("key Escape; click CombatQuitButton; " + Boot + "; click ResumeButton; wait 5");
+			Assert.Contains("LightMercenary: sprite:LightMercenary @(-1.92,-0.96)", Screen);
+			Assert.Contains("Chief: sprite:Chief @(0,0)", Screen);
+			Assert.Contains("Barbarian2: sprite:Barbarian2 @(-1.92,0)", Screen);
+			Assert.Contains("ActivePortrait: image:LightMercenaryPortrait", Screen);
+			Assert.Equal(stats, new[] { Observe("Tahira"), Observe("LightMercenary"), Observe("Barbarian2") });
+			Assert.Equal("12/0", stats[0]);
+			// The raiders go on from there and cut the light mercenary down.
+			Play(Round);
+			Assert.Contains("DeadUnits\n    LightMercenary", Screen);
+			Assert.Contains("Chief: sprite:Chief @(-0.96,-0.48)", Screen);
+			Assert.Empty(Host.errors);
+		}
+
+		[Fact]
 		public void RaidersCloseInUseTheirAbilitiesAndAttack()
 		{
 			Play(Start + "; " + Round);
