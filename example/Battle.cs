@@ -30,7 +30,8 @@ namespace Echoes.Example
 		/// <summary>
 		/// A 7 by 5 field. Tahira, a knight, a light and a heavy mercenary deploy on the west
 		/// column (x 0); barbarians, their chief and an archer drop in on the east as one AI squad.
-		/// Between them a control zone, a supply cache, a stealth ambush tile, two linked transit
+		/// Between them a control zone, a supply cache, a stealth ambush tile on a hideout (0, 5) out
+		/// of the raiders' sight until they advance, two linked transit
 		/// tiles and a ladder the raiders' reinforcements would climb, placed east of the south
 		/// passage when asked for. The setup plays the battle horn, whose listeners set the field
 		/// up one after another. The chief's death wins (the exit sequence grants the story
@@ -57,7 +58,7 @@ namespace Echoes.Example
 				combat.AddComponent(t);
 			Add<BorderBuilder>(combat, "m_Sprites", Enumerable.Range(0, 5).Select(i => Sprite.Blank("Border" + i, 64, 32)).ToArray());
 			GridData deployment = Tiles(combat, Grid.TileTypes.Deployment, new IntRect(0, 0, 1, 5));
-			GridSetup grid = Add<GridSetup>(combat, "m_GridData", new[] { Tiles(combat, Grid.TileTypes.Ground, new IntRect(0, 0, 7, 5)), deployment });
+			GridSetup grid = Add<GridSetup>(combat, "m_GridData", new[] { Tiles(combat, Grid.TileTypes.Ground, new IntRect(0, 0, 7, 5), new IntVector2(0, 5)), deployment });
 			BattleUI(ui, deployment);
 
 			UnitManager tahira = Unit("Tahira", Class.Tahira, Type.tahira, players, typeof(LaserBeam), typeof(MagicMortar), typeof(Slippery));
@@ -103,7 +104,7 @@ namespace Echoes.Example
 			Set(transit[0], "m_TileOut", transit[1]);
 			Set(transit[1], "m_TileOut", transit[0]);
 			Image glint = Pic("AmbushGlint", triggers, 64, 32);
-			StealthGridTile hide = Add<StealthGridTile>(Pic("AmbushTile", triggers, 64, 32).gameObject, "m_Position", new DirectionalTile(2, 3, IntVector2.Facing.upRight),
+			StealthGridTile hide = Add<StealthGridTile>(Pic("AmbushTile", triggers, 64, 32).gameObject, "m_Position", new DirectionalTile(0, 5, IntVector2.Facing.downRight),
 				"m_InactiveImages", Four("Ambush"), "m_ActiveImages", Four("AmbushActive"), "m_HighlitImages", Four("AmbushLit"), "m_Animator", Add<Animator>(glint.gameObject),
 				"m_BlockedImage", Sprite.Blank("AmbushBlocked", 64, 32), "m_AmbushSightedImage", Sprite.Blank("AmbushSighted", 64, 32));
 			StealthGroup stealth = Add<StealthGroup>(Obj("Ambush", triggers), "m_Tiles", new[] { hide }, "m_ButtonSprites", Trio("Stealth"));
@@ -157,9 +158,9 @@ namespace Echoes.Example
 			Add<AdventureCheckpoint>(Obj("Checkpoint2", triggers), "m_Index", 2, "m_SetupTrigger", credits);
 		}
 
-		static GridData Tiles(GameObject go, Grid.TileTypes type, IntRect area)
+		static GridData Tiles(GameObject go, Grid.TileTypes type, IntRect area, params IntVector2[] singles)
 		{
-			return Add<GridData>(go, "m_TileType", type, "m_Areas", new[] { area }, "m_Ranges", new GridRange[0], "m_SingleTiles", new IntVector2[0]);
+			return Add<GridData>(go, "m_TileType", type, "m_Areas", new[] { area }, "m_Ranges", new GridRange[0], "m_SingleTiles", singles);
 		}
 
 		/// <summary>Main, hover and inactive sprites of a button.</summary>

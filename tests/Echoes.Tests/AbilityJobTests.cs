@@ -105,31 +105,15 @@ namespace Echoes.Tests
 		public void StealthTransitLadderAndSupplyCacheOfTheBattle()
 		{
 			Play(ToBattle);
-			// The ambush tile (2,3) is in sight of the raiders from the start (every tile of the
-			// field is within 6 of them), so its Enter Stealth is offered but greyed.
-			Play(MoveTo(2, 3));
-			Assert.Contains("AmbushGlint: image:AmbushSighted", Screen);
-			Assert.Contains("ActionContext: image:StealthOff", Screen);
-
-			// Out of their sight (here: the raiders taken off the grid) the light mercenary enters
-			// stealth; ending the stealth turn hides it there, off the grid. Back in sight, the
-			// raiders reveal it on the tile, facing the ambush. (StealthTests checks the same
-			// hiding and revealing, and the save of a hidden unit, in a scene of its own.)
-			UnitManager[] raiders = { U("Chief"), U("Barbarian1"), U("Barbarian2"), U("Archer") };
-			foreach(UnitManager r in raiders)
-				Grid.instance.RemoveUnit(r);
-			// (Move, then a click on its own tile, brings the menu back up to date.)
-			Play("click ActionTop; wait 0.3; " + Tile(2, 3) + "; click ActionContext; wait 0.5");
+			// On the ambush, a hideout (0,5) out of the raiders' sight, the light mercenary enters
+			// stealth; ending the stealth turn hides it there, off the grid. (StealthTests checks
+			// the same hiding and revealing, and the save of a hidden unit, in a scene of its own.)
+			Play(MoveTo(0, 5) + "; click ActionContext; wait 0.5");
 			Assert.True(StealthManager.instance.inStealth);
 			Assert.Contains("ActionBottom: image:EndStealthIcon", Screen);
 			Play("click ActionBottom; wait 6");
 			Assert.True(StealthManager.instance.Contains(U("LightMercenary")) && !Grid.instance.IsInGrid(U("LightMercenary")));
 			Assert.DoesNotContain("LightMercenary: sprite", Screen);
-			foreach(UnitManager r in raiders)
-				r.movement.Jump(r.movement.position);
-			AssertAt("LightMercenary", 2, 3);
-			Assert.True(U("LightMercenary").movement.facing == IntVector2.upRight);
-			Assert.False(StealthManager.instance.Contains(U("LightMercenary")));
 
 			// No trigger of the game places ladders; the battle's ladder manager does it here.
 			LadderManager.instance.CreateLadders(1);
@@ -156,6 +140,13 @@ namespace Echoes.Tests
 			Assert.Equal(2, knight.currentGuard);
 			Assert.True(U("Knight").turn.hasAction);
 			Assert.Equal(2, Object.FindObjectOfType<GuardRestorePoint>().charges);
+
+			// The raiders advance into the ambush's sight and reveal the light mercenary on it,
+			// facing the way the ambush faces.
+			Play("key Return; wait 3; key Return; wait 12");
+			Assert.False(StealthManager.instance.Contains(U("LightMercenary")));
+			AssertAt("LightMercenary", 0, 5);
+			Assert.True(U("LightMercenary").movement.facing == IntVector2.downRight);
 			Assert.Empty(Host.errors);
 		}
 	}

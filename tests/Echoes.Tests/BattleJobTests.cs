@@ -143,7 +143,7 @@ namespace Echoes.Tests
 			Assert.Equal(29, Count("EnemyRangeTile(Clone)"));
 			Play("key R; wait 0.5; key G; wait 0.5");
 			Assert.Equal(0, Count("EnemyRangeTile(Clone)"));
-			Assert.Equal(24, Regex.Matches(Screen, "Tile: image:Border\\d #FFEB04FF").Count);
+			Assert.Equal(26, Regex.Matches(Screen, "Tile: image:Border\\d #FFEB04FF").Count);
 			Assert.Equal(1, Count("UnitShield(Clone)"));
 			Play("click ShieldsButton");
 			Assert.Equal(8, Count("UnitShield(Clone)"));
