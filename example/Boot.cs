@@ -98,11 +98,11 @@ namespace Echoes.Example
 				slots[i] = Button("ProfileSlot" + (i + 1), window, "Profile " + (i + 1), l);
 				Transform s = slots[i].transform;
 				Text saved = Label("SavedTitle", s, "Last saved"), difficulty = Label("DifficultyTitle", s, "Difficulty");
-				GameObject info = Obj("Info", s);
+				GameObject info = Obj("Info", s), thumbnail = UI("Thumbnail", s);
 				profiles[i] = Nested<ProfileManager>("Profile", "m_LastSavedTitle", saved.gameObject, "m_DifficultyTitle", difficulty.gameObject,
-					"m_ThumbnailObject", UI("Thumbnail", s), "m_InfoParent", info, "m_LastSavedDate", Label("Date", info.transform, ""),
+					"m_ThumbnailObject", thumbnail, "m_InfoParent", info, "m_LastSavedDate", Label("Date", info.transform, ""),
 					"m_CurrentScene", Label("Location", info.transform, ""), "m_Difficulty", Label("Difficulty", info.transform, ""),
-					"m_LevelThumbnail", Pic("ThumbnailImage", s, 64, 36), "m_AllOtherText", new[] { saved, difficulty });
+					"m_LevelThumbnail", Pic("ThumbnailImage", thumbnail.transform, 64, 36), "m_AllOtherText", new[] { saved, difficulty });
 			}
 			Transform delete = Obj("DeleteProfileDialog", window, false).transform, fresh = Obj("NewProfileDialog", window).transform;
 			Label("DeleteQuestion", delete, "Delete this profile?");
@@ -116,11 +116,11 @@ namespace Echoes.Example
 		}
 
 		/// <summary>The credits roll, its lines made from the credits file as the editor's
-		/// GenerateCreditsObjects tool makes them.</summary>
+		/// GenerateCreditsObjects tool makes them; while it shows it blocks the menu's buttons.</summary>
 		static CreditsSequence Credits(Transform parent)
 		{
 			GameObject go = Obj("Credits", parent);
-			GameObject screen = Obj("CreditsScreen", go.transform, false);
+			GameObject screen = Panel("CreditsScreen", go.transform, Layer.ScreenUILayer).gameObject;
 			Image backing = Pic("CreditsBacking", screen.transform, 1920, 1080), title = Pic("CreditsTitle", screen.transform, 600, 200);
 			backing.color = Color.clear;
 			title.color = new Color(1f, 1f, 1f, 0f);

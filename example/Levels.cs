@@ -77,9 +77,13 @@ namespace Echoes.Example
 				"m_PlaySequence", Add<ChangeMusic>(Obj("PlayMusic", triggers), "m_FadeTime", 1f, "m_NewSources", new[] { Music("WildsMusic", triggers, 60f) }));
 			PlayAudioSources start = Add<PlayAudioSources>(Obj("PlayAmbience", triggers), "m_AudioSources", new List<AudioSource2D> { ambience });
 			AudioSource2D memoryIn = Sound("MemoryIn", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f);
+			// The flashback's soundscape loops silently from the start; the flashback fades it in and out.
+			AudioSource2D memoryScape = Sound("MemorySoundscape", triggers, ExtendedAudioSource.MixerType.Soundscape, 30f);
+			Set(memoryScape, "m_Volume", 0f);
+			Set(memoryScape.GetComponent<AudioSource>(), "loop", true, "playOnAwake", true);
 			Flashback flashback = Add<Flashback>(Obj("StoneFlashback", triggers), "m_ConversationIndex", 1, "m_CameraPosition", new Vector2(3f, 0f),
 				"m_FlashbackObjects", new[] { memory }, "m_ObjectsToHide", new[] { stone }, "m_AmbientSoundscape", ambience,
-				"m_FlashbackSoundscape", Sound("MemorySoundscape", triggers, ExtendedAudioSource.MixerType.Soundscape, 30f),
+				"m_FlashbackSoundscape", memoryScape,
 				"m_FlashbackEffect", memoryIn, "m_EndFlashbackEffect", Sound("MemoryOut", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f));
 			Add<ActionOnPlayClip>(Obj("ShakeOnMemory", triggers), "m_EnableOnAwake", true, "m_Audio", memoryIn, "m_PlaySequence", Add<AddScreenShake>(Obj("MemoryRumble", triggers),
 				"m_ScreenShake", new[] { new ScreenShakeData { type = ScreenShake.ShakeType.Horizontal, speed = 40f, intensity = 0.2f, duration = 1f, decay = true } }));
@@ -131,8 +135,7 @@ namespace Echoes.Example
 		static void Story(Transform ui)
 		{
 			GameObject go = Obj("Dialogue", ui);
-			Sound("InteractSound", go.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f);
-			go.AddComponent<AudioSource>().playOnAwake = false;
+			Source(go, 0.5f);
 			Add<AudioSource2D>(go, "m_Mixer", ExtendedAudioSource.MixerType.UISFX);
 			GameObject scroll = UI("DialogueScroll", go.transform, 800, 200);
 			scroll.AddComponent<Animator>();
@@ -154,6 +157,7 @@ namespace Echoes.Example
 		{
 			GameObject hud = Obj("AdventureHUD", ui);
 			GameObject help = Obj("HelpOverlay", hud.transform, false);
+			help.AddComponent<HelpOverlayManager>();
 			Label("HelpText", help.transform, "Move with W A S D or the arrows, run or walk with Shift, interact with E or Space, F1 for help, Esc for the menu.");
 			ScreenSpaceButton helpButton = Button("HelpButton", hud.transform, "Help", Layer.ScreenUILayer), menuButton = Button("MenuButton", hud.transform, "Menu", Layer.ScreenUILayer);
 			Add<AdventureMenu>(hud, "m_HelpButton", helpButton, "m_MenuButton", menuButton, "m_HelpOverlay", help,

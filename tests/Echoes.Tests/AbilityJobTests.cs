@@ -16,7 +16,7 @@ namespace Echoes.Tests
 	/// </summary>
 	public class AbilityJobTests : GameTest
 	{
-		const string ToBattle = Boot + "; click NewGameButton; wait 0.5; click Difficulty1; click BeginButton; wait 2; key D 0.5; key E; wait 2.5; key E; wait 1; "
+		const string ToBattle = Boot + "; click NewGameButton; wait 0.5; click Difficulty1; click BeginButton; wait 2; key D 0.5; key E; wait 2.5; key E; wait 1; key E; wait 1; "
 			+ "key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3";
 		/// <summary>Ends the turns of the light mercenary, Tahira, the knight and the heavy
 		/// mercenary; the raiders then take theirs, up to the next round's first player turn.</summary>

@@ -14,7 +14,7 @@ namespace Echoes.Tests
 	public class BattleJobTests : GameTest
 	{
 		/// <summary>New game, the standing stone, the path east, the map: the battle waits for its start.</summary>
-		const string ToBattle = Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13";
+		const string ToBattle = Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13";
 		const string Start = ToBattle + "; click StartBattleButton; wait 3";
 		/// <summary>Every player tier ends its turn and the raiders take theirs.</summary>
 		const string Round = "key Return; wait 3; key Return; wait 3; key Return; wait 3; key Return; wait 10";

@@ -13,7 +13,7 @@ namespace Echoes.Tests
 	public class LevelJobTests : GameTest
 	{
 		/// <summary>Walk to the standing stone, look at it and talk the flashback through.</summary>
-		const string Stone = "key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3";
+		const string Stone = "key D 0.5; key E; wait 2.5; key E; wait 1; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3";
 		/// <summary>Leave east: the map interlude, then the battle waits for its start.</summary>
 		const string Leave = "key D 1.2; wait 3";
 		static string NewGameAt(int difficulty)
@@ -80,7 +80,7 @@ namespace Echoes.Tests
 		[Fact]
 		public void FinishingTheStoryUnlocksItsAchievementOnSteamAndKeepsProgressInTheProfile()
 		{
-			Play(Boot + "; click NewGameButton; wait 0.5; click Difficulty0; click BeginButton; wait 2; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; "
+			Play(Boot + "; click NewGameButton; wait 0.5; click Difficulty0; click BeginButton; wait 2; key D 0.5; key E; wait 2.5; key E; wait 1; key E; wait 1; key Alpha2; wait 1; "
 				+ "key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3; key Escape; click SkipCombatButton; wait 16");
 			Assert.Contains("WIN_GAME_WAYFARER", File.ReadAllLines(Path.Combine(m_Steam, "achievements.txt")));
 			Assert.StartsWith("1", Cloud("profile1.sav").Descendants("NoneLeftBehind").Single().Value);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Echoes.AudioTools;
 using Echoes.Example;
@@ -118,6 +119,8 @@ namespace Echoes.Tests
 		{
 			Play(Boot + "; click LoadGameButton");
 			Assert.Contains("Location: \"The Wilds\" #000000FF", Screen);
+			// Only the used slot shows a thumbnail.
+			Assert.Single(Regex.Matches(Screen, "ThumbnailImage: "));
 			Play("click ProfileSlot3");
 			Assert.Contains("NewProfileNotice", Screen);
 			Assert.Equal("True", Save("Profile3.sav").Element("LastLoaded").Value);
@@ -125,6 +128,7 @@ namespace Echoes.Tests
 			Play("click NewProfileOkButton; click DeleteProfileButton; click ConfirmDeleteButton");
 			Assert.False(File.Exists(Path.Combine(m_Data, "SaveGames", "Profile3.sav")));
 			Assert.Equal(1, SaveGameManager.instance.profileIndex);
+			Assert.Single(Regex.Matches(Screen, "ThumbnailImage: "));
 		}
 
 		[Fact]
@@ -209,8 +213,10 @@ namespace Echoes.Tests
 			Assert.Contains("\"Thanks for playing\"", Screen);
 			MusicSource menuMusic = UnityEngine.Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "WildsMusic");
 			Assert.Equal(0f, menuMusic.volume);
-			Play("key Escape; wait 3");
+			// A click skips them and does not reach the New Game button under them.
+			Play("click NewGameButton; wait 3");
 			Assert.DoesNotContain("CreditsScreen", Screen);
+			Assert.DoesNotContain("BeginButton", Screen);
 			Assert.Equal(1f, menuMusic.volume);
 		}
 	}

@@ -1,4 +1,5 @@
 using System.Linq;
+using Echoes.AudioTools;
 using UnityEngine;
 using Xunit;
 
@@ -6,12 +7,13 @@ namespace Echoes.Tests
 {
 	/// <summary>
 	/// Jobs 16, 18 and 25 in the Wilds: the standing stone's flashback conversation, the level's
-	/// checkpoint steps with the cairn decision at its end, the story camera and the fades.
+	/// checkpoint steps with the cairn decision at its end, the story camera and the fades; and of
+	/// job 17 the highlight sound and the help overlay.
 	/// </summary>
 	public class StoryJobTests : GameTest
 	{
-		const string Start = Boot + "; " + NewGame, Stone = "key D 0.8; key E; wait 3",
-			ShortTalk = "key E; wait 1.5; key Alpha2; wait 1.5; key E; wait 1.5; key E; wait 3";
+		const string Start = Boot + "; " + NewGame,
+			ShortTalk = "key E; wait 1.5; key E; wait 1.5; key Alpha2; wait 1.5; key E; wait 1.5; key E; wait 3";
 
 		static void Shows(params string[] lines)
 		{
@@ -23,9 +25,16 @@ namespace Echoes.Tests
 		[Fact]
 		public void StoneConversationShowsSpeakersMoodsAndChoicesAndALockedQuestionOpens()
 		{
-			Play(Start + "; " + Stone);
+			Play(Start + "; key D 0.8");
+			Assert.True(StoryManager.instance.interactAudio.isPlaying);
+			Play("key E; wait 3");
 			Shows("Line: \"The stone has stood here since before the first raid. It remembers.\"", "Speaker: \"~ Elder\"", "Portrait: image:ElderCalm");
-			Play("key E; wait 1.5; key E; wait 1.5");
+			AudioSource2D memory = Object.FindObjectsOfType<AudioSource2D>().Single(s => s.name == "MemorySoundscape");
+			Assert.True(memory.isPlaying);
+			Assert.Equal(1f, memory.volume);
+			Play("key E; wait 1.5");
+			Shows("Line: \"Then let it show me.\"", "Speaker: \"~ Tahira\"", "Portrait: image:TahiraResolute");
+			Play("key E; wait 1.5");
 			Shows("Speaker: \"~ Tahira\"", "DialogueOption1: \"1 - Ask about the raiders\"", "DialogueOption2: \"2 - Ask about the path\"", "Portrait: image:TahiraResolute");
 			Play("key Alpha1; wait 1.5; key E; wait 1.5");
 			Shows("Line: \"Men of the camp to the east. They will come again.\"", "Portrait: image:ElderGrave");
@@ -37,6 +46,11 @@ namespace Echoes.Tests
 			Play("key E; wait 1.5; key E; wait 3");
 			Assert.DoesNotContain("DialogueScroll", Screen);
 			Shows("StandingStone: sprite:StandingStone", "HelpButton");
+			// The help overlay stops the time: Tahira stays where she is while it is up.
+			Vector3 at = Units.Tahira.instance.transform.position;
+			Play("key F1; key D 0.5");
+			Shows("HelpText");
+			Assert.Equal(at, Units.Tahira.instance.transform.position);
 			Assert.Empty(Host.errors);
 		}
 
