@@ -96,12 +96,38 @@ namespace UnityEngine
 		public static void Quit() { Engine.s_Quit = true; }
 	}
 
+	/// <summary>As Unity's player does, keeps the size and mode between starts: each change is
+	/// written to a file under Application.dataPath, which the next start reads (Host.Start).</summary>
 	public static class Screen
 	{
+		static bool s_FullScreen = true;
+		static string file { get { return Path.Combine(Application.dataPath, "Screen.txt"); } }
+
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
-		public static bool fullScreen { get; set; } = true;
-		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+		public static bool fullScreen { get { return s_FullScreen; } set { s_FullScreen = value; Keep(); } }
+		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; s_FullScreen = fullscreen; Keep(); }
+
+		static void Keep()
+		{
+			Directory.CreateDirectory(Application.dataPath);
+			File.WriteAllText(file, width + " " + height + " " + s_FullScreen);
+		}
+
+		/// <summary>The default, 1920x1080 fullscreen; nothing is written.</summary>
+		internal static void Reset() { width = 1920; height = 1080; s_FullScreen = true; }
+
+		/// <summary>What the last start in this data path kept, else the default.</summary>
+		internal static void Load()
+		{
+			Reset();
+			if (!File.Exists(file))
+				return;
+			string[] kept = File.ReadAllText(file).Split(' ');
+			width = int.Parse(kept[0]);
+			height = int.Parse(kept[1]);
+			s_FullScreen = bool.Parse(kept[2]);
+		}
 	}
 
 	public enum CursorLockMode { None, Locked, Confined }

@@ -195,10 +195,11 @@ namespace UnityEngine
 	}
 
 	/// <summary>Keeps the parameters set on it (a trigger reads as a true bool once set); plays
-	/// no animation.</summary>
+	/// no animation. The screen dump prints its bools beside its object.</summary>
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<string, bool> m_Parameters = new Dictionary<string, bool>();
+		readonly HashSet<string> m_Triggers = new HashSet<string>();
 
 		public RuntimeAnimatorController runtimeAnimatorController;
 		public float speed = 1f;
@@ -206,6 +207,7 @@ namespace UnityEngine
 		public void SetBool(string name, bool value)
 		{
 			m_Parameters[name] = value;
+			m_Triggers.Remove(name);
 		}
 
 		public bool GetBool(string name)
@@ -217,6 +219,18 @@ namespace UnityEngine
 		public void SetTrigger(string name)
 		{
 			m_Parameters[name] = true;
+			m_Triggers.Add(name);
+		}
+
+		/// <summary>The bool parameters set so far, as name=value in the order first set.</summary>
+		internal IEnumerable<string> bools
+		{
+			get
+			{
+				foreach (KeyValuePair<string, bool> p in m_Parameters)
+					if (!m_Triggers.Contains(p.Key))
+						yield return p.Key + "=" + p.Value;
+			}
 		}
 
 		/// <summary>Evaluates the animator; with no animation there is nothing to apply.</summary>

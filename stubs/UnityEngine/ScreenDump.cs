@@ -2,6 +2,7 @@
 // print what the screen shows.
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using UnityEngine.UI;
 
@@ -13,7 +14,8 @@ namespace UnityEngine
 		/// depth) that shows something itself or below it: its enabled Texts ("text"), Images
 		/// (image:sprite) and SpriteRenderers (sprite:name @(x,y) world position), each with its
 		/// colour as #RRGGBBAA. Fully transparent ones are left out. Enabled cameras show where
-		/// they look (view @(x,y) and orthographic size).</summary>
+		/// they look (view @(x,y) and orthographic size). An enabled Animator's bool parameters
+		/// follow at the end of a shown object's line (animator Name=True, Other=False).</summary>
 		public static string DumpScreen()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -28,8 +30,12 @@ namespace UnityEngine
 			if (!go.activeInHierarchy)
 				return false;
 			List<string> parts = new List<string>();
+			string animator = null;
 			foreach (Component c in go.m_Components)
 			{
+				Animator a = c as Animator;
+				if (a != null && a.enabled && a.bools.Any())
+					animator = "animator " + string.Join(", ", a.bools);
 				Text text = c as Text;
 				Image image = c as Image;
 				SpriteRenderer sprite = c as SpriteRenderer;
@@ -44,11 +50,13 @@ namespace UnityEngine
 					parts.Add(string.Format(CultureInfo.InvariantCulture, "view @({0:0.##},{1:0.##}) size {2:0.##}", camera.transform.position.x, camera.transform.position.y, camera.orthographicSize));
 			}
 			int start = sb.Length;
+			bool shown = parts.Count > 0;
+			if (animator != null)
+				parts.Add(animator);
 			sb.Append(' ', depth * 2).Append(go.name);
 			if (parts.Count > 0)
 				sb.Append(": ").Append(string.Join("; ", parts.ToArray()));
 			sb.Append('\n');
-			bool shown = parts.Count > 0;
 			foreach (Transform child in go.m_Transform.m_Children.ToArray())
 				shown |= Dump(child.m_GameObject, depth + 1, sb);
 			if (!shown)

@@ -149,12 +149,16 @@ namespace Echoes.Tests
 			Assert.Equal(8, Count("UnitShield(Clone)"));
 
 			Play("click Chief; wait 0.5; click Passive11; wait 0.5");
+			Assert.Contains("ObservedUnit: animator Visible=True", Screen);
 			Assert.Contains("ObservedPortrait: image:ChiefPortrait", Screen);
 			Assert.Contains("HelpTitle: \"Thundering Shout\"", Screen);
 			Play("click BattleHelpButton");
 			Assert.Contains("BattleHelpText", Screen);
 			Play("clickat 0 0");
 			Assert.DoesNotContain("BattleHelpText", Screen);
+			// A click on empty ground hides the observed unit's panel.
+			Play("clickat 0 0");
+			Assert.Contains("ObservedUnit: animator Visible=False", Screen);
 			Assert.Empty(Host.errors);
 		}
 

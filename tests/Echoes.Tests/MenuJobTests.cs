@@ -146,7 +146,7 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
-		public void VideoChangesAskForConfirmationAndRevertAfterFifteenSeconds()
+		public void VideoChangesAskForConfirmationRevertAfterFifteenSecondsAndAreKeptForTheNextStart()
 		{
 			Play(Boot + "; click OptionsButton; click VideoTab; click FullscreenBox; wait 1");
 			Assert.False(UnityEngine.Screen.fullScreen);
@@ -156,6 +156,16 @@ namespace Echoes.Tests
 			Assert.DoesNotContain("ConfirmVideoDialog", Screen);
 
 			Play("click ResolutionButton; click Resolution1280x720; click AcceptVideoButton");
+			Assert.Equal(1280, UnityEngine.Screen.width);
+			Assert.Equal("0", Save("Settings.sav").Descendants("Resolution").Single().Value);
+			Assert.Contains("ResolutionText: \"1280 x 720\"", Screen);
+
+			// The next start keeps the screen, and so the choice.
+			Host.Reset();
+			ForgetEarlierRuns();
+			Scenes.Register();
+			Host.Start();
+			Play(Boot + "; click OptionsButton; click VideoTab");
 			Assert.Equal(1280, UnityEngine.Screen.width);
 			Assert.Equal("0", Save("Settings.sav").Descendants("Resolution").Single().Value);
 			Assert.Contains("ResolutionText: \"1280 x 720\"", Screen);
