@@ -45,6 +45,9 @@ public class DifficultySelect : MonoBehaviour
     [SerializeField]
     private FadeImageGroup m_Fade;
 
+    /// <summary>The profile's difficulty and lowest difficulty as the dialog opened, put back on cancel.</summary>
+    private int m_SavedDifficulty, m_SavedLowest;
+
     private void Start()
     {
         // Each button passes its own index on click and hover, so one handler serves all of them.
@@ -77,6 +80,8 @@ public class DifficultySelect : MonoBehaviour
     public void ShowConfirmDifficulty()
     {
         m_Fade.Fade(_FadeInTime, true);
+        m_SavedDifficulty = SaveGameManager.difficulty;
+        m_SavedLowest = SaveGameManager.lowestDifficulty;
 
         UpdateValues();
         // With no save, difficulty 1 is preselected.
@@ -91,12 +96,14 @@ public class DifficultySelect : MonoBehaviour
     public void FastHideConfirmDifficulty()
     {
         m_Fade.Fade(_FadeInTime, false);
+        SaveGameManager.instance.SetDifficulty(m_SavedLowest, true);
+        SaveGameManager.instance.SetDifficulty(m_SavedDifficulty);
     }
 
     private void SetDifficulty(int index)
     {
         // Only a fresh save takes the choice as its lowest difficulty; over an existing save
-        // NewGame applies it to the new profile, so opening or cancelling leaves the old one's.
+        // NewGame applies it to the new profile, and cancelling puts the old one's back.
         SaveGameManager.instance.SetDifficulty(index, !SaveGameManager.instance.saveExists);
 
         for (int i = 0; i < m_DifficultyButtons.Length; i++)

@@ -12,11 +12,11 @@ namespace Echoes.Tests
 	public class AuditTests : GameTest
 	{
 		[Fact]
-		public void CancellingTheNewGameDialogKeepsTheSavesLowestDifficulty()
+		public void CancellingTheNewGameDialogKeepsTheSavesDifficulties()
 		{
 			Play(Boot + "; click NewGameButton; wait 0.5; click Difficulty0; click BeginButton; wait 2; key Escape; click StoryQuitButton; " + Boot
 				+ "; click OptionsButton; click GameplayTab; click DifficultyOption2; click OptionsOkButton");
-			Play("click NewGameButton; wait 0.5; click ConfirmOverwriteButton; wait 0.5; click CancelDifficultyButton; wait 1; click ResumeButton; wait 3");
+			Play("click NewGameButton; wait 0.5; click ConfirmOverwriteButton; wait 0.5; click Difficulty0; click CancelDifficultyButton; wait 1; click ResumeButton; wait 3");
 			Assert.Equal(new[] { "2", "0" }, new[] { "Difficulty", "LowestDifficulty" }.Select(e => Save("Profile1.sav").Element(e).Value));
 		}
 
