@@ -68,7 +68,7 @@ namespace Echoes.Triggers {
 
 			yield return new WaitForSeconds(m_TitleHoldTime);
 
-			m_Music1.Play();
+			m_Music1.FadeInOverTime(0f);
 			StartCoroutine(PlayMusicAfterDelay(m_Music1Duration, m_Music2));
 			// Music 3 starts after both earlier durations, e.g. 1 + 1 = 2 s after music 1.
 			StartCoroutine(PlayMusicAfterDelay(m_Music1Duration + m_Music2Duration, m_Music3));
@@ -133,7 +133,7 @@ namespace Echoes.Triggers {
 
 		private IEnumerator PlayMusicAfterDelay(float delay, MusicSource music){
 			yield return new WaitForSeconds(delay);
-			music.Play();
+			music.FadeInOverTime(0f);
 		}
 
 		/// <summary>

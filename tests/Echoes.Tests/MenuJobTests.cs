@@ -212,6 +212,9 @@ namespace Echoes.Tests
 			Play("key Escape; wait 3");
 			Assert.DoesNotContain("CreditsScreen", Screen);
 			Assert.Equal(1f, menuMusic.volume);
+			// A second roll plays its music again at full volume.
+			Play("click CreditsButton; wait 6");
+			Assert.Equal(1f, UnityEngine.Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "CreditsMusic1").volume);
 		}
 	}
 }
