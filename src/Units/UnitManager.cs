@@ -237,6 +237,8 @@ namespace Echoes.Units
 			// over or buffed) are kept.
 			stats.AddToCombat();
 			AssetBundleLoader.OnStartLoadingBundles += RequestAnimator;
+			// A unit that wakes after the load (a pooled one spawned later) asks at once.
+			if (AssetBundleLoader.instance.loaded) RequestAnimator();
 		}
 
 		void OnDestroy()
