@@ -61,6 +61,10 @@ namespace Echoes.GameManagement
 
 		private void Start()
 		{
+			// The scene is built the same way each time, so numbering its triggers in the order
+			// they are found gives each the same index of its own in every run.
+			BaseTrigger[] triggers = FindObjectsOfType<BaseTrigger>();
+			for(int i = 0; i < triggers.Length; i++) triggers[i].triggerIndex = i;
 			CombatCheckpoint.OnSaveCombat += SaveTriggerData;
 			CombatCheckpoint.OnLoadCombat += LoadTriggerData;
 			StartCoroutine(RunScene());

@@ -31,11 +31,14 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
-		public void InBattleEveryUnitHasItsAnimatorTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
+		public void InBattleEveryUnitHasItsAnimatorEachTriggerItsOwnIndexTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
 		{
 			Play(Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3");
 			// The raiders woke from their pools after the bundles had loaded.
 			Assert.All(Object.FindObjectsOfType<UnitManager>(), u => Assert.NotNull(u.animator.runtimeAnimatorController));
+			// Each trigger files its own save data under its index.
+			BaseTrigger[] triggers = Object.FindObjectsOfType<BaseTrigger>();
+			Assert.Equal(triggers.Length, triggers.Select(t => t.triggerIndex).Distinct().Count());
 			Transform camera = Camera.main.transform;
 			ScreenShake.instance.AddShake(new ScreenShakeData { type = ScreenShake.ShakeType.Horizontal, intensity = 0.01f, duration = 0.5f });
 			float x = camera.position.x;
