@@ -73,6 +73,20 @@ namespace Echoes.Units
 		{
 			if(m_PlayerControl)
 				AnchorCamera();
+			// The main menu lies over the first level: she has no control under it, and takes it
+			// when the menu goes.
+			if(m_PlayerControl && StartupMenu.instance && StartupMenu.instance.menuActive)
+			{
+				DisablePlayerControl();
+				StartCoroutine(ControlAfterMenu());
+			}
+		}
+
+		IEnumerator ControlAfterMenu()
+		{
+			while(StartupMenu.instance && StartupMenu.instance.menuActive)
+				yield return null;
+			EnablePlayerControl();
 		}
 
 		void OnDestroy()
@@ -82,8 +96,7 @@ namespace Echoes.Units
 
 		void Update()
 		{
-			// The main menu lies over the first level: she stays put under it.
-			if(m_PlayerControl && m_Move == null && !(StartupMenu.instance && StartupMenu.instance.menuActive))
+			if(m_PlayerControl && m_Move == null)
 			{
 				if(Inputs.KeyUp(Inputs.Key.ToggleRun, Inputs.Key.ToggleRunAlt))
 					m_Walking = !m_Walking;

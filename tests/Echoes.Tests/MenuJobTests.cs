@@ -92,9 +92,13 @@ namespace Echoes.Tests
 			Assert.Contains("VersionText: \"Version 1.0.05\"", Screen);
 			Assert.Contains("NewGameButton", Screen);
 			Assert.DoesNotContain("BootLogo", Screen);
-			// Under the menu the level's avatar does not walk.
-			Play("key D 1");
+			// Under the menu the level's avatar does not walk, and her help and menu do not open.
+			Play("key D 1; key F1; click MenuButton; wait 0.5");
 			Assert.Contains("Tahira: sprite:Tahira @(0,0)", Screen);
+			Assert.DoesNotContain("HelpOverlay", Screen);
+			Assert.DoesNotContain("StoryPauseMenu", Screen);
+			Play(NewGame);
+			Assert.Contains("HelpButton: image:HelpButton #FFFFFFFF", Screen);
 			Assert.Empty(Host.errors);
 		}
 
