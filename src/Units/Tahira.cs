@@ -82,6 +82,9 @@ namespace Echoes.Units
 			}
 		}
 
+		/// <summary>
+		/// Gives her control back once the main menu has gone.
+		/// </summary>
 		IEnumerator ControlAfterMenu()
 		{
 			while(StartupMenu.instance && StartupMenu.instance.menuActive)
