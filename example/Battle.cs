@@ -68,9 +68,9 @@ namespace Echoes.Example
 			Set(tahira.GetComponent<MagicMortar>(), "m_PrimaryBeam", Add<Animator>(Obj("MortarBeam", tahira.transform)), "m_SecondaryBeam", Add<Animator>(Sound("MortarPulse", tahira.transform, Mixer.CombatSFX, 1f).gameObject),
 				"m_BeamUp", Sound("BeamUp", tahira.transform, Mixer.CombatSFX, 1f).transform, "m_PulseUp", Obj("PulseUp", tahira.transform).transform);
 			Set(tahira.GetComponent<LaserBeam>(), "m_BeamAudio", Sound("BeamSound", tahira.transform, Mixer.CombatSFX, 1f), "m_FrameDelays", new[] { 0, 2, 4, 6, 8, 10 });
-			UnitManager[] party = { tahira, Unit("Knight", Class.Knight, Type.any, players, typeof(Charge), typeof(CrushingBlow), typeof(KnightOfAvestan), typeof(SuperiorTraining)),
+			UnitManager[] party = { tahira, Unit("Knight", Class.Knight, Type.knight, players, typeof(Charge), typeof(CrushingBlow), typeof(KnightOfAvestan), typeof(SuperiorTraining)),
 				Unit("LightMercenary", Class.LightMerc, Type.light_mercenary, players, typeof(Sprint), typeof(KillerInstinct), typeof(LoneWarrior)),
-				Unit("HeavyMercenary", Class.HeavyMerc, Type.any, players, typeof(Earthquake), typeof(HeavyMetal), typeof(Stun)) };
+				Unit("HeavyMercenary", Class.HeavyMerc, Type.heavy_mercenary, players, typeof(Earthquake), typeof(HeavyMetal), typeof(Stun)) };
 
 			// The raiders wait in pools until the drop spawns them as one squad.
 			GameObject pools = Obj("UnitPools", combat.transform);

@@ -31,7 +31,7 @@ namespace Echoes.Example
 			game.AddComponent<SteamManager>();
 			// The battle's unit animators load during the map interlude before it.
 			Add<BundlePreloadRequests>(game, "m_Preloads", new[] { (BundlePreloadRequests.PreloadData)Nested<BundlePreloadRequests>("PreloadData", "m_Name", "Battle", "m_SceneIndex", 3,
-				"m_UnitPreloadRequests", new[] { "tahira", "any", "light_mercenary", "barbarian", "barbarian_chief", "archer" }) });
+				"m_UnitPreloadRequests", new[] { "tahira", "knight", "light_mercenary", "heavy_mercenary", "barbarian", "barbarian_chief", "archer" }) });
 			Transform ui = Canvas("Menus", game.transform);
 			MainMenu(ui, OptionsMenu(ui));
 			PauseMenu(ui);

@@ -34,7 +34,7 @@ namespace Echoes.Example
 			Host.AddScene(Map);
 			Host.AddScene(Battle);
 			Host.AddBundle("Bundles/story_actors.hd", Actors());
-			foreach(string unit in new[] { "tahira", "any", "light_mercenary", "barbarian", "barbarian_chief", "archer" })
+			foreach(string unit in new[] { "tahira", "knight", "light_mercenary", "heavy_mercenary", "barbarian", "barbarian_chief", "archer" })
 				Host.AddBundle("Bundles/Units/" + unit + ".hd", new RuntimeAnimatorController { name = unit });
 			foreach(string effect in new[] { "tahira_spec_vertical_1", "tahira_spec_vertical_2" })
 				Host.AddBundle("Bundles/Effects/" + effect + ".hd", new RuntimeAnimatorController { name = effect });

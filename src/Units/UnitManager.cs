@@ -31,7 +31,9 @@ namespace Echoes.Units
 			light_mercenary,
 			archer,
 			barbarian,
-			barbarian_chief
+			barbarian_chief,
+			knight,
+			heavy_mercenary
 		}
 
 		/// <summary>

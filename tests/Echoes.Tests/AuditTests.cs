@@ -31,7 +31,7 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
-		public void InBattleEveryUnitHasItsAnimatorEachTriggerItsOwnIndexTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
+		public void InBattleEveryUnitHasItsAnimatorEachTriggerItsOwnIndexAResumeKeepsUnitsApartTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
 		{
 			Play(Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3");
 			// The raiders woke from their pools after the bundles had loaded.
@@ -39,6 +39,10 @@ namespace Echoes.Tests
 			// Each trigger files its own save data under its index.
 			BaseTrigger[] triggers = Object.FindObjectsOfType<BaseTrigger>();
 			Assert.Equal(triggers.Length, triggers.Select(t => t.triggerIndex).Distinct().Count());
+			// The knight falls; after the next round's save a resume puts the heavy mercenary back on his tile.
+			Object.FindObjectsOfType<UnitManager>().First(u => u.name == "Knight").combat.Kill();
+			Play("wait 2; key Return; wait 3; key Return; wait 3; key Return; wait 3; key Return; wait 10; key Escape; click CombatQuitButton; " + Boot + "; click ResumeButton; wait 5");
+			Assert.Contains("HeavyMercenary: sprite:HeavyMercenary @(-0.96,-2.4)", Screen);
 			Transform camera = Camera.main.transform;
 			ScreenShake.instance.AddShake(new ScreenShakeData { type = ScreenShake.ShakeType.Horizontal, intensity = 0.01f, duration = 0.5f });
 			float x = camera.position.x;
