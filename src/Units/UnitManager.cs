@@ -31,7 +31,9 @@ namespace Echoes.Units
 			light_mercenary,
 			archer,
 			barbarian,
-			barbarian_chief
+			barbarian_chief,
+			knight,
+			heavy_mercenary
 		}
 
 		/// <summary>
@@ -237,6 +239,8 @@ namespace Echoes.Units
 			// over or buffed) are kept.
 			stats.AddToCombat();
 			AssetBundleLoader.OnStartLoadingBundles += RequestAnimator;
+			// A unit that wakes after the load (a pooled one spawned later) asks at once.
+			if (AssetBundleLoader.instance.loaded) RequestAnimator();
 		}
 
 		void OnDestroy()

@@ -12,11 +12,11 @@ namespace Echoes.Tests
 	public class AuditTests : GameTest
 	{
 		[Fact]
-		public void CancellingTheNewGameDialogKeepsTheSavesLowestDifficulty()
+		public void CancellingTheNewGameDialogKeepsTheSavesDifficulties()
 		{
 			Play(Boot + "; click NewGameButton; wait 0.5; click Difficulty0; click BeginButton; wait 2; key Escape; click StoryQuitButton; " + Boot
 				+ "; click OptionsButton; click GameplayTab; click DifficultyOption2; click OptionsOkButton");
-			Play("click NewGameButton; wait 0.5; click ConfirmOverwriteButton; wait 0.5; click CancelDifficultyButton; wait 1; click ResumeButton; wait 3");
+			Play("click NewGameButton; wait 0.5; click ConfirmOverwriteButton; wait 0.5; click Difficulty0; click CancelDifficultyButton; wait 1; click ResumeButton; wait 3");
 			Assert.Equal(new[] { "2", "0" }, new[] { "Difficulty", "LowestDifficulty" }.Select(e => Save("Profile1.sav").Element(e).Value));
 		}
 
@@ -31,9 +31,18 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
-		public void InBattleTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
+		public void InBattleEveryUnitHasItsAnimatorEachTriggerItsOwnIndexAResumeKeepsUnitsApartTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
 		{
 			Play(Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3");
+			// The raiders woke from their pools after the bundles had loaded.
+			Assert.All(Object.FindObjectsOfType<UnitManager>(), u => Assert.NotNull(u.animator.runtimeAnimatorController));
+			// Each trigger files its own save data under its index.
+			BaseTrigger[] triggers = Object.FindObjectsOfType<BaseTrigger>();
+			Assert.Equal(triggers.Length, triggers.Select(t => t.triggerIndex).Distinct().Count());
+			// The knight falls; after the next round's save a resume puts the heavy mercenary back on his tile.
+			Object.FindObjectsOfType<UnitManager>().First(u => u.name == "Knight").combat.Kill();
+			Play("wait 2; key Return; wait 3; key Return; wait 3; key Return; wait 3; key Return; wait 10; key Escape; click CombatQuitButton; " + Boot + "; click ResumeButton; wait 5");
+			Assert.Contains("HeavyMercenary: sprite:HeavyMercenary @(-0.96,-2.4)", Screen);
 			Transform camera = Camera.main.transform;
 			ScreenShake.instance.AddShake(new ScreenShakeData { type = ScreenShake.ShakeType.Horizontal, intensity = 0.01f, duration = 0.5f });
 			float x = camera.position.x;

@@ -93,9 +93,13 @@ namespace Echoes.Tests
 			Assert.Contains("VersionText: \"Version 1.0.05\"", Screen);
 			Assert.Contains("NewGameButton", Screen);
 			Assert.DoesNotContain("BootLogo", Screen);
-			// Under the menu the level's avatar does not walk.
-			Play("key D 1");
+			// Under the menu the level's avatar does not walk, and her help and menu do not open.
+			Play("key D 1; key F1; click MenuButton; wait 0.5");
 			Assert.Contains("Tahira: sprite:Tahira @(0,0)", Screen);
+			Assert.DoesNotContain("HelpOverlay", Screen);
+			Assert.DoesNotContain("StoryPauseMenu", Screen);
+			Play(NewGame);
+			Assert.Contains("HelpButton: image:HelpButton #FFFFFFFF", Screen);
 			Assert.Empty(Host.errors);
 		}
 
@@ -228,6 +232,9 @@ namespace Echoes.Tests
 			Assert.DoesNotContain("CreditsScreen", Screen);
 			Assert.DoesNotContain("BeginButton", Screen);
 			Assert.Equal(1f, menuMusic.volume);
+			// A second roll plays its music again at full volume.
+			Play("click CreditsButton; wait 6");
+			Assert.Equal(1f, UnityEngine.Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "CreditsMusic1").volume);
 		}
 	}
 }
