@@ -32,8 +32,10 @@ namespace Echoes.Example
 		/// column (x 0); barbarians, their chief and an archer drop in on the east as one AI squad.
 		/// Between them a control zone, a supply cache, a stealth ambush tile on a hideout (0, 5) out
 		/// of the raiders' sight until they advance, two linked transit
-		/// tiles and a ladder the raiders' reinforcements would climb, placed east of the south
-		/// passage when asked for. The setup plays the battle horn, whose listeners set the field
+		/// tiles and a ladder for the raiders' reinforcements, placed east of the south
+		/// passage at the setup; a raider climbs it when the raiders end their first turn, and his
+		/// death stops the battle for Tahira's words. A tutorial holds the first player turn until
+		/// it is read or skipped. The setup plays the battle horn, whose listeners set the field
 		/// up one after another. The chief's death wins (the exit sequence grants the story
 		/// achievement; on Wayfarer the pause menu can skip to it), Tahira's brings the defeat
 		/// screen; the ending checkpoint rolls the credits, and the level after the last is build
@@ -142,6 +144,29 @@ namespace Echoes.Example
 			foreach(BaseTrigger t in new[] { Add<AddUnitsToPool>(Obj("PoolParty", triggers), "m_Parents", new[] { players }) }.Concat(setup.Where(t => !(t is AddUnitToCombat || t is BarbarianDrop || t is StartDeployment))))
 				Add<ActionOnPlayClip>(Obj("OnRally" + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", rally, "m_PlaySequence", t);
 
+			// The objective at the start; a raider who climbs the ladder, put up at the setup, when
+			// the raiders end their first turn, and whose death makes Tahira speak; the tutorial as
+			// the first player turn begins (the queue reports the end of no tier's turn before it).
+			Story(ui);
+			Tutorial(ui);
+			UnitManager climber = Unit("Barbarian3", Class.Barbarian, Type.barbarian, poolers[0].transform, typeof(BruteStrength), typeof(Cannibalism), typeof(DefensiveFormation));
+			IList climbs = ListOf<UnitSpawnManager>("CombatSpawnInfo");
+			climbs.Add(Nested<UnitSpawnManager>("CombatSpawnInfo", "unitType", Type.barbarian, "position", IntVector2.zero));
+			UnitSpawnManager reinforcements = Add<UnitSpawnManager>(Obj("Reinforcements", triggers), "m_Spawns", climbs, "m_BaseFacing", IntVector2.Facing.downLeft);
+			Add<SquadAssigner>(reinforcements.gameObject, "m_Objective", shrine);
+			foreach(BaseTrigger t in new BaseTrigger[] { Add<ChangeObjectiveText>(Obj("ObjectiveRaiders", triggers), "m_CombatPanel", true, "m_Index", 1),
+				Add<DialogOnUnitDeath>(Obj("WordsOnTheClimber", triggers), "m_Unit", climber, "m_Conversation", 3) })
+				foreach(AudioSource2D call in new[] { horn, rally })
+					Add<ActionOnPlayClip>(Obj("On" + call.name + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", call, "m_PlaySequence", t);
+			Add<ActionOnPlayClip>(Obj("OnBattleHornAddLadders", triggers), "m_EnableOnAwake", true, "m_Audio", horn, "m_PlaySequence", Add<AddLadders>(Obj("AddLadders", triggers)));
+			CheckpointTrigger[] turns =
+			{
+				Add<SequenceAtInterval>(Obj("TutorialAtTheStart", triggers), "m_Index", 4, "m_SequenceTurn", Class.Unspecified, "m_EndTurn", 0,
+					"m_CompletionSequence", Add<ShowTutorial>(Obj("BattleTutorial", triggers), "m_TutorialText", Data("BattleTutorial.xml"),
+						"m_Arrow", TutorialOverlay.ArrowType.WorldSpaceArrow, "m_ArrowPosition", new Vector2(3f, 2f), "m_ArrowOnGrid", true)),
+				Add<SequenceAtInterval>(Obj("ReinforcementsClimb", triggers), "m_Index", 5, "m_SequenceTurn", Class.Barbarian, "m_EndTurn", 0,
+					"m_CompletionSequence", Add<SpawnAtLadders>(Obj("ClimbTheLadders", triggers), "m_Spawners", new List<UnitSpawnManager> { reinforcements })),
+			};
 			CheckpointTrigger[] conditions =
 			{
 				Add<TakeZoneOfControl>(Obj("HoldTheShrine", triggers), "m_Index", 1, "m_ControlZone", zone, "m_TriggerFaction", CombatManager.Faction.Player,
@@ -149,7 +174,7 @@ namespace Echoes.Example
 				Add<OnKillUnit>(Obj("TahiraFalls", triggers), "m_Index", 2, "m_Unit", tahira, "m_CompletionTrigger", triggers.gameObject.AddComponent<ShowDefeatScreen>()),
 				Add<OnKillUnit>(Obj("ChiefFalls", triggers), "m_Index", 3, "m_HoldForDuration", true, "m_Unit", chief),
 			};
-			Add<CombatCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", conditions.ToList(),
+			Add<CombatCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", turns.Concat(conditions).ToList(),
 				"m_SetupTrigger", Add<PlayAudioSources>(Obj("SoundTheHorn", triggers), "m_AudioSources", new List<AudioSource2D> { horn }),
 				"m_ResumeTrigger", Add<PlayAudioSources>(Obj("SoundTheRally", triggers), "m_AudioSources", new List<AudioSource2D> { rally }),
 				"m_ExitTrigger", Add<StoryAchievement>(Obj("StoryComplete", triggers), "m_Trigger", AchievementManager.StoryAchievementTriggers.CompleteStory));
@@ -298,6 +323,20 @@ namespace Echoes.Example
 				"m_UpdateSound", Sound("BattleObjectiveUpdate", panel.transform, Mixer.UISFX, 0.5f), "m_OpenSound", Sound("BattleObjectiveOpen", panel.transform, Mixer.UISFX, 0.5f),
 				"m_CloseSound", Sound("BattleObjectiveClose", panel.transform, Mixer.UISFX, 0.5f), "m_ToggleButton", toggle, "m_ButtonImage", toggle.GetComponent<Image>(),
 				"m_Animator", panel.AddComponent<Animator>(), "m_OpenPosition", new Vector2(-700f, 300f), "m_ClosedPosition", new Vector2(-1100f, 300f));
+		}
+
+		/// <summary>The tutorial box, its Okay and Skip buttons each in a group of its own (the box
+		/// shows and hides the groups), and the tutorial's arrows.</summary>
+		static void Tutorial(Transform ui)
+		{
+			GameObject go = Obj("Tutorial", ui);
+			Image box = Pic("TutorialBox", go.transform, 600, 200);
+			Add<TutorialBox>(go, "m_Text", Label("TutorialText", box.transform, ""), "m_RootObject", box.gameObject, "m_OkayReminder", Sound("OkayReminder", go.transform, Mixer.UISFX, 1f),
+				"m_OkayButton", Button("TutorialOkay", Obj("TutorialOkayGroup", box.transform).transform, "Okay", Layer.TutorialLayer),
+				"m_SkipButton", Button("TutorialSkip", Obj("TutorialSkipGroup", box.transform).transform, "Skip", Layer.TutorialLayer));
+			GameObject arrows = Obj("TutorialArrows"), overlay = Obj("TutorialOverlay", arrows.transform);
+			Add<TutorialOverlay>(arrows, "m_RootObject", overlay, "m_ScreenSpaceArrow", Pic("TutorialScreenArrow", go.transform, 64, 64).transform,
+				"m_WorldSpaceArrow", Prop("TutorialArrow", overlay.transform, 0f, 0f, -1f).transform, "m_MovementIcon", Prop("TutorialMoveIcon", overlay.transform, 0f, 0f, -1f).transform);
 		}
 
 		/// <summary>A button of the world-space interface at the local position.</summary>

@@ -31,7 +31,8 @@ namespace Echoes.Example
 
 		/// <summary>
 		/// The menu backdrop and first level: Tahira walks to a standing stone, its flashback
-		/// (with a rumble) plays the stone's conversation, she may leave a stone on the cairn, and
+		/// (with a rumble) plays the stone's conversation, she may leave a stone on the cairn (her
+		/// words there play by themselves), and
 		/// the path east pans the camera ahead and ends the level: on a title card if she left a
 		/// stone, else on a fade. The setup plays the ambience, which fades the scene in and starts
 		/// the music, then waits for the menu.
@@ -83,10 +84,19 @@ namespace Echoes.Example
 				"m_FlashbackEffect", memoryIn, "m_EndFlashbackEffect", Sound("MemoryOut", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f));
 			Add<ActionOnPlayClip>(Obj("ShakeOnMemory", triggers), "m_EnableOnAwake", true, "m_Audio", memoryIn, "m_PlaySequence", Add<AddScreenShake>(Obj("MemoryRumble", triggers),
 				"m_ScreenShake", new[] { new ScreenShakeData { type = ScreenShake.ShakeType.Horizontal, speed = 40f, intensity = 0.2f, duration = 1f, decay = true } }));
-			CheckpointTrigger look = Add<ObjectInteraction>(Obj("LookAtStone", triggers), "m_Index", 1, "m_HoldForDuration", true, "m_InteractableObject", interactable, "m_CompletionSequence", flashback);
+			// The objectives: the stone's from the start, the path's once its memory begins (or a
+			// resume skips the look at it). Each interaction is recorded for the achievement; a stone
+			// set on the cairn keeps the decision and plays a timed conversation.
+			BaseTrigger toPath = Add<ChangeObjectiveText>(Obj("ObjectiveToPath", triggers), "m_Change", ChangeObjectiveText.Change.Replace, "m_Index", 1, "m_NewIndex", 2);
+			AudioSource2D stoneSet = Sound("StoneSet", triggers, ExtendedAudioSource.MixerType.StorySFX, 1f);
+			foreach(var (audio, step) in new (AudioSource2D, BaseTrigger)[] { (ambience, Add<ChangeObjectiveText>(Obj("ObjectiveStone", triggers), "m_Index", 1)), (memoryIn, toPath),
+				(memoryIn, Add<RecordInteraction>(Obj("RecordTheStone", triggers), "m_InteractionIndex", 0)), (stoneSet, Add<ChangeGlobalInteger>(Obj("LeaveAStone", triggers), "m_IntName", "CairnStones", "m_ChangeAmount", 1)),
+				(stoneSet, Add<RecordInteraction>(Obj("RecordTheCairn", triggers), "m_InteractionIndex", 1)), (stoneSet, Add<PlayConversation>(Obj("WordsAtTheCairn", triggers), "m_Conversation", 2, "m_Timed", true)) })
+				Add<ActionOnPlayClip>(Obj(step.name + "On" + audio.name, triggers), "m_EnableOnAwake", true, "m_Audio", audio, "m_PlaySequence", step);
+			CheckpointTrigger look = Add<ObjectInteraction>(Obj("LookAtStone", triggers), "m_Index", 1, "m_HoldForDuration", true, "m_InteractableObject", interactable, "m_CompletionSequence", flashback, "m_SkipSequence", toPath);
 			// Optional: armed after the flashback, it holds nothing up; leaving the level asks whether it was done.
 			CheckpointTrigger honour = Add<ObjectInteraction>(Obj("HonourTheFallen", triggers), "m_Index", 3, "m_InteractableObject", cairnStones,
-				"m_CompletionSequence", Add<ChangeGlobalInteger>(Obj("LeaveAStone", triggers), "m_IntName", "CairnStones", "m_ChangeAmount", 1));
+				"m_CompletionSequence", Add<PlayAudioSources>(Obj("SetAStone", triggers), "m_AudioSources", new List<AudioSource2D> { stoneSet }));
 			CheckpointTrigger leave = Add<CollisionInteraction>(Obj("LeaveEast", triggers), "m_Index", 2, "m_HoldForDuration", true, "m_Collider", pathEnd,
 				"m_CompletionSequence", Add<CameraPan>(Obj("LookEast", triggers), "m_Pan", new CameraMoveData(new Vector2(11f, 0f), 1.5f, 8.1f)));
 			Add<AdventureCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", new List<CheckpointTrigger> { look, honour, leave },

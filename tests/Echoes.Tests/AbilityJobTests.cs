@@ -9,14 +9,14 @@ using Xunit;
 namespace Echoes.Tests
 {
 	/// <summary>
-	/// Jobs 21 and 23 in the example's battle on Pilgrim (players 12 HP, raiders 8; attack 3,
+	/// Jobs 21 and 23 in the example's battle on Pilgrim, with tutorials skipped (players 12 HP, raiders 8; attack 3,
 	/// guard 2, willpower 3 of 5, movement 3). Round 1 starts with the light mercenary (0,3),
 	/// then Tahira (0,2), the archer, the knight (0,1), the heavy mercenary (0,0) and the raiders,
 	/// who drop in at the chief (6,2), barbarians (5,1) and (5,3) and the archer (6,4).
 	/// </summary>
 	public class AbilityJobTests : GameTest
 	{
-		const string ToBattle = Boot + "; click NewGameButton; wait 0.5; click Difficulty1; click BeginButton; wait 2; key D 0.5; key E; wait 2.5; key E; wait 1; "
+		const string ToBattle = Boot + "; click NewGameButton; wait 0.5; click Difficulty1; click SkipTutorialsBox; click BeginButton; wait 2; key D 0.5; key E; wait 2.5; key E; wait 1; "
 			+ "key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3";
 		/// <summary>Ends the turns of the light mercenary, Tahira, the knight and the heavy
 		/// mercenary; the raiders then take theirs, up to the next round's first player turn.</summary>
@@ -105,6 +105,11 @@ namespace Echoes.Tests
 		public void StealthTransitLadderAndSupplyCacheOfTheBattle()
 		{
 			Play(ToBattle);
+			// Skip tutorials, ticked in the new game's dialog, ends the battle's tutorial at once:
+			// the light mercenary's turn is up. The ladder stands from the battle's setup.
+			Assert.DoesNotContain("TutorialBox", Screen);
+			Assert.Contains("ActivePortrait: image:LightMercenaryPortrait", Screen);
+			Assert.Contains("image:LadderTile", Screen);
 			// On the ambush, a hideout (0,5) out of the raiders' sight, the light mercenary enters
 			// stealth; ending the stealth turn hides it there, off the grid. (StealthTests checks
 			// the same hiding and revealing, and the save of a hidden unit, in a scene of its own.)
@@ -115,10 +120,6 @@ namespace Echoes.Tests
 			Assert.True(StealthManager.instance.Contains(U("LightMercenary")) && !Grid.instance.IsInGrid(U("LightMercenary")));
 			Assert.DoesNotContain("LightMercenary: sprite", Screen);
 
-			// No trigger of the game places ladders; the battle's ladder manager does it here.
-			LadderManager.instance.CreateLadders(1);
-			Play("wait 1.5");
-			Assert.Contains("image:LadderTile", Screen);
 			// Tahira takes the north passage to the south one and goes on with 2 movement; one
 			// step east she throws the ladder down (+1 willpower) and comes back the same way.
 			Assert.Same(U("Tahira"), CombatManager.instance.activeUnit);
@@ -142,8 +143,9 @@ namespace Echoes.Tests
 			Assert.Equal(2, Object.FindObjectOfType<GuardRestorePoint>().charges);
 
 			// The raiders advance into the ambush's sight and reveal the light mercenary on it,
-			// facing the way the ambush faces.
+			// facing the way the ambush faces; with the ladder down no reinforcement climbs.
 			Play("key Return; wait 3; key Return; wait 12");
+			Assert.DoesNotContain("Barbarian3: sprite", Screen);
 			Assert.False(StealthManager.instance.Contains(U("LightMercenary")));
 			AssertAt("LightMercenary", 0, 5);
 			Assert.True(U("LightMercenary").movement.facing == IntVector2.downRight);

@@ -33,7 +33,7 @@ namespace Echoes.Tests
 		[Fact]
 		public void InBattleTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
 		{
-			Play(Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3");
+			Play(Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 0.5; click TutorialSkip; wait 3");
 			Transform camera = Camera.main.transform;
 			ScreenShake.instance.AddShake(new ScreenShakeData { type = ScreenShake.ShakeType.Horizontal, intensity = 0.01f, duration = 0.5f });
 			float x = camera.position.x;

@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Text.RegularExpressions;
+using Echoes.Units;
 using UnityEngine;
 using Xunit;
 
@@ -15,7 +17,7 @@ namespace Echoes.Tests
 	{
 		/// <summary>New game, the standing stone, the path east, the map: the battle waits for its start.</summary>
 		const string ToBattle = Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13";
-		const string Start = ToBattle + "; click StartBattleButton; wait 3";
+		const string Start = ToBattle + "; click StartBattleButton; wait 0.5; click TutorialSkip; wait 3";
 		/// <summary>Every player tier ends its turn and the raiders take theirs.</summary>
 		const string Round = "key Return; wait 3; key Return; wait 3; key Return; wait 3; key Return; wait 10";
 
@@ -44,6 +46,16 @@ namespace Echoes.Tests
 			Assert.Contains("Tahira: sprite:Tahira @(-4.8,-0.48)", Screen);
 			Play("click StartBattleButton; wait 3");
 			Assert.DoesNotContain("StartBattleButton", Screen);
+			// The tutorial holds the first player turn: a line at a time, with an arrow on the
+			// shrine (3,2); Okay shows the next, the last hides both and the turn begins.
+			Assert.Contains("TutorialText: \"The raiders hold the shrine", Screen);
+			Assert.Contains("TutorialArrow: sprite:TutorialArrow @(0,", Screen);
+			Assert.Contains("ActivePortrait: image:ActivePortrait", Screen);
+			Play("click TutorialOkay; wait 0.5");
+			Assert.Contains("TutorialText: \"Your units act by speed", Screen);
+			Play("click TutorialOkay; wait 3");
+			Assert.DoesNotContain("TutorialBox", Screen);
+			Assert.DoesNotContain("TutorialArrow", Screen);
 			string[] queue = { "LightMerc", "Tahira", "Archer", "Knight", "HeavyMerc", "Barbarian", "Empty" };
 			for(int i = 0; i < queue.Length; i++)
 				Assert.Contains("QueuePortrait" + (i + 1) + ": image:" + queue[i] + "Queue", Screen);
@@ -121,7 +133,11 @@ namespace Echoes.Tests
 		[Fact]
 		public void RaidersCloseInUseTheirAbilitiesAndAttack()
 		{
-			Play(Start + "; " + Round);
+			Play(Start);
+			Assert.Contains("BattleObjectivesText: \" - Defeat the raiders.\\n\"", Screen);
+			Play(Round);
+			// A raider climbs the ladder put up at the setup on (5,0) as the raiders end their turn.
+			Assert.Contains("Barbarian3: sprite:Barbarian3 @(3.84,0)", Screen);
 			// They head for the party; the chief's shout breaks three guards, a barbarian grows stronger.
 			Assert.Contains("Chief: sprite:Chief @(0,0)", Screen);
 			Assert.Contains("Barbarian2: sprite:Barbarian2 @(-1.92,0)", Screen);
@@ -133,6 +149,19 @@ namespace Echoes.Tests
 			Play(Round);
 			Assert.Contains("Chief: sprite:Chief @(-1.92,-0.96)", Screen);
 			Assert.Equal("9/0", Observe("Tahira"));
+
+			// The climber, come down to (2,0), falls to Tahira's Magic Mortar once left with 1
+			// health: the battle stops for her words and goes on when they end.
+			Play("wait 3; key Return; wait 3");
+			UnitStats climber = Object.FindObjectsOfType<UnitStats>().First(u => u.name == "Barbarian3");
+			climber.SetStats(1, 0, climber.willpower);
+			Play("click Tahira; wait 0.3; click ActionRight; wait 0.3; click ActionLeft; wait 0.5; clickat 0.96 -1.44; wait 0.3; clickat 0.96 -1.44; wait 5");
+			Assert.Contains("Line: \"One of them is down. Hold together, they can be beaten!\"", Screen);
+			Assert.True(climber.dead && CombatManager.instance.frozen);
+			Play("key E; wait 2");
+			Assert.DoesNotContain("DialogueScroll", Screen);
+			Assert.False(CombatManager.instance.frozen);
+			Assert.Contains("DeadUnits\n    Barbarian3", Screen);
 			Assert.Empty(Host.errors);
 		}
 

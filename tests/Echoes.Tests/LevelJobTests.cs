@@ -28,6 +28,8 @@ namespace Echoes.Tests
 			Assert.True(SaveGameManager.instance.saveExists);
 			Play("click ResumeButton; wait 3");
 			Assert.Contains("Tahira: sprite:Tahira @(2.31,0)", Screen);
+			// The stone was looked at: the resume skips it to the path's objective.
+			Assert.Contains("ObjectivesText: \" - Follow the path east.\\n\"", Screen);
 			Assert.DoesNotContain("NewGameButton", Screen);
 			Assert.NotNull(Save("Profile1.sav").Element("SuspendedState"));
 			// Input works after the load: Escape opens the story pause menu.
@@ -55,7 +57,7 @@ namespace Echoes.Tests
 		public void DefeatScreenOffersADifficultyChangeThatRestartsTheFight()
 		{
 			// On Princess, Tahira walks up to the raiders and they cut her down.
-			Play(NewGameAt(3) + "; " + Stone + "; " + Leave + "; wait 10; click StartBattleButton; wait 3; key Return; wait 3; "
+			Play(NewGameAt(3) + "; " + Stone + "; " + Leave + "; wait 10; click StartBattleButton; wait 0.5; click TutorialSkip; wait 3; key Return; wait 3; "
 				+ "click ActionTop; wait 0.5; clickat 0 0; wait 0.5; click ConfirmMove; wait 3; key Return; wait 8; key Return; wait 8; key Return; wait 8");
 			Assert.Contains("DefeatText: \"Tahira has fallen. The valley burns.\"", Screen);
 			Assert.Contains("RetryButton", Screen);

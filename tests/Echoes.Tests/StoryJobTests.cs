@@ -44,9 +44,12 @@ namespace Echoes.Tests
 		public void LevelStepsRunInOrderAndWithoutAStoneOnTheCairnTheLevelFadesOut()
 		{
 			Play(Start + "; key D 2.5; wait 1.5");
-			Shows("Tahira: sprite:Tahira @(11.53,0)");
+			Shows("Tahira: sprite:Tahira @(11.53,0)", "ObjectivesText: \" - Look at the standing stone.\\n\"");
 			Assert.DoesNotContain("FaderOverlay", Screen);
-			Play("key A 1.7; key E; wait 3; " + ShortTalk + "; key D 1.2; wait 1.85");
+			// Looking at the stone meets its objective: the path's takes its place.
+			Play("key A 1.7; key E; wait 3");
+			Shows("ObjectivesText: \" - Follow the path east.\\n\"");
+			Play(ShortTalk + "; key D 1.2; wait 1.85");
 			Shows("FaderOverlay: image:FaderOverlay #000000");
 			Assert.DoesNotContain("SceneName", Screen);
 			Play("wait 1.5");
@@ -65,8 +68,16 @@ namespace Echoes.Tests
 			Play("wait 2.7");
 			Assert.Equal(Vector3.zero, Camera.main.transform.localPosition);
 			Shows("Main Camera: view @(3,0) size 5.4", "BurningValley");
-			Play(ShortTalk + "; key A 1.3; key E; wait 0.5");
+			Play(ShortTalk + "; key A 1.3; wait 0.5");
 			Shows("Main Camera: view @(-2.31,0) size 5.4", "DistantHills: sprite:DistantHills @(-1.16,3)");
+			// A stone set on the cairn plays Tahira's words by themselves: the first line keeps a
+			// decision, the second pans the camera east.
+			Play("key E; wait 1");
+			Shows("Line: \"For those they took. I will remember you.\"");
+			Play("wait 2.5");
+			Shows("Line: \"And the camp to the east will answer for you.\"", "Main Camera: view @(6,0) size 5.4");
+			Play("wait 2");
+			Assert.DoesNotContain("DialogueScroll", Screen);
 			Play("key D 2.4; wait 1.5");
 			Shows("Main Camera: view @(11,0) size 8.1");
 			Play("wait 1");
@@ -74,6 +85,9 @@ namespace Echoes.Tests
 			Play("wait 3");
 			Shows("Map: sprite:Map");
 			Assert.Equal("1", Save("Profile1.sav").Descendants("CairnStones").Single().Value);
+			Assert.Equal("1", Save("Profile1.sav").Descendants("Remembered").Single().Value);
+			// Both interactions of the Wilds are kept for the achievement for all six.
+			Assert.Equal("110000", Save("Profile1.sav").Descendants("AllTheThings").Single().Value);
 		}
 	}
 }
