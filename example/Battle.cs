@@ -144,9 +144,10 @@ namespace Echoes.Example
 			foreach(BaseTrigger t in new[] { Add<AddUnitsToPool>(Obj("PoolParty", triggers), "m_Parents", new[] { players }) }.Concat(setup.Where(t => !(t is AddUnitToCombat || t is BarbarianDrop || t is StartDeployment))))
 				Add<ActionOnPlayClip>(Obj("OnRally" + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", rally, "m_PlaySequence", t);
 
-			// The objective at the start; a raider who climbs the ladder, put up at the setup, when
-			// the raiders end their first turn, and whose death makes Tahira speak; the tutorial as
-			// the first player turn begins (the queue reports the end of no tier's turn before it).
+			// The objective at the start, and Tahira's words on the death of the raider who climbs
+			// the ladder; both again on a resume. The ladder goes up at the setup only (a resume
+			// takes it from the save). The tutorial holds the first player turn (the queue reports
+			// the end of no class's turn before it); the raider climbs as the raiders end their first.
 			Story(ui);
 			Tutorial(ui);
 			UnitManager climber = Unit("Barbarian3", Class.Barbarian, Type.barbarian, poolers[0].transform, typeof(BruteStrength), typeof(Cannibalism), typeof(DefensiveFormation));
@@ -156,9 +157,9 @@ namespace Echoes.Example
 			Add<SquadAssigner>(reinforcements.gameObject, "m_Objective", shrine);
 			foreach(BaseTrigger t in new BaseTrigger[] { Add<ChangeObjectiveText>(Obj("ObjectiveRaiders", triggers), "m_CombatPanel", true, "m_Index", 1),
 				Add<DialogOnUnitDeath>(Obj("WordsOnTheClimber", triggers), "m_Unit", climber, "m_Conversation", 3) })
-				foreach(AudioSource2D call in new[] { horn, rally })
-					Add<ActionOnPlayClip>(Obj("On" + call.name + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", call, "m_PlaySequence", t);
-			Add<ActionOnPlayClip>(Obj("OnBattleHornAddLadders", triggers), "m_EnableOnAwake", true, "m_Audio", horn, "m_PlaySequence", Add<AddLadders>(Obj("AddLadders", triggers)));
+				foreach(var (call, on) in new[] { (horn, "OnHorn"), (rally, "OnRally") })
+					Add<ActionOnPlayClip>(Obj(on + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", call, "m_PlaySequence", t);
+			Add<ActionOnPlayClip>(Obj("OnHornAddLadders", triggers), "m_EnableOnAwake", true, "m_Audio", horn, "m_PlaySequence", Add<AddLadders>(Obj("AddLadders", triggers)));
 			CheckpointTrigger[] turns =
 			{
 				Add<SequenceAtInterval>(Obj("TutorialAtTheStart", triggers), "m_Index", 4, "m_SequenceTurn", Class.Unspecified, "m_EndTurn", 0,
