@@ -33,7 +33,7 @@ namespace Echoes.Tests
 		[Fact]
 		public void InBattleEveryUnitHasItsAnimatorEachTriggerItsOwnIndexAResumeKeepsUnitsApartTheCameraPansAfterAShakeCritsKeepTheirPercentAndADynamicPanStaysDynamic()
 		{
-			Play(Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3");
+			Play(Boot + "; " + NewGame + "; key D 0.5; key E; wait 2.5; key E; wait 1; key E; wait 1; key Alpha2; wait 1; key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 0.5; click TutorialSkip; wait 3");
 			// The raiders woke from their pools after the bundles had loaded.
 			Assert.All(Object.FindObjectsOfType<UnitManager>(), u => Assert.NotNull(u.animator.runtimeAnimatorController));
 			// Each trigger files its own save data under its index.
