@@ -29,15 +29,18 @@ namespace Echoes.Example
 
 		/// <summary>
 		/// A 7 by 5 field. Tahira, a knight, a light and a heavy mercenary deploy on the west
-		/// column (x 0); barbarians, their chief and an archer drop in on the east as one AI squad.
-		/// Between them a control zone, a supply cache, a stealth ambush tile on a hideout (0, 5) out
-		/// of the raiders' sight until they advance, two linked transit
-		/// tiles and a ladder the raiders' reinforcements would climb, placed east of the south
-		/// passage when asked for. The setup plays the battle horn, whose listeners set the field
-		/// up one after another. The chief's death wins (the exit sequence grants the story
-		/// achievement; on Wayfarer the pause menu can skip to it), Tahira's brings the defeat
-		/// screen; the ending checkpoint rolls the credits, and the level after the last is build
-		/// index 0.
+		/// column (x 0); barbarians and their chief drop in on the east as one AI squad that goes
+		/// for the party, an archer as a squad of its own that holds its ground until the raiders
+		/// close in and then makes for the shrine. Between them a control zone, a supply cache, a
+		/// stealth ambush tile on a hideout (0, 5) out of the raiders' sight until they advance,
+		/// two linked transit tiles and a ladder the raiders' reinforcements would climb, placed
+		/// east of the south passage when asked for. The setup plays the battle horn, whose
+		/// listeners set the field up one after another; the music is in layers. The chief's death
+		/// wins the first fight: its exit sequence keeps the party's stats and ranks and clears the
+		/// field, and a second fight starts from the kept party against a second chief. Its end
+		/// grants the story achievement (on Wayfarer the pause menu can skip each fight), Tahira's
+		/// death brings the defeat screen; the ending checkpoint rolls the credits, and the level
+		/// after the last is build index 0.
 		/// </summary>
 		public static void Battle()
 		{
@@ -62,7 +65,8 @@ namespace Echoes.Example
 			BattleUI(ui, deployment);
 
 			UnitManager tahira = Unit("Tahira", Class.Tahira, Type.tahira, players, typeof(LaserBeam), typeof(MagicMortar), typeof(Slippery));
-			tahira.gameObject.AddComponent<Tahira>();
+			// In a fight she is a unit: the movement keys do not walk her.
+			Add<Tahira>(tahira.gameObject, "m_PlayerControl", false);
 			// The mortar is enabled only while its target is being picked.
 			tahira.GetComponent<MagicMortar>().enabled = false;
 			Set(tahira.GetComponent<MagicMortar>(), "m_PrimaryBeam", Add<Animator>(Obj("MortarBeam", tahira.transform)), "m_SecondaryBeam", Add<Animator>(Sound("MortarPulse", tahira.transform, Mixer.CombatSFX, 1f).gameObject),
@@ -75,9 +79,12 @@ namespace Echoes.Example
 			// The raiders wait in pools until the drop spawns them as one squad.
 			GameObject pools = Obj("UnitPools", combat.transform);
 			UnitPooler[] poolers = new[] { Type.barbarian, Type.barbarian_chief, Type.archer }.Select(t => Add<UnitPooler>(Obj(t + "Pool", pools.transform), "m_AddChildrenOnStart", true, "m_UnitClass", t)).ToArray();
+			// The second barbarian can also charge.
 			for(int i = 1; i <= 2; i++)
-				Unit("Barbarian" + i, Class.Barbarian, Type.barbarian, poolers[0].transform, typeof(BruteStrength), typeof(Cannibalism), typeof(DefensiveFormation));
+				Unit("Barbarian" + i, Class.Barbarian, Type.barbarian, poolers[0].transform, new[] { typeof(Charge), typeof(BruteStrength), typeof(Cannibalism), typeof(DefensiveFormation) }.Skip(2 - i).ToArray());
 			UnitManager chief = Unit("Chief", Class.Barbarian, Type.barbarian_chief, poolers[1].transform, typeof(BattleCry));
+			// A second chief leads the raiders in the second fight.
+			Unit("Warchief", Class.Barbarian, Type.barbarian_chief, poolers[1].transform, typeof(BattleCry));
 			Unit("Archer", Class.Archer, Type.archer, poolers[2].transform, typeof(Ranged), typeof(Slippery));
 			Add<UnitPoolManager>(pools, "m_UnitPools", poolers.ToList());
 
@@ -85,13 +92,20 @@ namespace Echoes.Example
 			triggers.gameObject.AddComponent<SceneTriggerManager>();
 			GameObject raiders = Obj("Raiders", triggers);
 			IList spawns = ListOf<UnitSpawnManager>("CombatSpawnInfo");
-			foreach(var (x, y, type) in new[] { (1, 2, Type.barbarian_chief), (0, 1, Type.barbarian), (0, 3, Type.barbarian), (1, 4, Type.archer) })
+			foreach(var (x, y, type) in new[] { (1, 2, Type.barbarian_chief), (0, 1, Type.barbarian), (0, 3, Type.barbarian) })
 				spawns.Add(Nested<UnitSpawnManager>("CombatSpawnInfo", "unitType", type, "position", new IntVector2(x, y)));
 			UnitSpawnManager spawner = Add<UnitSpawnManager>(raiders, "m_Spawns", spawns, "m_SpawnAnchor", new IntVector2(5, 0), "m_BaseFacing", IntVector2.Facing.downLeft);
-			Objective shrine = Add<Objective>(Obj("TakeTheShrine", triggers), "m_SquadName", "Raiders");
-			Add<SquadAssigner>(raiders, "m_Objective", shrine);
+			Objective shrine = Add<Objective>(Obj("TakeTheShrine", triggers), "m_ID", 2, "m_SquadName", "Raiders", "m_Area", new IntRect(3, 2, 1, 1));
+			// The raiders go for the party; the archer, a squad of its own, holds its ground until they
+			// close in and then makes for the shrine.
+			Objective hunt = Add<Objective>(Obj("HuntTheParty", triggers), "m_SquadName", "Raiders"), hold = Add<ObjectiveHoldPosition>(Obj("HoldTheRidge", triggers), "m_ID", 1, "m_SquadName", "Archers");
+			Add<SquadAssigner>(raiders, "m_Objective", hunt);
+			IList archerSpawns = ListOf<UnitSpawnManager>("CombatSpawnInfo");
+			archerSpawns.Add(Nested<UnitSpawnManager>("CombatSpawnInfo", "unitType", Type.archer, "position", new IntVector2(1, 4)));
+			UnitSpawnManager archers = Add<UnitSpawnManager>(Obj("Archers", triggers), "m_Spawns", archerSpawns, "m_SpawnAnchor", new IntVector2(5, 0), "m_BaseFacing", IntVector2.Facing.downLeft);
+			SquadAssigner archerSquads = Add<SquadAssigner>(archers.gameObject, "m_Objective", hold);
 			// A resumed squad finds its objective among the AI's base objectives by id.
-			Set(combat.GetComponent<StrategyLayerAI>(), "m_BaseObjectives", new List<Objective> { shrine });
+			Set(combat.GetComponent<StrategyLayerAI>(), "m_BaseObjectives", new List<Objective> { hunt, hold, shrine });
 			Func<string, int, Animator[]> drops = (n, k) => Enumerable.Range(1, k).Select(i => Add<Animator>(n == "Crack" ? Obj(n + i, triggers) : Prop(n + i, triggers, 0f, 0f, -1f))).ToArray();
 
 			ControlZone zone = Add<ControlZone>(Obj("Shrine", triggers), "m_Area", new IntRect(3, 2, 1, 1), "m_Faction", CombatManager.Faction.Enemy);
@@ -112,12 +126,17 @@ namespace Echoes.Example
 				"m_GridSpriteLit", Sprite.Blank("LadderTileLit", 64, 32), "m_LadderUpAudio", Sound("LadderUp", triggers, Mixer.CombatSFX, 1f), "m_LadderDownAudio", Sound("LadderDown", triggers, Mixer.CombatSFX, 1f));
 			Add<LadderManager>(Obj("Ladders", combat.transform), "m_DefaultObjective", shrine, "m_SpawnRange", new IntRect(5, 0, 1, 1), "m_AllLadders", new[] { ladder });
 
+			// The battle's music is in layers that play in step: the drums join when the raiders close
+			// in and leave when the shrine is taken.
+			MusicSource music = Music("BattleMusic", triggers, 90f), drums = Music("WarDrums", triggers, 90f);
+			Add<LayeredMusic>(Obj("MusicLayers", triggers), "m_Layers", new[] { music, drums });
+
 			// The horn's listeners run in this order when the battle starts.
-			AudioSource2D horn = Sound("BattleHorn", triggers, Mixer.Soundscape, 2f);
+			AudioSource2D horn = Sound("BattleHorn", triggers, Mixer.Soundscape, 2f), impact = Sound("DropImpact", triggers, Mixer.CombatSFX, 1f);
 			BaseTrigger[] setup = new BaseTrigger[]
 			{
 				Add<FadeScene>(Obj("FadeIn", triggers), "m_FadeIn", true, "m_FadeTime", 1f, "m_ForceHoldForStart", false),
-				Add<ChangeMusic>(Obj("PlayMusic", triggers), "m_FadeTime", 1f, "m_NewSources", new[] { Music("BattleMusic", triggers, 90f) }),
+				Add<LayeredMusicChange>(Obj("PlayMusic", triggers), "m_TracksToAdd", new[] { music }),
 				Add<SetupCombat>(Obj("SetupGrid", triggers), "m_Setup", grid, "m_Tiers", new List<Class> { Class.Tahira, Class.Knight, Class.LightMerc, Class.HeavyMerc, Class.Barbarian, Class.Archer }),
 				// With no bounds set the battle camera could not zoom out; this lets it, half as far again.
 				Add<SetCombatCameraBounds>(Obj("CameraZoom", triggers), "m_MaxZoom", 8.1f),
@@ -125,8 +144,9 @@ namespace Echoes.Example
 			}.Concat(party.Select((u, i) => Add<AddUnitToCombat>(Obj("Deploy" + u.name, triggers), "m_Unit", u, "m_Target", new DirectionalTile(0, new[] { 2, 1, 3, 0 }[i], IntVector2.Facing.upRight), "m_HoldForDuration", false)))
 			.Concat(new BaseTrigger[]
 			{
-				Add<BarbarianDrop>(Obj("RaidersDrop", triggers), "m_Spawner", spawner, "m_Barbarians", drops("BarbarianDrop", 2), "m_Chiefs", drops("ChiefDrop", 1), "m_Cracks", drops("Crack", 4),
-					"m_ImpactSounds", Sound("DropImpact", triggers, Mixer.CombatSFX, 1f)),
+				Add<BarbarianDrop>(Obj("RaidersDrop", triggers), "m_Spawner", spawner, "m_Barbarians", drops("BarbarianDrop", 2), "m_Chiefs", drops("ChiefDrop", 1), "m_Cracks", drops("Crack", 3),
+					"m_ImpactSounds", impact),
+				Add<BarbarianDrop>(Obj("ArchersDrop", triggers), "m_Spawner", archers, "m_ImpactSounds", impact),
 				Add<AddControlZones>(Obj("AddShrine", triggers), "m_Zones", new[] { zone }),
 				Add<AddGuardRestorePoint>(Obj("AddCache", triggers), "m_GuardRestorePoints", new[] { cache }),
 				Add<AddTransitionTiles>(Obj("AddPassages", triggers), "m_Tiles", transit),
@@ -139,23 +159,55 @@ namespace Echoes.Example
 			// A resume sets the same field up without the deployment and the drop: the party joins
 			// the pools first, so that CombatManager.Load puts every unit back where it was saved.
 			AudioSource2D rally = Sound("RallyHorn", triggers, Mixer.Soundscape, 2f);
-			foreach(BaseTrigger t in new[] { Add<AddUnitsToPool>(Obj("PoolParty", triggers), "m_Parents", new[] { players }) }.Concat(setup.Where(t => !(t is AddUnitToCombat || t is BarbarianDrop || t is StartDeployment))))
+			BaseTrigger poolParty = Add<AddUnitsToPool>(Obj("PoolParty", triggers), "m_Parents", new[] { players });
+			foreach(BaseTrigger t in new[] { poolParty }.Concat(setup.Where(t => !(t is AddUnitToCombat || t is BarbarianDrop || t is StartDeployment))))
 				Add<ActionOnPlayClip>(Obj("OnRally" + t.name, triggers), "m_EnableOnAwake", true, "m_Audio", rally, "m_PlaySequence", t);
 
+			// A won fight fades out before its exit sequence clears the field.
+			FadeScene fadeOut = Add<FadeScene>(Obj("FadeOut", triggers), "m_FadeTime", 1f);
+			ResetCombat clearField = Add<ResetCombat>(Obj("ClearField", triggers));
 			CheckpointTrigger[] conditions =
 			{
 				Add<TakeZoneOfControl>(Obj("HoldTheShrine", triggers), "m_Index", 1, "m_ControlZone", zone, "m_TriggerFaction", CombatManager.Faction.Player,
-					"m_PlayerTakesSequence", Add<PlayAudioSources>(Obj("ShrineTaken", triggers), "m_AudioSources", new List<AudioSource2D> { Sound("ShrineBell", triggers, Mixer.StorySFX, 2f) })),
+					"m_PlayerTakesSequence", Cue(triggers, "ShrineBell", Mixer.StorySFX, Add<LayeredMusicChange>(Obj("DrumsOut", triggers), "m_TracksToRemove", new[] { drums }))),
 				Add<OnKillUnit>(Obj("TahiraFalls", triggers), "m_Index", 2, "m_Unit", tahira, "m_CompletionTrigger", triggers.gameObject.AddComponent<ShowDefeatScreen>()),
-				Add<OnKillUnit>(Obj("ChiefFalls", triggers), "m_Index", 3, "m_HoldForDuration", true, "m_Unit", chief),
+				// The raiders' first blow sends the archers on to the shrine.
+				Add<UnitsEnterCombat>(Obj("RaidersCloseIn", triggers), "m_Index", 4, "m_Spawners", new[] { spawner }, "m_CompletionTrigger", Cue(triggers, "WarCry", Mixer.Soundscape,
+					Add<ChangeSquadObjective>(Obj("ArchersAdvance", triggers), "m_Objective", shrine, "m_SquadCreators", new[] { archerSquads }),
+					Add<LayeredMusicChange>(Obj("DrumsIn", triggers), "m_TracksToAdd", new[] { drums }))),
+				Add<OnKillUnit>(Obj("ChiefFalls", triggers), "m_Index", 3, "m_HoldForDuration", true, "m_Unit", chief, "m_CompletionTrigger", fadeOut),
 			};
+			// The first fight's end keeps the party's stats and ranks and clears the field.
 			Add<CombatCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", conditions.ToList(),
 				"m_SetupTrigger", Add<PlayAudioSources>(Obj("SoundTheHorn", triggers), "m_AudioSources", new List<AudioSource2D> { horn }),
 				"m_ResumeTrigger", Add<PlayAudioSources>(Obj("SoundTheRally", triggers), "m_AudioSources", new List<AudioSource2D> { rally }),
-				"m_ExitTrigger", Add<StoryAchievement>(Obj("StoryComplete", triggers), "m_Trigger", AchievementManager.StoryAchievementTriggers.CompleteStory));
+				"m_ExitTrigger", Cue(triggers, "Regroup", Mixer.Soundscape, Add<LogPlayerStats>(Obj("KeepPartyStats", triggers)), Add<StoreUnitRanks>(Obj("KeepRanks", triggers)), clearField));
+
+			// The second fight: the party as the first left it, on the deployment tiles in the
+			// order it joined, against the raiders led by whichever chief the drop brings onto (6, 2).
+			// A restart from this checkpoint sets the whole field up around the kept party, pooled
+			// first like the party of a resume.
+			BaseTrigger deployParty = Add<SpawnStoredPlayerUnits>(Obj("DeployParty", triggers), "m_DeploymentTiles", new[] { 2, 1, 3, 0 }.Select(y => new IntVector2(0, y)).ToArray(),
+				"m_DeploymentFacing", IntVector2.Facing.upRight);
+			Add<CombatCheckpoint>(Obj("Checkpoint2", triggers), "m_Index", 2, "m_AllTriggers", new List<CheckpointTrigger> { conditions[1],
+					Add<OnKillUnit>(Obj("SecondChiefFalls", triggers), "m_Index", 3, "m_HoldForDuration", true, "m_UnitPosition", new IntVector2(6, 2), "m_CompletionTrigger", fadeOut) },
+				"m_SetupTrigger", Cue(triggers, "SecondHorn", Mixer.Soundscape, new[] { setup[0], deployParty }.Concat(setup.Where(t => t is BarbarianDrop || t is StartDeployment)).ToArray()),
+				"m_ResumeWithoutSaveData", Cue(triggers, "SecondHornAfterLoad", Mixer.Soundscape, setup.SelectMany(t => t is AddUnitToCombat ? new[] { poolParty, deployParty } : new[] { t }).Distinct().ToArray()),
+				"m_ResumeTrigger", Add<PlayAudioSources>(Obj("SoundTheRallyAgain", triggers), "m_AudioSources", new List<AudioSource2D> { rally }),
+				"m_ExitTrigger", Cue(triggers, "Victory", Mixer.Soundscape, Add<StoryAchievement>(Obj("StoryComplete", triggers), "m_Trigger", AchievementManager.StoryAchievementTriggers.CompleteStory), clearField));
 			CreditsSequence credits = Credits(ui);
 			Set(credits, "m_Skippable", false);
-			Add<AdventureCheckpoint>(Obj("Checkpoint2", triggers), "m_Index", 2, "m_SetupTrigger", credits);
+			Add<AdventureCheckpoint>(Obj("Checkpoint3", triggers), "m_Index", 3, "m_SetupTrigger", credits);
+		}
+
+		/// <summary>A sound whose listeners run the steps in order when it plays, and the step that
+		/// plays it: one step made of several.</summary>
+		static PlayAudioSources Cue(Transform parent, string name, Mixer mixer, params BaseTrigger[] steps)
+		{
+			AudioSource2D sound = Sound(name, parent, mixer, 2f);
+			foreach(BaseTrigger t in steps)
+				Add<ActionOnPlayClip>(Obj("On" + name + t.name, parent), "m_EnableOnAwake", true, "m_Audio", sound, "m_PlaySequence", t);
+			return Add<PlayAudioSources>(Obj("Play" + name, parent), "m_AudioSources", new List<AudioSource2D> { sound });
 		}
 
 		static GridData Tiles(GameObject go, Grid.TileTypes type, IntRect area, params IntVector2[] singles)
@@ -196,7 +248,7 @@ namespace Echoes.Example
 			go.AddComponent<UnitMovement>();
 			go.AddComponent<IdleAnimations>();
 			go.AddComponent<Sparks>();
-			Add<UnitAudio>(go, "m_ReactClips", new UnitAudio.UnitSpecificSoundEffect[0]);
+			UnitSounds(go.AddComponent<UnitAudio>());
 			go.AddComponent(player ? typeof(PlayerInteraction) : typeof(UnitLayerAI));
 			foreach(System.Type a in abilities)
 			{
@@ -208,6 +260,31 @@ namespace Echoes.Example
 					Set(ability, "m_AnimationTiming", new[] { 6, 6, 14, 14 });
 			}
 			return unit;
+		}
+
+		/// <summary>Silent placeholder clips for each of the unit's sounds: attacks, deaths, idling,
+		/// the movement loops, specials, vocals, and its reaction to each class.</summary>
+		static void UnitSounds(UnitAudio audio)
+		{
+			Func<string, UnitAudio.ClipWithVolume> clip = n =>
+			{
+				UnitAudio.ClipWithVolume c = new UnitAudio.ClipWithVolume();
+				Set(c, "m_Clip", AudioClip.Create(audio.name + n, 22050, 1, 44100, false));
+				return c;
+			};
+			foreach(FieldInfo f in typeof(UnitAudio).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+			{
+				if(f.FieldType == typeof(UnitAudio.ClipWithVolume))
+					f.SetValue(audio, clip(f.Name.Substring(2)));
+				else if(f.FieldType == typeof(UnitAudio.ClipWithVolume[]))
+					f.SetValue(audio, new[] { clip(f.Name.Substring(2)) });
+			}
+			Set(audio, "m_ReactClips", Enum.GetValues(typeof(Class)).Cast<Class>().Select(c =>
+			{
+				UnitAudio.UnitSpecificSoundEffect react = new UnitAudio.UnitSpecificSoundEffect { characterClass = c };
+				Set(react, "m_BackClip", clip("ReactBack"), "m_FrontClip", clip("ReactFront"));
+				return react;
+			}).ToArray());
 		}
 
 		/// <summary>The battle's interface: grid tiles, the action menu, the confirm and attack
@@ -233,7 +310,8 @@ namespace Echoes.Example
 			// The radial action menu follows the active unit; the context button moves onto its tile.
 			GameObject menu = Obj("ActionMenu", world);
 			WorldSpaceButton[] slots = new[] { "ActionTop", "ActionLeft", "ActionRight", "ActionBottom", "ActionContext" }.Select((n, i) => WorldButton(n, menu.transform, new Vector3(new[] { 0f, -1f, 1f, 0f, 0f }[i], new[] { 1f, 0f, 0f, -1f, -2f }[i], 0f))).ToArray();
-			Add<PlayerActions>(menu, "m_Buttons", slots, "m_Graphics", slots.SelectMany(b => Graphics(b)).ToArray(), "m_Text", Label("ActionName", menu.transform, ""),
+			Text actionName = Label("ActionName", menu.transform, "");
+			Add<PlayerActions>(menu, "m_Buttons", slots, "m_Graphics", slots.SelectMany(b => Graphics(b)).Concat(new[] { actionName }).ToArray(), "m_Text", actionName,
 				"m_BlankRed", Sprite.Blank("BlankRed", 64, 64), "m_AttackSound", Sound("AttackChoice", menu.transform, Mixer.UISFX, 0.5f), "m_CouterSound", Sound("CounterChoice", menu.transform, Mixer.UISFX, 0.5f),
 				"m_SpecAttackSound", Sound("SpecialChoice", menu.transform, Mixer.UISFX, 0.5f), "m_Move", Trio("MoveIcon"), "m_Attack", Trio("AttackIcon"), "m_GuardBoost", Trio("GuardBoostIcon"),
 				"m_SpecOptions", Trio("SpecialIcon"), "m_Sleep", Trio("WaitIcon"), "m_EndStealth", Trio("EndStealthIcon"), "m_Back", Trio("BackIcon"));
@@ -259,14 +337,15 @@ namespace Echoes.Example
 
 			GameObject overlay = Obj("CombatOverlay", ui);
 			GameObject tutorial = Obj("BattleHelpOverlay", overlay.transform, false);
+			tutorial.AddComponent<HelpOverlayManager>();
 			Label("BattleHelpText", tutorial.transform, "Click a unit, then an action. Enter ends the turn. Tab shows the objectives.");
 			Image[] queue = Enumerable.Range(1, 8).Select(i => Pic("QueuePortrait" + i, overlay.transform, 64, 64)).ToArray();
-			ScreenSpaceButton helpButton = Button("BattleHelpButton", overlay.transform, "Help", l);
+			ScreenSpaceButton helpButton = Button("BattleHelpButton", overlay.transform, "Help", l, null, Inputs.Key.Help);
 			Add<CombatOverlay>(overlay, "m_PortraitLookup", ArrayOf<CombatOverlay>("ClassPortraits", Enum.GetValues(typeof(Class)).Cast<Class>().Select(c => Nested<CombatOverlay>("ClassPortraits",
 					"portrait", Sprite.Blank(c + "Queue", 64, 64), "greyedPortrait", Sprite.Blank(c + "QueueDone", 64, 64), "characterClass", c)).ToArray()),
 				"m_Portraits", queue, "m_ActiveGroupIndicators", Enumerable.Range(1, 8).Select(i => Pic("QueueMarker" + i, overlay.transform, 64, 8, false)).ToArray(),
 				"m_ActivePortrait", Pic("ActivePortrait", overlay.transform, 128, 128), "m_DefaultQueueImage", Sprite.Blank("EmptyQueue", 64, 64), "m_TutorialOverlay", tutorial,
-				"m_FullStats", Stats("ActiveUnitStats", overlay.transform), "m_HelpButton", helpButton, "m_HealthButton", Button("ShieldsButton", overlay.transform, "Shields", l),
+				"m_FullStats", Stats("ActiveUnitStats", overlay.transform), "m_HelpButton", helpButton, "m_HealthButton", Button("ShieldsButton", overlay.transform, "Shields", l, null, Inputs.Key.ShowShields),
 				"m_OptionsButton", Button("BattleMenuButton", overlay.transform, "Menu", l), "m_ActiveUnitPortrait", Button("ActiveUnitButton", overlay.transform, null, l),
 				"m_HelpSwitcher", Add<ButtonImageSwitcher>(helpButton.gameObject, "m_AltSprites", Trio("HelpOn")));
 			Add<EnemyRangeIndicator>(Obj("EnemyRange", world), "m_EnemyRangeTile", Pic("EnemyRangeTile", Obj("RangeTemplates", world, false).transform, 64, 32),
@@ -283,8 +362,9 @@ namespace Echoes.Example
 			GameObject observed = UI("ObservedUnit", ui);
 			Add<ObservedUnitPanelController>(observed, "m_Animator", observed.AddComponent<Animator>(), "m_StatTracker", Stats("ObservedStats", observed.transform),
 				"m_UnitPortrait", Pic("ObservedPortrait", observed.transform, 128, 128), "m_UnitName", Label("ObservedName", observed.transform, ""),
+				// The panels are for units of 2, 3 and 4 abilities and passives, a button each.
 				"m_PassivePanels", Enumerable.Range(1, 3).Select(i => Pic("Passives" + i, observed.transform, 200, 64)).Select((p, i) => Add<UnitPassivesPanel>(p.gameObject,
-					"m_Buttons", Enumerable.Range(1, 3).Select(j => Button("Passive" + (i + 1) + j, p.transform, null, l)).ToArray(),
+					"m_Buttons", Enumerable.Range(1, i + 2).Select(j => Button("Passive" + (i + 1) + j, p.transform, null, l)).ToArray(),
 					"m_PassiveIcons", Trio("PassiveIcon"), "m_AbilityIcons", Trio("AbilityIcon"))).ToArray());
 
 			GameObject help = UI("HelpBox", ui, 400, 200);

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Linq;
+using Echoes.AudioTools;
 using Echoes.Stealth;
 using Echoes.Triggers;
 using Echoes.Units;
@@ -71,6 +72,9 @@ namespace Echoes.Tests
 			AssertAt("Chief", 3, 2);
 			AssertAt("Barbarian1", 2, 1);
 			AssertAt("Barbarian2", 2, 3);
+			// The raiders closing in brought the drums into the music.
+			MusicSource drums = Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "WarDrums");
+			Assert.Equal(1f, drums.volume);
 
 			// Round 2: Tahira's Magic Mortar on (2,2) hits the three raiders around it with attack
 			// 2 (her guard is broken) for her last 2 willpower. (A hit on broken guard may crit.)
@@ -88,6 +92,7 @@ namespace Echoes.Tests
 			Assert.True(U("Chief").stats.currentHP < chief);
 			Assert.Equal(CombatManager.Faction.Player, Object.FindObjectOfType<ControlZone>().faction);
 			Assert.True(Object.FindObjectOfType<TakeZoneOfControl>().complete);
+			Assert.Equal(0f, drums.volume);
 			Assert.Equal(2, U("Knight").stats.willpower);
 
 			// Heavy Metal: +2 attack for the round and knockback; then Earthquake hits the

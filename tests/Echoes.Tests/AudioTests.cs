@@ -5,7 +5,7 @@ using MixerType = Echoes.AudioTools.ExtendedAudioSource.MixerType;
 
 namespace Echoes.Tests
 {
-	/// <summary>The audio options, the pause menu's pause and the layered music.</summary>
+	/// <summary>The audio options and the pause menu's pause (the layered music plays in the example's battle: BattleJobTests, AbilityJobTests).</summary>
 	[Collection("Engine")]
 	public class AudioTests
 	{
@@ -64,29 +64,6 @@ namespace Echoes.Tests
 			ExtendedAudioSource.ResumeAll();
 			Assert.True(playing.isPlaying);
 			Assert.False(idle.isPlaying);
-		}
-
-		[Fact]
-		public void MusicLayerFadesInWhenAddedAndOutWhenRemoved()
-		{
-			GameObject go = new GameObject("Layer");
-			AudioSource intro = Source(go);
-			MusicData data = Host.Add<MusicData>(go, d => Host.SetField(d, "m_Intro", intro));
-			MusicSource layer = Host.Add<MusicSource>(go, m => Host.SetField(m, "m_Sources", new[] { data }));
-			Host.Add<LayeredMusic>(new GameObject("Music"), l => Host.SetField(l, "m_Layers", new[] { layer }));
-			Host.Step();
-			Assert.True(intro.isPlaying);
-			Assert.Equal(0f, intro.volume);
-
-			LayeredMusic.instance.Play(layer);
-			Host.Run(1.1f);
-			Assert.Equal(1f, intro.volume);
-
-			LayeredMusic.instance.Stop(layer);
-			Host.Run(1.1f);
-			Assert.Equal(0f, intro.volume);
-			Assert.True(intro.isPlaying);
-			Assert.Empty(Host.errors);
 		}
 	}
 }

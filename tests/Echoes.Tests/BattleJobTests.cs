@@ -1,15 +1,20 @@
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Echoes.AudioTools;
+using Echoes.Units;
 using UnityEngine;
 using Xunit;
 
 namespace Echoes.Tests
 {
 	/// <summary>
-	/// Jobs 19, 20, 22, 24 and the battle part of 25, in the example's battle (build index 3) on
-	/// the default difficulty. Tile (x, y) lies at world 0.96 (x - y - 1), 0.48 (x + y - 5); the
-	/// party deploys on x 0 (heavy mercenary, knight, Tahira, light mercenary from y 0 up), the
-	/// raiders drop on x 5 and 6. The turn order is LightMerc, Tahira, Archer, Knight, HeavyMerc,
-	/// Barbarian.
+	/// Jobs 19, 20, 22, 24, the battle part of 25 and 26, and the stats carried between fights of
+	/// job 14, in the example's battle (build index 3) on the default difficulty. Tile (x, y) lies
+	/// at world 0.96 (x - y - 1), 0.48 (x + y - 5); the party deploys on x 0 (heavy mercenary,
+	/// knight, Tahira, light mercenary from y 0 up), the raiders drop on x 5 and 6, the archer,
+	/// holding its ground, on (6, 4). The turn order is LightMerc, Tahira, Archer, Knight,
+	/// HeavyMerc, Barbarian.
 	/// </summary>
 	public class BattleJobTests : GameTest
 	{
@@ -22,6 +27,11 @@ namespace Echoes.Tests
 		static int Count(string name)
 		{
 			return Regex.Matches(Screen, "^ *" + Regex.Escape(name) + "[:\n]", RegexOptions.Multiline).Count;
+		}
+
+		static UnitManager U(string name)
+		{
+			return Host.objects.Select(o => o.GetComponent<UnitManager>()).First(u => u != null && u.name == name && u.gameObject.activeInHierarchy);
 		}
 
 		static void At(float x, float y, Transform t)
@@ -40,7 +50,10 @@ namespace Echoes.Tests
 		[Fact]
 		public void DeploymentThenSpeedTiersCountdownEndTurnByKeyAndButtonSelectionAndCycling()
 		{
-			Play(ToBattle + "; click Tahira; clickat -4.8 -0.48");
+			// In a fight the movement keys do not walk Tahira off her tile.
+			Play(ToBattle + "; key D 0.5");
+			Assert.Contains("Tahira: sprite:Tahira @(-2.88,-1.44)", Screen);
+			Play("click Tahira; clickat -4.8 -0.48");
 			Assert.Contains("Tahira: sprite:Tahira @(-4.8,-0.48)", Screen);
 			Play("click StartBattleButton; wait 3");
 			Assert.DoesNotContain("StartBattleButton", Screen);
@@ -51,8 +64,10 @@ namespace Echoes.Tests
 			Assert.Contains("ActivePortrait: image:LightMercenaryPortrait", Screen);
 
 			// Once no unit of the tier can act, the turn ends by itself after 3, 2, 1.
+			// The action's name goes with the menu.
 			Play("click LightMercenary; click ActionBottom; wait 1.5");
 			Assert.Contains("TurnTimer: \"2\"", Screen);
+			Assert.DoesNotContain("ActionName", Screen);
 			Play("wait 4");
 			Assert.Contains("TurnTimer: \"0\"", Screen);
 			Assert.Contains("PhaseBanner: image:TahiraTurn", Screen);
@@ -87,6 +102,10 @@ namespace Echoes.Tests
 			Assert.Contains("PredictedDamage: \"2\"", Screen);
 			Play("click ConfirmAttack(Clone); wait 3");
 			Assert.Equal("13/0", Observe("Barbarian2"));
+			// The strike sounded: its effect and its shout.
+			string[] clips = U("LightMercenary").GetComponents<AudioSource>().Where(a => a.clip).Select(a => a.clip.name).ToArray();
+			Assert.Contains(clips, c => c.StartsWith("LightMercenaryAttack"));
+			Assert.Contains("LightMercenaryVocalsNormalAttack", clips);
 
 			// The raiders close in: the chief hits for 4 with a barbarian beside the target, the
 			// light mercenary falls, and the knight, who kept his action, counters.
@@ -111,28 +130,57 @@ namespace Echoes.Tests
 			Assert.Contains("ActivePortrait: image:LightMercenaryPortrait", Screen);
 			Assert.Equal(stats, new[] { Observe("Tahira"), Observe("LightMercenary"), Observe("Barbarian2") });
 			Assert.Equal("12/0", stats[0]);
-			// The raiders go on from there and cut the light mercenary down.
+			// The raiders go on from there: the second barbarian charges the light mercenary, cuts him
+			// down and drives him into Tahira behind him, which hurts her too; it costs a willpower.
 			Play(Round);
 			Assert.Contains("DeadUnits\n    LightMercenary", Screen);
-			Assert.Contains("Chief: sprite:Chief @(-0.96,-0.48)", Screen);
+			Assert.Contains("Barbarian2: sprite:Barbarian2 @(-0.96,-0.48)", Screen);
+			Assert.Equal("9/0", Observe("Tahira"));
+			Observe("Barbarian2");
+			Assert.Contains("ObservedStatsWill: \"1\"", Screen);
 			Assert.Empty(Host.errors);
 		}
 
 		[Fact]
 		public void RaidersCloseInUseTheirAbilitiesAndAttack()
 		{
-			Play(Start + "; " + Round);
-			// They head for the party; the chief's shout breaks three guards, a barbarian grows stronger.
+			Play(Start);
+			MusicSource drums = Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "WarDrums");
+			Assert.Equal(0f, drums.volume);
+			Play(Round);
+			// They head for the party; the chief's shout breaks three guards, a barbarian grows
+			// stronger. The archer holds its ground; with the raiders' first blow the drums join.
 			Assert.Contains("Chief: sprite:Chief @(0,0)", Screen);
 			Assert.Contains("Barbarian2: sprite:Barbarian2 @(-1.92,0)", Screen);
+			Assert.Contains("Archer: sprite:Archer @(0.96,2.4)", Screen);
 			Assert.Equal("12/0", Observe("Tahira"));
 			Assert.Equal("12/2", Observe("HeavyMercenary"));
 			Assert.Equal("13/2", Observe("Barbarian2"));
 			Assert.Contains("ObservedStatsWill: \"2\"", Screen);
+			Assert.Equal(1f, drums.volume);
 
+			// The archer makes for the shrine; the second barbarian charges down the west column and
+			// drives the light mercenary into Tahira.
 			Play(Round);
 			Assert.Contains("Chief: sprite:Chief @(-1.92,-0.96)", Screen);
-			Assert.Equal("9/0", Observe("Tahira"));
+			Assert.Contains("Archer: sprite:Archer @(-1.92,0.96)", Screen);
+			Assert.Contains("Barbarian2: sprite:Barbarian2 @(-4.8,-0.48)", Screen);
+			Assert.Equal("5/0", Observe("Tahira"));
+
+			// Tahira fells the worn-down chief, her fifth kill, which makes her a veteran, and wins the
+			// first fight. The second starts from the party as the first left it, kept in the
+			// profile, against a new chief.
+			UnitStats chief = U("Chief").stats;
+			chief.SetStats(1, 0, chief.willpower);
+			U("Tahira").stats.kills = 4;
+			Play("key Return; wait 3; click ActionLeft; click Chief; wait 0.5; click ConfirmAttack(Clone); wait 6");
+			Assert.Contains("StartBattleButton", Screen);
+			Assert.Contains("Warchief: sprite:Warchief @(2.88,1.44)", Screen);
+			Assert.Equal(new[] { "7/4 Experienced", "12/3 Recruit", "4/3 Recruit", "12/3 Recruit" }, new[] { "Tahira", "Knight", "LightMercenary", "HeavyMercenary" }
+				.Select(u => U(u).stats.currentHP + "/" + U(u).stats.willpower + " " + U(u).stats.rank));
+			Assert.Equal(new[] { "7/4 2", "12/3 1", "4/3 1", "12/3 1" }, Save("Profile1.sav").Element("StoredUnitStats").Elements("Unit")
+				.Select(u => u.Attribute("HP").Value + "/" + u.Attribute("Willpower").Value + " " + u.Attribute("Rank").Value));
+			Assert.NotNull(Save("Profile1.sav").Element("TrackedRanks"));
 			Assert.Empty(Host.errors);
 		}
 
@@ -145,16 +193,24 @@ namespace Echoes.Tests
 			Assert.Equal(0, Count("EnemyRangeTile(Clone)"));
 			Assert.Equal(26, Regex.Matches(Screen, "Tile: image:Border\\d #FFEB04FF").Count);
 			Assert.Equal(1, Count("UnitShield(Clone)"));
-			Play("click ShieldsButton");
+			Play("key LeftControl");
 			Assert.Equal(8, Count("UnitShield(Clone)"));
 
 			Play("click Chief; wait 0.5; click Passive11; wait 0.5");
 			Assert.Contains("ObservedPortrait: image:ChiefPortrait", Screen);
 			Assert.Contains("HelpTitle: \"Thundering Shout\"", Screen);
-			Play("click BattleHelpButton");
+			// A button for each of the knight's four skills; the archer's two fill its panel.
+			Play("click Knight; wait 0.5; click Passive34; wait 0.5");
+			Assert.Contains("HelpTitle: \"Superior Training\"", Screen);
+			Play("click Archer; wait 0.5");
+			Assert.Equal(new[] { "Passive11: image:PassiveIcon", "Passive12: image:PassiveIcon" }, Regex.Matches(Screen, "Passive\\d+: image:\\w+").Select(m => m.Value));
+			// The help overlay stops the game's time while it is up.
+			Play("key F1");
 			Assert.Contains("BattleHelpText", Screen);
+			Assert.Equal(0f, Time.timeScale);
 			Play("clickat 0 0");
 			Assert.DoesNotContain("BattleHelpText", Screen);
+			Assert.Equal(1f, Time.timeScale);
 			Assert.Empty(Host.errors);
 		}
 

@@ -43,11 +43,18 @@ namespace Echoes.Tests
 			Play("wait 10");
 			Assert.Contains("StartBattleButton", Screen);
 			Assert.Equal("3", Save("Profile1.sav").Element("Scene").Value);
-			// On Wayfarer the combat pause menu can skip the fight; the end credits follow.
+			// On Wayfarer the combat pause menu can skip each fight, ending its deployment: the second
+			// fight deploys the kept party again, and the end credits follow it.
+			Play("key Escape; click SkipCombatButton; wait 3");
+			Assert.Contains("Warchief: sprite:Warchief", Screen);
+			Assert.Equal(4, Save("Profile1.sav").Element("StoredUnitStats").Elements("Unit").Count());
 			Play("key Escape; click SkipCombatButton; wait 6");
 			Assert.Contains("\"Thanks for playing\"", Screen);
+			Assert.DoesNotContain("StartBattleButton", Screen);
 			Play("wait 10; " + Boot);
 			Assert.Contains("VersionText", Screen);
+			// The kept party goes with the level's end (from the profile, which the next save writes).
+			Assert.Empty(SaveGameManager.instance.GetDataFromProfile("StoredUnitStats").Elements());
 			Assert.Contains("Tahira: sprite:Tahira @(0,0)", Screen);
 		}
 
@@ -81,7 +88,7 @@ namespace Echoes.Tests
 		public void FinishingTheStoryUnlocksItsAchievementOnSteamAndKeepsProgressInTheProfile()
 		{
 			Play(Boot + "; click NewGameButton; wait 0.5; click Difficulty0; click BeginButton; wait 2; key D 0.5; key E; wait 2.5; key E; wait 1; key Alpha2; wait 1; "
-				+ "key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3; key Escape; click SkipCombatButton; wait 16");
+				+ "key E; wait 1; key E; wait 3; key D 1.2; wait 13; click StartBattleButton; wait 3; key Escape; click SkipCombatButton; wait 3; key Escape; click SkipCombatButton; wait 16");
 			Assert.Contains("WIN_GAME_WAYFARER", File.ReadAllLines(Path.Combine(m_Steam, "achievements.txt")));
 			Assert.StartsWith("1", Cloud("profile1.sav").Descendants("NoneLeftBehind").Single().Value);
 		}
