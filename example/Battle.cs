@@ -76,7 +76,7 @@ namespace Echoes.Example
 				Unit("LightMercenary", Class.LightMerc, Type.light_mercenary, players, typeof(Sprint), typeof(KillerInstinct), typeof(LoneWarrior)),
 				Unit("HeavyMercenary", Class.HeavyMerc, Type.any, players, typeof(Earthquake), typeof(HeavyMetal), typeof(Stun)) };
 
-			// The raiders wait in pools until the drop spawns them as one squad.
+			// The raiders wait in pools until the drops spawn them in their squads.
 			GameObject pools = Obj("UnitPools", combat.transform);
 			UnitPooler[] poolers = new[] { Type.barbarian, Type.barbarian_chief, Type.archer }.Select(t => Add<UnitPooler>(Obj(t + "Pool", pools.transform), "m_AddChildrenOnStart", true, "m_UnitClass", t)).ToArray();
 			// The second barbarian can also charge.
