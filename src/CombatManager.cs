@@ -579,6 +579,7 @@ namespace Echoes
 				// Listeners are told first, while the units are still present.
 				OnResetCombat();
 			}
+			m_ActiveUnit = null;
 			if (OnActiveUnitChange != null) {
 				OnActiveUnitChange(null);
 			}
@@ -591,7 +592,6 @@ namespace Echoes
 
 			m_UnitIndex = 0;
 			m_UnitsInScene.Clear();
-			m_ActiveUnit = null;
 			m_LastPlayerActive = null;
 
 			PlayerTurnManager.instance.OnFactionEndTurn -= AdvanceCombat;

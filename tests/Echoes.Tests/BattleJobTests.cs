@@ -202,6 +202,7 @@ namespace Echoes.Tests
 			Play("key Return; wait 3; click ActionLeft; click Chief; wait 0.5; click ConfirmAttack(Clone); wait 6");
 			Assert.Contains("StartBattleButton", Screen);
 			Assert.Contains("Warchief: sprite:Warchief @(2.88,1.44)", Screen);
+			Assert.Contains("ActivePortrait: image:ActivePortrait", Screen);
 			Assert.Equal(new[] { "5/2 Recruit", "14/4 Experienced", "1/3 Recruit", "12/3 Recruit" }, new[] { "Tahira", "Knight", "LightMercenary", "HeavyMercenary" }
 				.Select(u => U(u).stats.currentHP + "/" + U(u).stats.willpower + " " + U(u).stats.rank));
 			Assert.Equal(new[] { "5/2 1", "14/4 2", "1/3 1", "12/3 1" }, Save("Profile1.sav").Element("StoredUnitStats").Elements("Unit")
