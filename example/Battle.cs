@@ -84,9 +84,9 @@ namespace Echoes.Example
 			// The second barbarian can also charge.
 			for(int i = 1; i <= 2; i++)
 				Unit("Barbarian" + i, Class.Barbarian, Type.barbarian, poolers[0].transform, new[] { typeof(Charge), typeof(BruteStrength), typeof(Cannibalism), typeof(DefensiveFormation) }.Skip(2 - i).ToArray());
-			UnitManager chief = Unit("Chief", Class.Barbarian, Type.barbarian_chief, poolers[1].transform, typeof(BattleCry));
+			UnitManager chief = Unit("Chief", Class.Barbarian, Type.barbarian_chief, poolers[1].transform, typeof(BattleCry), typeof(Cannibalism));
 			// A second chief leads the raiders in the second fight.
-			Unit("Warchief", Class.Barbarian, Type.barbarian_chief, poolers[1].transform, typeof(BattleCry));
+			Unit("Warchief", Class.Barbarian, Type.barbarian_chief, poolers[1].transform, typeof(BattleCry), typeof(Cannibalism));
 			Unit("Archer", Class.Archer, Type.archer, poolers[2].transform, typeof(Ranged), typeof(Slippery));
 			Add<UnitPoolManager>(pools, "m_UnitPools", poolers.ToList());
 
@@ -203,21 +203,22 @@ namespace Echoes.Example
 					Add<LayeredMusicChange>(Obj("DrumsIn", triggers), "m_TracksToAdd", new[] { drums }))),
 				Add<OnKillUnit>(Obj("ChiefFalls", triggers), "m_Index", 3, "m_HoldForDuration", true, "m_Unit", chief, "m_CompletionTrigger", fadeOut),
 			};
-			// The first fight's end keeps the party's stats and ranks and clears the field.
+			// The first fight's end keeps the party's stats and ranks and clears the field; Tahira,
+			// fallen when the defeat screen skips the fight, first rejoins the party.
 			Add<CombatCheckpoint>(Obj("Checkpoint1", triggers), "m_Index", 1, "m_AllTriggers", turns.Concat(conditions).ToList(),
 				"m_SetupTrigger", Add<PlayAudioSources>(Obj("SoundTheHorn", triggers), "m_AudioSources", new List<AudioSource2D> { horn }),
 				"m_ResumeTrigger", Add<PlayAudioSources>(Obj("SoundTheRally", triggers), "m_AudioSources", new List<AudioSource2D> { rally }),
-				"m_ExitTrigger", Cue(triggers, "Regroup", Mixer.Soundscape, Add<LogPlayerStats>(Obj("KeepPartyStats", triggers)), Add<StoreUnitRanks>(Obj("KeepRanks", triggers)), clearField));
+				"m_ExitTrigger", Cue(triggers, "Regroup", Mixer.Soundscape, setup.OfType<AddUnitToCombat>().First(), Add<LogPlayerStats>(Obj("KeepPartyStats", triggers)), Add<StoreUnitRanks>(Obj("KeepRanks", triggers)), clearField));
 
 			// The second fight: the party as the first left it, on the deployment tiles in the
-			// order it joined, against the raiders led by whichever chief the drop brings onto (6, 2).
-			// A restart from this checkpoint sets the whole field up around the kept party, pooled
-			// first like the party of a resume.
+			// order it joined, against the raiders led by whichever chief the drop brings onto (6, 2),
+			// with the combat shown again (a defeat screen hides it). A restart from this checkpoint
+			// sets the whole field up around the kept party, pooled first like the party of a resume.
 			BaseTrigger deployParty = Add<SpawnStoredPlayerUnits>(Obj("DeployParty", triggers), "m_DeploymentTiles", new[] { 2, 1, 3, 0 }.Select(y => new IntVector2(0, y)).ToArray(),
 				"m_DeploymentFacing", IntVector2.Facing.upRight);
 			Add<CombatCheckpoint>(Obj("Checkpoint2", triggers), "m_Index", 2, "m_AllTriggers", new List<CheckpointTrigger> { conditions[1],
 					Add<OnKillUnit>(Obj("SecondChiefFalls", triggers), "m_Index", 3, "m_HoldForDuration", true, "m_UnitPosition", new IntVector2(6, 2), "m_CompletionTrigger", fadeOut) },
-				"m_SetupTrigger", Cue(triggers, "SecondHorn", Mixer.Soundscape, new[] { setup[0], deployParty }.Concat(setup.Where(t => t is BarbarianDrop || t is StartDeployment)).ToArray()),
+				"m_SetupTrigger", Cue(triggers, "SecondHorn", Mixer.Soundscape, new[] { setup[0], deployParty }.Concat(setup.Where(t => t is ToggleStoryMode || t is BarbarianDrop || t is StartDeployment)).ToArray()),
 				"m_ResumeWithoutSaveData", Cue(triggers, "SecondHornAfterLoad", Mixer.Soundscape, setup.SelectMany(t => t is AddUnitToCombat ? new[] { poolParty, deployParty } : new[] { t }).Distinct().ToArray()),
 				"m_ResumeTrigger", Add<PlayAudioSources>(Obj("SoundTheRallyAgain", triggers), "m_AudioSources", new List<AudioSource2D> { rally }),
 				"m_ExitTrigger", Cue(triggers, "Victory", Mixer.Soundscape, Add<StoryAchievement>(Obj("StoryComplete", triggers), "m_Trigger", AchievementManager.StoryAchievementTriggers.CompleteStory), clearField));
@@ -362,7 +363,7 @@ namespace Echoes.Example
 				"m_AdvanceReady", Sound("TurnReady", turn.transform, Mixer.UISFX, 0.5f), "m_CountdownAudio", Sound("CountdownTick", turn.transform, Mixer.UISFX, 0.5f), "m_StopCountdownAudio", Sound("CountdownStop", turn.transform, Mixer.UISFX, 0.5f));
 
 			GameObject overlay = Obj("CombatOverlay", ui);
-			GameObject tutorial = Obj("BattleHelpOverlay", overlay.transform, false);
+			GameObject tutorial = Panel("BattleHelpOverlay", overlay.transform, Layer.TutorialLayer).gameObject;
 			tutorial.AddComponent<HelpOverlayManager>();
 			Label("BattleHelpText", tutorial.transform, "Click a unit, then an action. Enter ends the turn. Tab shows the objectives.");
 			Image[] queue = Enumerable.Range(1, 8).Select(i => Pic("QueuePortrait" + i, overlay.transform, 64, 64)).ToArray();

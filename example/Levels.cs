@@ -181,7 +181,10 @@ namespace Echoes.Example
 			ScreenSpaceButton toggle = Button("ObjectivesButton", ui, null, Layer.ScreenUILayer);
 			GameObject panel = UI("Objectives", ui, 400, 200);
 			Add<Animator>(panel);
-			Add<StoryObjectivePanel>(panel, "m_ObjectivesXML", Data("Objectives.xml"), "m_ObjectiveText", Label("ObjectivesText", panel.transform, ""),
+			Text objectives = Label("ObjectivesText", panel.transform, "");
+			// The objectives show only while she is under the player's control, as the rest of the HUD.
+			Add<AdventureUI>(panel, "m_Graphics", new Graphic[] { toggle.GetComponent<Image>(), objectives });
+			Add<StoryObjectivePanel>(panel, "m_ObjectivesXML", Data("Objectives.xml"), "m_ObjectiveText", objectives,
 				"m_UpdateSound", Sound("ObjectiveUpdate", panel.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f), "m_OpenSound", Sound("ObjectiveOpen", panel.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f),
 				"m_CloseSound", Sound("ObjectiveClose", panel.transform, ExtendedAudioSource.MixerType.UISFX, 0.5f), "m_ToggleButton", toggle, "m_ButtonImage", toggle.GetComponent<Image>(),
 				"m_Animator", panel.GetComponent<Animator>(), "m_OpenPosition", new Vector2(-700f, 300f), "m_ClosedPosition", new Vector2(-1100f, 300f));

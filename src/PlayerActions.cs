@@ -340,6 +340,7 @@ namespace Echoes
                 ClickActions[_Right] = null;
                 HoverActions[_Right] = null;
                 m_Keys[_Right] = null;
+                m_Texts[_Right] = null;
                 ((Image)m_Buttons[_Right].graphic).sprite = m_BlankRed;
             }
 
@@ -372,6 +373,7 @@ namespace Echoes
                 ClickActions[_Left] = null;
                 HoverActions[_Left] = null;
                 m_Keys[_Left] = null;
+                m_Texts[_Left] = null;
                 ((Image)m_Buttons[_Left].graphic).sprite = m_BlankRed;
             }
 

@@ -3,6 +3,7 @@ using UnityEngine;
 
 using Echoes.CameraTools;
 using Echoes.GameManagement;
+using Echoes.Units;
 
 namespace Echoes.Triggers
 {
@@ -10,7 +11,8 @@ namespace Echoes.Triggers
 	/// Plays a conversation of the scene's chapter from one of its openings and finishes when it
 	/// has ended; a timed one moves on by itself after each line's hold time. While it runs, a
 	/// line's Camera script pans the story camera to its point, and the player cannot advance
-	/// until the pan is over, and its Conditions are stored as decision integers.
+	/// until the pan is over, and its Conditions are stored as decision integers. Tahira stands
+	/// while it runs and takes control, with the camera, back at its end.
 	/// </summary>
 	public class PlayConversation : BaseTrigger
 	{
@@ -19,12 +21,19 @@ namespace Echoes.Triggers
 		[SerializeField] private bool m_Timed			= false;
 
 		private StoryManager m_Story;
+		private bool m_HeldTahira;
 
 		public override void Activate()
 		{
 			m_Story = StoryManager.instance;
 			m_Story.OnAdvanceConversation += ShowEntry;
 			m_Story.OnEndConversation += EndConversation;
+
+			m_HeldTahira = Tahira.instance && Tahira.instance.playerControl;
+			if (m_HeldTahira)
+			{
+				Tahira.instance.DisablePlayerControl();
+			}
 
 			if (m_Timed)
 			{
@@ -84,6 +93,11 @@ namespace Echoes.Triggers
 			if (m_Timed)
 			{
 				m_Story.TogglePlayerInteraction(true);
+			}
+
+			if (m_HeldTahira)
+			{
+				Tahira.instance.EnablePlayerControl();
 			}
 
 			Finish();

@@ -8,8 +8,8 @@ namespace Echoes.Triggers
 {
 	/// <summary>
 	/// Shows a tutorial in the tutorial box a line at a time, with an optional arrow: Okay shows
-	/// the next line, and the last Okay or Skip hides the box and the arrow and finishes. With the
-	/// SkipTutorials setting on it finishes at once.
+	/// the next line, and the last Okay, Skip or the fight's reset hides the box and the arrow and
+	/// finishes. With the SkipTutorials setting on it finishes at once.
 	/// </summary>
 	public class ShowTutorial : BaseTrigger
 	{
@@ -38,6 +38,8 @@ namespace Echoes.Triggers
 			TutorialBox.instance.SetTutorialText(m_TutorialText.text);
 			TutorialBox.instance.OnClickOkay += NextLine;
 			TutorialBox.instance.OnSkipTutorial += EndTutorial;
+			// The end of the fight, a skip included, ends the tutorial too.
+			CombatManager.instance.OnResetCombat += EndTutorial;
 
 			if (m_Arrow != TutorialOverlay.ArrowType.None)
 			{
@@ -63,6 +65,7 @@ namespace Echoes.Triggers
 		{
 			TutorialBox.instance.OnClickOkay -= NextLine;
 			TutorialBox.instance.OnSkipTutorial -= EndTutorial;
+			CombatManager.instance.OnResetCombat -= EndTutorial;
 			TutorialBox.instance.Hide();
 
 			if (TutorialOverlay.instance)

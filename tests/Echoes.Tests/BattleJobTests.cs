@@ -74,8 +74,10 @@ namespace Echoes.Tests
 			Assert.Contains("ActivePortrait: image:LightMercenaryPortrait", Screen);
 
 			// Once no unit of the tier can act, the turn ends by itself after 3, 2, 1.
-			// The action's name goes with the menu.
-			Play("click LightMercenary; click ActionBottom; wait 1.5");
+			// The action's name goes with the menu, an empty special slot shows none.
+			Play("click LightMercenary; click ActionRight; wait 0.5");
+			Assert.DoesNotContain("ActionName", Screen);
+			Play("click ActionBottom; click ActionBottom; wait 1.5");
 			Assert.Contains("TurnTimer: \"2\"", Screen);
 			Assert.DoesNotContain("ActionName", Screen);
 			Play("wait 4");
@@ -227,17 +229,21 @@ namespace Echoes.Tests
 			Assert.Contains("ObservedUnit: animator Visible=True", Screen);
 			Assert.Contains("ObservedPortrait: image:ChiefPortrait", Screen);
 			Assert.Contains("HelpTitle: \"Thundering Shout\"", Screen);
+			Play("click Passive12; wait 0.5");
+			Assert.Contains("HelpTitle: \"Cannibalism\"", Screen);
 			// A button for each of the knight's four skills; the archer's two fill its panel.
 			Play("click Knight; wait 0.5; click Passive34; wait 0.5");
 			Assert.Contains("HelpTitle: \"Superior Training\"", Screen);
 			Play("click Archer; wait 0.5");
 			Assert.Equal(new[] { "Passive11: image:PassiveIcon", "Passive12: image:PassiveIcon" }, Regex.Matches(Screen, "Passive\\d+: image:\\w+").Select(m => m.Value));
-			// The help overlay stops the game's time while it is up.
+			// The help overlay stops the game's time while it is up, and a click on a button only
+			// closes it.
 			Play("key F1");
 			Assert.Contains("BattleHelpText", Screen);
 			Assert.Equal(0f, Time.timeScale);
-			Play("clickat 0 0");
+			Play("click EndTurnButton; wait 1");
 			Assert.DoesNotContain("BattleHelpText", Screen);
+			Assert.Contains("PhaseBanner: image:LightMercTurn", Screen);
 			Assert.Equal(1f, Time.timeScale);
 			// A click on empty ground hides the observed unit's panel.
 			Play("clickat 0 0");

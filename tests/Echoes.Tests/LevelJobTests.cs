@@ -45,10 +45,11 @@ namespace Echoes.Tests
 			Play("wait 10");
 			Assert.Contains("StartBattleButton", Screen);
 			Assert.Equal("3", Save("Profile1.sav").Element("Scene").Value);
-			// On Wayfarer the combat pause menu can skip each fight, ending its deployment: the second
-			// fight deploys the kept party again, and the end credits follow it.
-			Play("key Escape; click SkipCombatButton; wait 3");
+			// On Wayfarer the combat pause menu can skip each fight, ending its tutorial or its
+			// deployment: the second fight deploys the kept party again, and the end credits follow it.
+			Play("click StartBattleButton; wait 3; key Escape; click SkipCombatButton; wait 3");
 			Assert.Contains("Warchief: sprite:Warchief", Screen);
+			Assert.DoesNotContain("Tutorial", Screen);
 			Assert.Equal(4, Save("Profile1.sav").Element("StoredUnitStats").Elements("Unit").Count());
 			Play("key Escape; click SkipCombatButton; wait 6");
 			Assert.Contains("\"Thanks for playing\"", Screen);
@@ -73,6 +74,20 @@ namespace Echoes.Tests
 			Assert.DoesNotContain("DefeatWindow", Screen);
 			Assert.Contains("StartBattleButton", Screen);
 			Assert.Contains("Tahira: sprite:Tahira @(-2.88,-1.44)", Screen);
+		}
+
+		[Fact]
+		public void SkippingALostFightStartsTheNextWithTheFieldClearedAndTheOverlay()
+		{
+			Play(NewGameAt(0) + "; " + Stone + "; " + Leave + "; wait 10; click StartBattleButton; wait 0.5; click TutorialSkip; wait 3; key Return; wait 3; "
+				+ "click ActionTop; wait 0.5; clickat 0 0; wait 0.5; click ConfirmMove; wait 3; key Return; wait 8; key Return; wait 8; key Return; wait 8; key Return; wait 8; key Return; wait 8");
+			Assert.Contains("DefeatSkipButton", Screen);
+			// Tahira rejoins the party, deployed after the rest, and the fallen are gone.
+			Play("click DefeatSkipButton; wait 6");
+			Assert.Contains("Warchief: sprite:Warchief", Screen);
+			Assert.Contains("PlayerUnits\n    Tahira: sprite:Tahira @(-0.96,-2.4)", Screen);
+			Assert.Contains("BattleHelpButton", Screen);
+			Assert.Empty(Host.errors);
 		}
 	}
 

@@ -93,6 +93,8 @@ namespace Echoes.Tests
 			Assert.Contains("VersionText: \"Version 1.0.05\"", Screen);
 			Assert.Contains("NewGameButton", Screen);
 			Assert.DoesNotContain("BootLogo", Screen);
+			// None of the level's HUD shows under the menu; its first objective comes with the game.
+			Assert.DoesNotContain("Objectives", Screen);
 			// Under the menu the level's avatar does not walk, and her help and menu do not open.
 			Play("key D 1; key F1; click MenuButton; wait 0.5");
 			Assert.Contains("Tahira: sprite:Tahira @(0,0)", Screen);
@@ -100,6 +102,7 @@ namespace Echoes.Tests
 			Assert.DoesNotContain("StoryPauseMenu", Screen);
 			Play(NewGame);
 			Assert.Contains("HelpButton: image:HelpButton #FFFFFFFF", Screen);
+			Assert.Contains("ObjectivesText: \" - Look at the standing stone.\\n\" #FFFFFFFF", Screen);
 			Assert.Empty(Host.errors);
 		}
 

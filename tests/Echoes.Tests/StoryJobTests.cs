@@ -60,10 +60,11 @@ namespace Echoes.Tests
 			Play(Start + "; key D 2.5; wait 1.5");
 			Shows("Tahira: sprite:Tahira @(11.53,0)", "ObjectivesText: \" - Look at the standing stone.\\n\"");
 			Assert.DoesNotContain("FaderOverlay", Screen);
-			// Looking at the stone meets its objective: the path's takes its place.
-			Play("key A 1.7; key E; wait 3");
+			// Looking at the stone meets its objective: the path's takes its place, shown with the
+			// rest of the HUD once the flashback gives her control back.
+			Play("key A 1.7; key E; wait 3; " + ShortTalk);
 			Shows("ObjectivesText: \" - Follow the path east.\\n\"");
-			Play(ShortTalk + "; key D 1.2; wait 1.85");
+			Play("key D 1.2; wait 1.85");
 			Shows("FaderOverlay: image:FaderOverlay #000000");
 			Assert.DoesNotContain("SceneName", Screen);
 			Play("wait 1.5");
@@ -86,12 +87,14 @@ namespace Echoes.Tests
 			Shows("Main Camera: view @(-2.31,0) size 5.4", "DistantHills: sprite:DistantHills @(-1.16,3)");
 			// A stone set on the cairn plays Tahira's words by themselves: the first line keeps a
 			// decision, the second pans the camera east.
-			Play("key E; wait 1");
-			Shows("Line: \"For those they took. I will remember you.\"");
+			// Tahira stands while they play, and the camera follows her again after them.
+			Play("key E; wait 1; key A 0.3");
+			Shows("Line: \"For those they took. I will remember you.\"", "Tahira: sprite:Tahira @(-2.31,0)");
 			Play("wait 2.5");
 			Shows("Line: \"And the camp to the east will answer for you.\"", "Main Camera: view @(6,0) size 5.4");
-			Play("wait 2");
+			Play("wait 2; key A 0.3");
 			Assert.DoesNotContain("DialogueScroll", Screen);
+			Shows("Tahira: sprite:Tahira @(-3.69,0)", "Main Camera: view @(-3.69,0) size 5.4");
 			Play("key D 2.4; wait 1.5");
 			Shows("Main Camera: view @(11,0) size 8.1");
 			Play("wait 1");
