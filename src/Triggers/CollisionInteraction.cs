@@ -32,6 +32,7 @@ private void CheckCollision(Collider2D c) {
 /// </summary>
 public override void Disable() {
             Tahira.instance.OnEnter -= CheckCollision;
+            OnCompleteCondition -= Reset;
             if (m_Repeatable)
                 OnCompleteCondition += Reset;
         }

@@ -118,5 +118,29 @@ namespace Echoes.Tests
 			Assert.Equal(1, done.count);
 			Assert.True(enter.complete);
 		}
+
+		[Fact]
+		public void ARepeatableCollisionInteractionDisabledOnceRunsOncePerEntry()
+		{
+			Collider2D door = new GameObject("Door").AddComponent<Collider2D>();
+			CountTrigger done = new GameObject("Done").AddComponent<CountTrigger>();
+			CollisionInteraction enter = Host.Add<CollisionInteraction>(new GameObject("Enter"), c =>
+			{
+				Host.SetField(c, "m_Collider", door);
+				Host.SetField(c, "m_Repeatable", true);
+				Host.SetField(c, "m_CompletionSequence", done);
+			});
+			enter.Activate();
+			enter.Disable();
+			enter.Activate();
+			for (int entry = 0; entry < 2; entry++)
+			{
+				m_Tahira.transform.position = Vector3.zero;
+				Host.Step();
+				m_Tahira.transform.position = new Vector3(5, 0, -3);
+				Host.Step();
+			}
+			Assert.Equal(2, done.count);
+		}
 	}
 }
