@@ -42,7 +42,7 @@ namespace Echoes.Triggers
 				yield return null;
 			}
 
-			if (OnFinish != null)
+			if (m_HoldForDuration)
 			{
 				Finish ();
 			}

@@ -1,11 +1,12 @@
 using Echoes.AudioTools;
+using Echoes.Triggers;
 using UnityEngine;
 using Xunit;
 using MixerType = Echoes.AudioTools.ExtendedAudioSource.MixerType;
 
 namespace Echoes.Tests
 {
-	/// <summary>The audio options and the pause menu's pause (the layered music plays in the example's battle: BattleJobTests, AbilityJobTests).</summary>
+	/// <summary>The audio options, the pause menu's pause and a music fade (the layered music plays in the example's battle: BattleJobTests, AbilityJobTests).</summary>
 	[Collection("Engine")]
 	public class AudioTests
 	{
@@ -64,6 +65,23 @@ namespace Echoes.Tests
 			ExtendedAudioSource.ResumeAll();
 			Assert.True(playing.isPlaying);
 			Assert.False(idle.isPlaying);
+		}
+
+		[Fact]
+		public void AMusicFadeThatHoldsNothingFinishesOnceAtItsStart()
+		{
+			FadeMusicSource fade = Host.Add<FadeMusicSource>(new GameObject("Fade"), f =>
+			{
+				Host.SetField(f, "m_Source", new GameObject("Music").AddComponent<MusicSource>());
+				Host.SetField(f, "m_HoldForDuration", false);
+			});
+			int finished = 0;
+			fade.OnFinish += () => finished++;
+			fade.Activate();
+			// A step waiting on the trigger's next run is not released by this run's fade.
+			fade.OnFinish += () => finished++;
+			Host.Run(1.5f);
+			Assert.Equal(1, finished);
 		}
 	}
 }
