@@ -67,7 +67,10 @@ namespace Echoes.Triggers
 			
 			for (int i = 0; i < m_Units.Count; ++i)
 			{
-				m_Units[i].animator.SetTrigger(UnitManager._AnimTriggers[(int)m_Animation]);
+				if (m_Units[i])
+				{
+					m_Units[i].animator.SetTrigger(UnitManager._AnimTriggers[(int)m_Animation]);
+				}
 			}
 			Finish();
 		}
