@@ -26,7 +26,7 @@ namespace Echoes.Triggers
                 return;
             }
 
-            m_Unit.movement.Move(m_Move);
+            m_Unit.movement.Move(m_Unit.movement.position + m_Move);
             UnitMovement.OnMoveEnd += End;
         }
 
