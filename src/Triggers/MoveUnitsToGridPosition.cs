@@ -21,6 +21,8 @@ namespace Echoes.Triggers
 		[SerializeField] private bool m_HoldForDuration					= true;
 		[SerializeField] private IntVector2 m_GridDelta					= IntVector2.zero;
 
+		private List<UnitManager> m_UnitsMoving							= new List<UnitManager>();
+
 		void Awake()
 		{
 			// Dead units are dropped so the hold does not wait on a unit that will never report a
@@ -90,6 +92,7 @@ namespace Echoes.Triggers
 			
 			else
 			{
+				m_UnitsMoving.AddRange(m_Units);
 				UnitMovement.OnMoveEnd += CheckMovingUnits;
 			}
 		}
@@ -98,9 +101,9 @@ namespace Echoes.Triggers
 		{
 			// Each finished mover is removed; the list reaching zero is the signal that every unit
 			// has arrived.
-			m_Units.Remove(unit);
+			m_UnitsMoving.Remove(unit);
 			
-			if (m_Units.Count == 0)
+			if (m_UnitsMoving.Count == 0)
 			{
 				UnitMovement.OnMoveEnd -= CheckMovingUnits;
 				Finish();
@@ -110,6 +113,10 @@ namespace Echoes.Triggers
 		private void RemoveDeadUnit(UnitManager deadUnit)
 		{
 			m_Units.Remove(deadUnit);
+			if (m_UnitsMoving.Contains(deadUnit))
+			{
+				CheckMovingUnits(deadUnit);
+			}
 		}
 		
 		private void AddSpawnedUnits(List<UnitManager> newUnits)
