@@ -30,9 +30,6 @@ namespace Echoes.Triggers
 						if(m_HoldForDuration)
 						{
 							m_UnitsMoving.Add(unit);
-							// Subscribed once per moving unit, so the handler can run several
-							// times per move end.
-							UnitMovement.OnMoveEnd += CheckMovingUnits;
 						}
 					}
 				}
@@ -40,6 +37,7 @@ namespace Echoes.Triggers
 
 			// Finishes at once when jumping, not holding, or when no unit stood in the area.
 			if(!m_HoldForDuration || m_UnitsMoving.Count == 0) Finish();
+			else UnitMovement.OnMoveEnd += CheckMovingUnits;
 		}
 
 		private void CheckMovingUnits(UnitManager movingUnit)
