@@ -60,15 +60,15 @@ namespace Echoes.Triggers
 			}
 
 			Vector2 move = m_RelativeMove;
+			List<Vector2> moves = new List<Vector2>(m_SubsequentMoves);
 
 			if(m_TreatAsGridCoords)
 			{
-				// Converts the list in place, so a second activation would convert values that are
-				// already converted.
+				// Converts a copy, so every activation starts from the configured grid moves.
 				move = Grid.ToOrthographic(m_RelativeMove);
 
-				for(int i = 0; i < m_SubsequentMoves.Count; ++i)
-					m_SubsequentMoves[i] = Grid.ToOrthographic(m_SubsequentMoves[i]);
+				for(int i = 0; i < moves.Count; ++i)
+					moves[i] = Grid.ToOrthographic(moves[i]);
 			}
 
 			for(int i = 0; i < m_Units.Count; ++i)
@@ -81,8 +81,8 @@ namespace Echoes.Triggers
 						// (0,2) land at +(1,2).
 						Vector2 destination = (Vector2)m_Units[i].transform.position + move;
 
-						for(int j = 0; j < m_SubsequentMoves.Count; ++j)
-							destination += m_SubsequentMoves[j];
+						for(int j = 0; j < moves.Count; ++j)
+							destination += moves[j];
 
 						m_Units[i].movement.Jump(destination);
 					}
@@ -95,9 +95,9 @@ namespace Echoes.Triggers
 
 						movements.Enqueue(destination);
 						
-						for(int j = 0; j < m_SubsequentMoves.Count; ++j)
+						for(int j = 0; j < moves.Count; ++j)
 						{
-							destination = destination + m_SubsequentMoves[j];
+							destination = destination + moves[j];
 							movements.Enqueue(destination);
 						}
 
