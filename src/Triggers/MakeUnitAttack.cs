@@ -47,6 +47,7 @@ namespace Echoes.Triggers
 
 		private void OnHitSequenceFinish()
 		{
+			if(m_Unit != null) m_Unit.combat.OnAttackHit -= m_OnHitSequence.Activate;
 			m_OnHitSequence = null;
 
 			if(m_HoldForDuration && m_Unit == null)
