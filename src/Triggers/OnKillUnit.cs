@@ -24,7 +24,9 @@ namespace Echoes.Triggers
         {
             get
             {
-                return m_Unit ?? (m_Unit = Grid.instance.GetUnit(m_UnitPosition));
+                if (m_Unit == null)
+                    m_Unit = Grid.instance.GetUnit(m_UnitPosition);
+                return m_Unit;
             }
         }
 
