@@ -271,5 +271,48 @@ namespace Echoes.Tests
 			Assert.True(camera.position.x > 5f, "camera at " + camera.position);
 			Assert.Empty(Host.errors);
 		}
+
+		[Fact]
+		public void TriggersMoveUnitsByTheirOffsetsOnEveryRunWatchTheUnitOnTheirTileAndLetGoOfAnAttacksHit()
+		{
+			Play(Start);
+			UnitManager knight = U("Knight"), heavy = U("HeavyMercenary"), light = U("LightMercenary"), tahira = U("Tahira"), raider = U("Barbarian1");
+			// The knight steps one tile on from (0,1); the heavy mercenary does so twice from (0,0).
+			Host.Add<Triggers.MoveUnitCombat>(new GameObject("Step"), t => { Host.SetField(t, "m_Unit", knight); Host.SetField(t, "m_Move", new IntVector2(1, 0)); }).Activate();
+			Triggers.MoveUnitsToGridPosition advance = Host.Add<Triggers.MoveUnitsToGridPosition>(new GameObject("Advance"), t =>
+				{ Host.SetField(t, "m_Units", new System.Collections.Generic.List<UnitManager> { heavy }); Host.SetField(t, "m_GridDelta", new IntVector2(1, 0)); });
+			advance.Activate();
+			Play("wait 2");
+			advance.Activate();
+			// The light mercenary jumps a grid move twice: one tile's screen offset each time.
+			Vector3 from = light.transform.position;
+			Triggers.MoveUnitGroup hop = Host.Add<Triggers.MoveUnitGroup>(new GameObject("Hop"), t => { Host.SetField(t, "m_Units", new System.Collections.Generic.List<UnitManager> { light });
+				Host.SetField(t, "m_Jump", true); Host.SetField(t, "m_TreatAsGridCoords", true); Host.SetField(t, "m_SubsequentMoves", new System.Collections.Generic.List<Vector2> { new Vector2(1, 0) }); });
+			hop.Activate();
+			hop.Activate();
+			// Tahira's scripted blow runs its hit sequence once; her next attack does not run it again.
+			AdventureTests.CountTrigger hit = new GameObject("Hit").AddComponent<AdventureTests.CountTrigger>();
+			Host.Add<Triggers.MakeUnitAttack>(new GameObject("Blow"), t => { Host.SetField(t, "m_Unit", tahira); Host.SetField(t, "m_OnHitSequence", hit); }).Activate();
+			Play("wait 2");
+			tahira.combat.StartFight(null);
+			Play("wait 2");
+			Assert.Equal(new IntVector2(1, 1), knight.movement.position);
+			Assert.Equal(new IntVector2(2, 0), heavy.movement.position);
+			Assert.True(Vector2.Distance((Vector2)from + 2 * Grid.ToOrthographic(new Vector2(1, 0)), light.transform.position) < 0.01f);
+			Assert.Equal(1, hit.count);
+
+			// A watched unit that is gone gives way to the unit on the trigger's tile.
+			GameObject gone = Host.Prefab("Gone");
+			UnitManager destroyed = gone.AddComponent<UnitManager>();
+			Object.Destroy(gone);
+			Play("wait 0.1");
+			bool met = false;
+			Triggers.OnKillUnit watch = Host.Add<Triggers.OnKillUnit>(new GameObject("Watch"), t => { Host.SetField(t, "m_Unit", destroyed); Host.SetField(t, "m_UnitPosition", raider.movement.position); });
+			watch.OnCompleteCondition += () => met = true;
+			watch.Activate();
+			knight.combat.MakeAttack(raider, 100);
+			Assert.True(met);
+			Assert.Empty(Host.errors);
+		}
 	}
 }
