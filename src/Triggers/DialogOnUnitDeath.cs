@@ -38,5 +38,11 @@ namespace Echoes.Triggers
 			CombatManager.instance.ResumeCombat();
 			CombatManager.instance.ToggleFreeze(false);
 		}
+
+		protected override void CleanupTrigger()
+		{
+			base.CleanupTrigger();
+			UnitCombat.OnKillUnit -= RunDialog;
+		}
 	}
 }
