@@ -81,6 +81,14 @@ namespace Echoes.Triggers
             UnitCombat.OnKillUnit -= CheckDeadUnit;
         }
 
+        protected override void CleanupTrigger()
+        {
+            base.CleanupTrigger();
+
+            UnitCombat.OnKillUnit -= CheckDeadUnit;
+            CombatManager.instance.OnResetCombat -= Disable;
+        }
+
         public override void SetStateOnLoad(XElement loadData)
         {
             // A missing element leaves the trigger in its default state.

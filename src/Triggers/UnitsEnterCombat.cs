@@ -87,6 +87,7 @@ namespace Echoes.Triggers
             base.CleanupTrigger();
 
             UnitCombat.OnCombatHit -= CheckUnitInteraction;
+            CombatManager.instance.OnResetCombat -= Disable;
         }
     }
 }
