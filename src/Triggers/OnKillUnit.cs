@@ -24,7 +24,9 @@ namespace Echoes.Triggers
         {
             get
             {
-                return m_Unit ?? (m_Unit = Grid.instance.GetUnit(m_UnitPosition));
+                if (m_Unit == null)
+                    m_Unit = Grid.instance.GetUnit(m_UnitPosition);
+                return m_Unit;
             }
         }
 
@@ -77,6 +79,14 @@ namespace Echoes.Triggers
             m_Activated = false;
             CombatManager.instance.OnResetCombat -= Disable;
             UnitCombat.OnKillUnit -= CheckDeadUnit;
+        }
+
+        protected override void CleanupTrigger()
+        {
+            base.CleanupTrigger();
+
+            UnitCombat.OnKillUnit -= CheckDeadUnit;
+            CombatManager.instance.OnResetCombat -= Disable;
         }
 
         public override void SetStateOnLoad(XElement loadData)
