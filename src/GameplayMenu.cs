@@ -67,36 +67,47 @@ public class GameplayMenu : MonoBehaviour
 
     private void UpdateValues()
     {
-        // Handlers are added on each refresh, so every menu open or profile load adds another
-        // subscription to each control.
+        // Each handler is removed before it is added, so a control keeps a single subscription
+        // however often the menu opens or a profile loads.
         m_EdgeScroll.SetValue(GlobalVariableManager.settings.GetBoolean(_EdgeScroll, true));
+        m_EdgeScroll.OnToggle -= ToggleEdgeScroll;
         m_EdgeScroll.OnToggle += ToggleEdgeScroll;
 
         m_Difficulty.SetActiveCheckbox(SaveGameManager.difficulty);
+        m_Difficulty.OnCheckBox -= ToggleDifficulty;
         m_Difficulty.OnCheckBox += ToggleDifficulty;
 
         m_EdgeSensitivity.SetValue(GlobalVariableManager.settings.GetFloat(_Sensitivity, 0.5f));
+        m_EdgeSensitivity.OnSlide -= SetSensitivity;
         m_EdgeSensitivity.OnSlide += SetSensitivity;
 
         m_SkipTutes.SetValue(GlobalVariableManager.settings.GetBoolean(_SkipTutes, false));
+        m_SkipTutes.OnToggle -= ToggleSkipTutes;
         m_SkipTutes.OnToggle += ToggleSkipTutes;
 
         m_AutoEnd.SetValue(GlobalVariableManager.settings.GetBoolean(_AutoEnd, true));
+        m_AutoEnd.OnToggle -= ToggleAutoEndTurns;
         m_AutoEnd.OnToggle += ToggleAutoEndTurns;
 
         m_FadeDead.SetValue(GlobalVariableManager.settings.GetBoolean(_FadeBodies, false));
+        m_FadeDead.OnToggle -= ToggleFadeDead;
         m_FadeDead.OnToggle += ToggleFadeDead;
 
         m_FastDialogue.SetValue(GlobalVariableManager.settings.GetBoolean(_FastDialogue, true));
+        m_FastDialogue.OnToggle -= ToggleFastDialog;
         m_FastDialogue.OnToggle += ToggleFastDialog;
 
         m_EnvironmentTooltips.SetValue(GlobalVariableManager.settings.GetBoolean(_EnvTooltips, true));
+        m_EnvironmentTooltips.OnToggle -= ToggleEnvironmentTooltips;
         m_EnvironmentTooltips.OnToggle += ToggleEnvironmentTooltips;
 
         m_UnitActionTooltips.SetValue(GlobalVariableManager.settings.GetBoolean(_ActionTooltips, true));
+        m_UnitActionTooltips.OnToggle -= TogglePlayerTooltips;
         m_UnitActionTooltips.OnToggle += TogglePlayerTooltips;
 
+        m_ConfirmDifficultyChange.OnClick -= ConfirmChangeDifficulty;
         m_ConfirmDifficultyChange.OnClick += ConfirmChangeDifficulty;
+        m_CancelDifficultyChange.OnClick -= CancelChangeDifficulty;
         m_CancelDifficultyChange.OnClick += CancelChangeDifficulty;
     }
 

@@ -187,6 +187,8 @@ namespace Echoes.Tests
 			Play("click OptionsOkButton; " + NewGame + "; key Escape; click StoryOptionsButton; click GameplayTab; click DifficultyOption3");
 			Assert.Contains("DifficultyWarningText", Screen);
 			Assert.Equal(1, SaveGameManager.difficulty);
+			// Opened twice, the menu still confirms once.
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<TransparencyButton>().Single(b => b.name == "ConfirmDifficultyChange").OnClick.GetInvocationList(), h => h.Method.Name == "ConfirmChangeDifficulty");
 			Play("click ConfirmDifficultyChange");
 			Assert.Equal(3, SaveGameManager.difficulty);
 			Assert.DoesNotContain("DifficultyWarningText", Screen);
