@@ -141,9 +141,9 @@ namespace Echoes
                     m_UnitPortrait.sprite = m_ObservedUnit.largePortrait;
                     m_StatTracker.SetUnit(m_ObservedUnit);
 
-                    // Picks one panel variant by total skills beyond two, clamped to the array
-                    // length; a clamped value of 3 matches no index, so every panel is hidden.
-                    int abilityIndex = Mathf.Clamp(m_ObservedUnit.passives.Count + m_ObservedUnit.abilities.Count - _MinAbilities, 0, m_PassivePanels.Length);
+                    // Picks one panel variant by total skills beyond two, clamped to the last
+                    // panel, so a unit with more skills than any panel holds gets the largest one.
+                    int abilityIndex = Mathf.Clamp(m_ObservedUnit.passives.Count + m_ObservedUnit.abilities.Count - _MinAbilities, 0, m_PassivePanels.Length - 1);
 
                     for (int i = 0; i < m_PassivePanels.Length; ++i)
                     {

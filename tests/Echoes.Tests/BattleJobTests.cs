@@ -236,6 +236,10 @@ namespace Echoes.Tests
 			Assert.Contains("HelpTitle: \"Superior Training\"", Screen);
 			Play("click Archer; wait 0.5");
 			Assert.Equal(new[] { "Passive11: image:PassiveIcon", "Passive12: image:PassiveIcon" }, Regex.Matches(Screen, "Passive\\d+: image:\\w+").Select(m => m.Value));
+			// A unit of more skills than the largest panel holds fills that panel.
+			U("Knight").AddPassive(U("Knight").passives[0]);
+			Play("click Knight; wait 0.5");
+			Assert.Contains("Passive34: image:PassiveIcon", Screen);
 			// The help overlay stops the game's time while it is up, and a click on a button only
 			// closes it.
 			Play("key F1");
