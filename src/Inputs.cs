@@ -591,7 +591,10 @@ namespace Echoes {
 			// only valid while combat runs unsuspended.
 			if(!_InputPermitted || CombatManager.instance == null || CombatManager.instance.suspended || Time.timeScale == 0) {
 				m_Tile = null;
-				m_Unit = null;
+				if (m_Unit != null) {
+					m_Unit = null;
+					OnGridUnitHover (m_Unit);
+				}
 			} else {
 				m_Tile = Grid.instance.ToGrid (Camera.main.ScreenToWorldPoint (Input.mousePosition));
 				UnitManager unit = Grid.instance.GetUnit (m_Tile);

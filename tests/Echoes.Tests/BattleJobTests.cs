@@ -236,10 +236,12 @@ namespace Echoes.Tests
 			Assert.Contains("HelpTitle: \"Superior Training\"", Screen);
 			Play("click Archer; wait 0.5");
 			Assert.Equal(new[] { "Passive11: image:PassiveIcon", "Passive12: image:PassiveIcon" }, Regex.Matches(Screen, "Passive\\d+: image:\\w+").Select(m => m.Value));
-			// A unit of more skills than the largest panel holds fills that panel.
+			// A unit of more skills than the largest panel holds fills that panel. With the shields
+			// down again, the hovered knight shows his beside the active unit's.
 			U("Knight").AddPassive(U("Knight").passives[0]);
-			Play("click Knight; wait 0.5");
+			Play("key LeftControl; click Knight; wait 0.5");
 			Assert.Contains("Passive34: image:PassiveIcon", Screen);
+			Assert.Equal(2, Count("UnitShield(Clone)"));
 			// The help overlay stops the game's time while it is up, and a click on a button only
 			// closes it.
 			Play("key F1");
@@ -249,6 +251,8 @@ namespace Echoes.Tests
 			Assert.DoesNotContain("BattleHelpText", Screen);
 			Assert.Contains("PhaseBanner: image:LightMercTurn", Screen);
 			Assert.Equal(1f, Time.timeScale);
+			// The knight, hovered when the overlay stopped the time, shows his shield no longer.
+			Assert.Equal(1, Count("UnitShield(Clone)"));
 			// A click on empty ground hides the observed unit's panel.
 			Play("clickat 0 0");
 			Assert.Contains("ObservedUnit: animator Visible=False", Screen);
