@@ -668,9 +668,9 @@ namespace Echoes {
 		/// </summary>
 		public static Inputs instance {
 			get {
-				// Creates a fresh Inputs object on first access when none exists; its Awake then
-				// loads bindings from m_DefaultBindings.
-				return _Instance ?? (_Instance = new GameObject("Inputs").AddComponent<Inputs>());
+				// Takes the scene's Inputs, even one whose Awake has not run yet, so its bindings
+				// load; only when there is none is a fresh Inputs object made from code.
+				return _Instance ?? (_Instance = FindObjectOfType<Inputs>() ?? new GameObject("Inputs").AddComponent<Inputs>());
 			}
 		}
 		#endregion

@@ -241,5 +241,19 @@ namespace Echoes.Tests
 			Play("click CreditsButton; wait 6");
 			Assert.Equal(1f, UnityEngine.Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "CreditsMusic1").volume);
 		}
+
+		[Fact]
+		public void KeysAskedForBeforeTheInputWakesComeFromTheScenesBindings()
+		{
+			Host.Reset();
+			ForgetEarlierRuns();
+			// As when another object of a loading scene wakes before the scene's Inputs and asks for a key.
+			Host.Build(() =>
+			{
+				Host.SetField(new GameObject("Game").AddComponent<Inputs>(), "m_DefaultBindings", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "KeyBindings.xml"))));
+				Assert.False(Inputs.anyKeyDown);
+			});
+			Assert.Equal(KeyCode.E, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
+		}
 	}
 }
