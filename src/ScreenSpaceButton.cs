@@ -71,8 +71,9 @@ namespace Echoes
 					return false;
             }
 
-			// Convert.ToInt32 rounds to the nearest integer, half to even.
-			float alpha = m_Image.sprite.texture.GetPixel(Convert.ToInt32(posX), Convert.ToInt32(posY)).a * m_Image.color.a;
+			// Convert.ToInt32 rounds to the nearest integer, half to even. The sprite's rect offset
+			// finds its pixels in a shared texture (an atlas or a sheet).
+			float alpha = m_Image.sprite.texture.GetPixel(Convert.ToInt32(posX + m_Image.sprite.rect.x), Convert.ToInt32(posY + m_Image.sprite.rect.y)).a * m_Image.color.a;
 
 			if (alpha > m_AlphaThreshold)
 				return true;
