@@ -114,12 +114,12 @@ namespace Echoes
                     for (int ii = 0; ii < uScript.Length; ++ii)
                     {
                         string[] scriptLine = uScript[ii].Split(' ');
-                        // The Unlock and Lock branches index scriptLine[1] without a length check.
+                        // An Unlock or Lock line without its argument adds no link.
                         if (scriptLine[0] == "Unlock")
                         {
                             int fromUnlock = -1;
                             int toUnlock = -1;
-                            string[] args = scriptLine[1].Split(',');
+                            string[] args = (scriptLine.Length > 1 ? scriptLine[1] : string.Empty).Split(',');
                             if (args.Length >= 2 &&
                                 int.TryParse(args[0], out fromUnlock) &&
                                 int.TryParse(args[1], out toUnlock))
@@ -138,7 +138,7 @@ namespace Echoes
                         {
                             int fromLock = -1;
                             int toLock = -1;
-                            string[] args = scriptLine[1].Split(',');
+                            string[] args = (scriptLine.Length > 1 ? scriptLine[1] : string.Empty).Split(',');
                             if (args.Length >= 2 &&
                                 int.TryParse(args[0], out fromLock) &&
                                 int.TryParse(args[1], out toLock))

@@ -52,6 +52,10 @@ namespace Echoes.Tests
 			Shows("HelpText");
 			Assert.Equal(at, Units.Tahira.instance.transform.position);
 			Assert.Empty(Host.errors);
+			// An Unlock or a Lock line without its argument leaves the conversation parsed.
+			Assert.Single(ScriptParser.ParseScript(new TextAsset("<Conversations><Conversation ID=\"4\"><Fields><Field><Title>Chapter</Title><Value>1</Value></Field></Fields>"
+				+ "<DialogEntries><DialogEntry ID=\"0\"><Fields><Field><Title>Actor</Title><Value>1</Value></Field></Fields><UserScript>Unlock\nLock</UserScript></DialogEntry>"
+				+ "</DialogEntries></Conversation></Conversations>"), 1, StoryActors.instance));
 		}
 
 		[Fact]
