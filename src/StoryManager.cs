@@ -209,16 +209,17 @@ namespace Echoes {
                 openTime -= Time.deltaTime;
                 yield return null;
             }
-            // Timed advancing starts only after the scroll is fully open.
+            // Timed advancing starts only after the scroll is fully open, in place of a timer
+            // started while it opened.
             if (!m_AllowPlayerInteraction)
-                m_ForceAdvanceCoroutine = StartCoroutine(ForceAdvanceAfterTime(m_CurrentEntry.holdTime));
+                TogglePlayerInteraction(false);
             m_Idle = true;
         }
         public void TogglePlayerInteraction (bool canInteract) {
             m_AllowPlayerInteraction = canInteract;
-            // Re-enabling interaction stops the timer but leaves the coroutine reference set, so a
-            // later stop call reuses that stale handle.
-            if (m_AllowPlayerInteraction && m_ForceAdvanceCoroutine != null)
+            // Any running timer stops, so disabling again restarts it rather than adding a second
+            // one. The coroutine reference stays set, so a later stop call reuses that stale handle.
+            if (m_ForceAdvanceCoroutine != null)
                 StopCoroutine(m_ForceAdvanceCoroutine);
             if (m_CurrentEntry != null && !m_AllowPlayerInteraction)
                 m_ForceAdvanceCoroutine = StartCoroutine(ForceAdvanceAfterTime(m_CurrentEntry.holdTime));

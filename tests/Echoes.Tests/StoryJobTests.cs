@@ -59,6 +59,17 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void TimedLinesTurnOnceAHoldWhenTheTimingIsSetTwice()
+		{
+			// One timer runs: after a hold the next line shows, not the one after it.
+			Play(Start + "; key D 0.8; key E; wait 3");
+			StoryManager.instance.TogglePlayerInteraction(false);
+			StoryManager.instance.TogglePlayerInteraction(false);
+			Play("wait 2.3");
+			Shows("Line: \"Then let it show me.\" #FFFFFFFF");
+		}
+
+		[Fact]
 		public void LevelStepsRunInOrderAndWithoutAStoneOnTheCairnTheLevelFadesOut()
 		{
 			Play(Start + "; key D 2.5; wait 1.5");
