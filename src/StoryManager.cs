@@ -245,14 +245,16 @@ namespace Echoes {
             m_Idle = false;
             yield return new WaitForSeconds(_ScrollAnimationTime);
             float time = 0f;
-            while (time < _FadeTime) {
+            // A conversation started meanwhile keeps its portrait and text.
+            while (time < _FadeTime && m_ActiveConversation == null) {
                 time += Time.deltaTime;
                 Color fade = m_CurrentImage.color;
                     fade.a = Mathf.Lerp(1f, 0f, time / _FadeTime);
                 m_CurrentImage.color = fade;
                 yield return null;
             }
-            ResetScroll();
+            if (m_ActiveConversation == null)
+                ResetScroll();
             if (OnEndConversation != null) OnEndConversation();
         }
         void ResetScroll () {

@@ -70,6 +70,16 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void ANewConversationKeepsTheScrollTheLastOneIsClosing()
+		{
+			// The last key ends the stone's conversation; the cairn's starts as its scroll closes.
+			Play(Start + "; key D 0.8; key E; wait 3; key E; wait 1.5; key E; wait 1.5; key Alpha2; wait 1.5; key E; wait 1.5; key E");
+			StoryManager.instance.StartConversation(2);
+			Play("wait 1.5");
+			Shows("Line: \"For those they took. I will remember you.\" #FFFFFFFF", "Portrait: image:Tahira");
+		}
+
+		[Fact]
 		public void LevelStepsRunInOrderAndWithoutAStoneOnTheCairnTheLevelFadesOut()
 		{
 			Play(Start + "; key D 2.5; wait 1.5");
