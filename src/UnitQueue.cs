@@ -219,6 +219,13 @@ namespace Echoes
 			// Add the tier to the end of the queue
 			else
 				m_Queue.Add(tier);
+			// A tier inserted at or before the active group moves that group one place on; the pointer follows it
+			if(index >= 0 && index <= m_Pointer)
+			{
+				m_Pointer++;
+				if(OnActiveGroupChange != null)
+					OnActiveGroupChange(m_Pointer);
+			}
 			// Let other scripts know that another unit tier has been created
 			if(OnAddUnitGroup != null)
 				OnAddUnitGroup();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Echoes.Triggers;
 using Echoes.Units;
@@ -155,6 +156,21 @@ namespace Echoes.Tests
 			Assert.Same(player, grid.GetUnit(new IntVector2(1, 0)));
 			grid.RemoveUnit(enemy);
 			Assert.Null(grid.GetUnit(0, 2));
+		}
+
+		[Fact]
+		public void AFasterTierJoiningMidRoundLeavesTheActiveGroupInTurn()
+		{
+			Grid grid = BuildGrid();
+			UnitManager knight = Unit(grid, CombatManager.Faction.Player, 0, 0), merc = Unit(grid, CombatManager.Faction.Player, 1, 0);
+			Host.SetField(merc.stats, "m_Class", UnitStats.Class.LightMerc);
+			Host.SetField(merc.stats, "m_Speed", UnitQueue.Speed.Fast);
+			UnitQueue queue = new UnitQueue();
+			queue.InitialiseQueue(new List<UnitManager> { knight });
+			queue.SetActiveGroup();
+			queue.Add(merc);
+			Assert.Equal(UnitStats.Class.Knight, queue.currentClass);
+			Assert.Equal(new[] { merc }, queue.SetActiveGroup());
 		}
 	}
 }
