@@ -59,6 +59,7 @@ namespace Echoes
             {
                 // Only this component is removed; its GameObject stays.
                 Destroy(this);
+                return;
             }
 
             UnitCombat.OnUnitDeath += HideDeadUnit;
