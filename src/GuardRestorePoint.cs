@@ -48,6 +48,9 @@ namespace Echoes {
         private void OnDestroy() {
             CombatCheckpoint.OnLoadCombat -= Load;
             CombatCheckpoint.OnSaveCombat -= Save;
+            if (CombatManager.instance) {
+                CombatManager.instance.OnResetCombat -= Reset;
+            }
         }
 
         private void Update() {

@@ -37,6 +37,14 @@ namespace Echoes
 
 		}
 
+		private void OnDestroy()
+		{
+			if (toggler != null)
+			{
+				toggler.OnHoverChange -= ToggleImage;
+			}
+		}
+
 		public void ToggleImage(bool toggleValue)
 		{
 			targetImage.enabled = toggleValue;

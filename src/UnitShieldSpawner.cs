@@ -37,6 +37,10 @@ namespace Echoes
 		private void OnDestroy()
 		{
 			UnitManager.OnAddUnitToCombat -= CreateStatTracker;
+			if (CombatManager.instance)
+			{
+				CombatManager.instance.OnResetCombat -= Reset;
+			}
 		}
 	}
 }
