@@ -100,7 +100,7 @@ namespace Echoes
             while (currentTime < time)
             {
                 currentTime += Time.deltaTime;
-                float alpha = Mathf.Lerp(startAlpha, endAlpha, currentTime / time);
+                float alpha = Mathf.Lerp(1f - endAlpha, endAlpha, currentTime / time);
 
                 for (int i = 0; i < m_FadeObjects.Length; ++i)
                 {
