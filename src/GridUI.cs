@@ -119,7 +119,7 @@ namespace Echoes
         {
             // A unit that is lit for moves or attacks has priority over hover previews, so
             // observing is ignored while one is lit.
-            if (m_LitUnit != null || unit == CombatManager.instance.activeUnit)
+            if (m_LitUnit != null)
                 return;
             HideObservedMoves();
             // This runs after HideObservedMoves on purpose, so hovering empty ground or hovering
