@@ -184,9 +184,8 @@ namespace Echoes {
         public void ForceUnitChange(UnitManager newActive) {
             // Marks the change as player-made so the OnUnitInactive callback raised by DisableUnit
             // does not auto-select the nearest unit in its place.
-            m_PlayerInitiatedUnitChange = true;
-
             if (m_ActiveUnit) {
+                m_PlayerInitiatedUnitChange = true;
                 m_ActiveUnit.playerInteraction.DisableUnit();
             }
 
