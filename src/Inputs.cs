@@ -591,7 +591,10 @@ namespace Echoes {
 			// only valid while combat runs unsuspended.
 			if(!_InputPermitted || CombatManager.instance == null || CombatManager.instance.suspended || Time.timeScale == 0) {
 				m_Tile = null;
-				m_Unit = null;
+				if (m_Unit != null) {
+					m_Unit = null;
+					OnGridUnitHover (m_Unit);
+				}
 			} else {
 				m_Tile = Grid.instance.ToGrid (Camera.main.ScreenToWorldPoint (Input.mousePosition));
 				UnitManager unit = Grid.instance.GetUnit (m_Tile);
@@ -665,9 +668,9 @@ namespace Echoes {
 		/// </summary>
 		public static Inputs instance {
 			get {
-				// Creates a fresh Inputs object on first access when none exists; its Awake then
-				// loads bindings from m_DefaultBindings.
-				return _Instance ?? (_Instance = new GameObject("Inputs").AddComponent<Inputs>());
+				// Takes the scene's Inputs, even one whose Awake has not run yet, so its bindings
+				// load; only when there is none is a fresh Inputs object made from code.
+				return _Instance ?? (_Instance = FindObjectOfType<Inputs>() ?? new GameObject("Inputs").AddComponent<Inputs>());
 			}
 		}
 		#endregion

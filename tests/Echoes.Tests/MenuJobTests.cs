@@ -187,6 +187,8 @@ namespace Echoes.Tests
 			Play("click OptionsOkButton; " + NewGame + "; key Escape; click StoryOptionsButton; click GameplayTab; click DifficultyOption3");
 			Assert.Contains("DifficultyWarningText", Screen);
 			Assert.Equal(1, SaveGameManager.difficulty);
+			// Opened twice, the menu still confirms once.
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<TransparencyButton>().Single(b => b.name == "ConfirmDifficultyChange").OnClick.GetInvocationList(), h => h.Method.Name == "ConfirmChangeDifficulty");
 			Play("click ConfirmDifficultyChange");
 			Assert.Equal(3, SaveGameManager.difficulty);
 			Assert.DoesNotContain("DifficultyWarningText", Screen);
@@ -238,6 +240,20 @@ namespace Echoes.Tests
 			// A second roll plays its music again at full volume.
 			Play("click CreditsButton; wait 6");
 			Assert.Equal(1f, UnityEngine.Object.FindObjectsOfType<MusicSource>().Single(m => m.name == "CreditsMusic1").volume);
+		}
+
+		[Fact]
+		public void KeysAskedForBeforeTheInputWakesComeFromTheScenesBindings()
+		{
+			Host.Reset();
+			ForgetEarlierRuns();
+			// As when another object of a loading scene wakes before the scene's Inputs and asks for a key.
+			Host.Build(() =>
+			{
+				Host.SetField(new GameObject("Game").AddComponent<Inputs>(), "m_DefaultBindings", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "KeyBindings.xml"))));
+				Assert.False(Inputs.anyKeyDown);
+			});
+			Assert.Equal(KeyCode.E, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
 		}
 	}
 }

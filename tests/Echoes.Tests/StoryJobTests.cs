@@ -52,6 +52,31 @@ namespace Echoes.Tests
 			Shows("HelpText");
 			Assert.Equal(at, Units.Tahira.instance.transform.position);
 			Assert.Empty(Host.errors);
+			// An Unlock or a Lock line without its argument leaves the conversation parsed.
+			Assert.Single(ScriptParser.ParseScript(new TextAsset("<Conversations><Conversation ID=\"4\"><Fields><Field><Title>Chapter</Title><Value>1</Value></Field></Fields>"
+				+ "<DialogEntries><DialogEntry ID=\"0\"><Fields><Field><Title>Actor</Title><Value>1</Value></Field></Fields><UserScript>Unlock\nLock</UserScript></DialogEntry>"
+				+ "</DialogEntries></Conversation></Conversations>"), 1, StoryActors.instance));
+		}
+
+		[Fact]
+		public void TimedLinesTurnOnceAHoldWhenTheTimingIsSetTwice()
+		{
+			// One timer runs: after a hold the next line shows, not the one after it.
+			Play(Start + "; key D 0.8; key E; wait 3");
+			StoryManager.instance.TogglePlayerInteraction(false);
+			StoryManager.instance.TogglePlayerInteraction(false);
+			Play("wait 2.3");
+			Shows("Line: \"Then let it show me.\" #FFFFFFFF");
+		}
+
+		[Fact]
+		public void ANewConversationKeepsTheScrollTheLastOneIsClosing()
+		{
+			// The last key ends the stone's conversation; the cairn's starts as its scroll closes.
+			Play(Start + "; key D 0.8; key E; wait 3; key E; wait 1.5; key E; wait 1.5; key Alpha2; wait 1.5; key E; wait 1.5; key E");
+			StoryManager.instance.StartConversation(2);
+			Play("wait 1.5");
+			Shows("Line: \"For those they took. I will remember you.\" #FFFFFFFF", "Portrait: image:Tahira");
 		}
 
 		[Fact]
