@@ -205,7 +205,7 @@ namespace Echoes.Units
             {
                 Stop();
             }
-            StartCoroutine(SlideUnit(Grid.instance.ToWorld(v)));
+            m_CurrentMove = StartCoroutine(SlideUnit(Grid.instance.ToWorld(v)));
         }
 
         public void HalfSlide(IntVector2 v)
@@ -218,7 +218,7 @@ namespace Echoes.Units
                 return;
             // Moves a quarter of the way toward the neighbouring tile. The grid position is never
             // updated, so the unit returns to its own tile.
-            StartCoroutine(SlideUnitThenSlideBack((Vector2)transform.position + (Grid.instance.ToWorld(v) - (Vector2)transform.position) / 4));
+            m_CurrentMove = StartCoroutine(SlideUnitThenSlideBack((Vector2)transform.position + (Grid.instance.ToWorld(v) - (Vector2)transform.position) / 4));
         }
 
         public void KnockOffCliff(IntVector2 target, UnitManager attacker)

@@ -4,7 +4,8 @@ using Xunit;
 
 namespace Echoes.Tests
 {
-	/// <summary>UnitManager: entering combat, freezing by owner, and the unit pools.</summary>
+	/// <summary>UnitManager: entering combat, freezing by owner, the unit pools, and how a unit
+	/// slides, falls and dies.</summary>
 	public class UnitTests
 	{
 		static readonly IntVector2 _Tile = new IntVector2(1, 2);
@@ -108,6 +109,18 @@ namespace Echoes.Tests
 			Assert.True(unit.activated);
 			Assert.Equal(13, unit.stats.currentHP);
 			Assert.Null(UnitPoolManager.instance.GetUnitOfType(UnitManager.UnitType.archer));
+		}
+
+		[Fact]
+		public void JumpDuringASlideStopsTheSlide()
+		{
+			UnitManager unit = Setup();
+			unit.AddToCombat(_Tile, IntVector2.Facing.upLeft);
+			unit.movement.Slide(new IntVector2(1, 1));
+			Host.Step();
+			unit.movement.Jump(new IntVector2(0, 0));
+			Host.Run(1);
+			Assert.True(Vector2.Distance(Grid.instance.ToWorld(0, 0), unit.transform.position) < 0.01f, "unit at " + unit.transform.position);
 		}
 	}
 }
