@@ -84,6 +84,12 @@ namespace Echoes.Units {
                 return;
             }
 
+            // A fade still running stops, and the next kill fades the shadow again.
+            if (m_FadeCoroutine != null) {
+                StopCoroutine(m_FadeCoroutine);
+                m_FadeCoroutine = null;
+            }
+
             TransparencySetter trans = GetComponent<TransparencySetter>();
             if (trans) {
                 trans.enabled = true;

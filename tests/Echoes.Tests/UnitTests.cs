@@ -1,5 +1,8 @@
+using System;
+using System.Reflection;
 using Echoes.Units;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Echoes.Tests
@@ -26,6 +29,17 @@ namespace Echoes.Tests
 				new GameObject("Combat Events").AddComponent<CombatEventManager>();
 				new GameObject("Grid").AddComponent<Grid>();
 				new GameObject("Pools").AddComponent<UnitPoolManager>();
+				// The popups of a hit.
+				UnitUI ui = new GameObject("UI").AddComponent<UnitUI>();
+				GameObject button = new GameObject("Confirm Move");
+				button.AddComponent<Image>();
+				Host.SetField(ui, "m_ConfirmMove", button.AddComponent<WorldSpaceButton>());
+				GameObject popup = new GameObject("Popup");
+				popup.SetActive(false);
+				popup.AddComponent<FloatUp>();
+				Text text = popup.AddComponent<Text>();
+				foreach (string field in new[] { "m_HealthPopup", "m_CritPopup", "m_GuardPopup", "m_WillpowerPopup" })
+					Host.SetField(ui, field, text);
 
 				GameObject go = new GameObject("Archer");
 				go.AddComponent<SpriteRenderer>();
@@ -37,9 +51,11 @@ namespace Echoes.Tests
 				Host.SetField(stats, "m_DifficultyBasedAttack", new[] { 2, 3, 3, 4 });
 				Host.SetField(stats, "m_DifficultyBasedWillpower", new[] { 3, 3, 2, 2 });
 				go.AddComponent<UnitTurn>();
-				go.AddComponent<UnitCombat>();
+				object timings = Activator.CreateInstance(typeof(UnitCombat).GetNestedType("CombatTimings", BindingFlags.NonPublic));
+				Host.SetField(timings, "m_TimingArray", new int[8]);
+				Host.SetField(go.AddComponent<UnitCombat>(), "m_FrameDelays", timings);
 				go.AddComponent<UnitMovement>();
-				go.AddComponent<UnitAudio>();
+				Host.SetField(go.AddComponent<UnitAudio>(), "m_ReactClips", new UnitAudio.UnitSpecificSoundEffect[0]);
 				go.AddComponent<IdleAnimations>();
 				unit = go.GetComponent<UnitManager>();
 				Host.SetField(unit, "m_UnitType", UnitManager.UnitType.archer);
@@ -111,6 +127,16 @@ namespace Echoes.Tests
 			Assert.Null(UnitPoolManager.instance.GetUnitOfType(UnitManager.UnitType.archer));
 		}
 
+		/// <summary>A sprite under the unit, as the unit prefabs carry their shadow and counter icon.</summary>
+		static SpriteRenderer Child<T>(UnitManager unit) where T : Component
+		{
+			GameObject go = new GameObject(typeof(T).Name);
+			go.transform.SetParent(unit.transform);
+			SpriteRenderer sprite = go.AddComponent<SpriteRenderer>();
+			go.AddComponent<T>();
+			return sprite;
+		}
+
 		[Fact]
 		public void JumpDuringASlideStopsTheSlide()
 		{
@@ -121,6 +147,26 @@ namespace Echoes.Tests
 			unit.movement.Jump(new IntVector2(0, 0));
 			Host.Run(1);
 			Assert.True(Vector2.Distance(Grid.instance.ToWorld(0, 0), unit.transform.position) < 0.01f, "unit at " + unit.transform.position);
+		}
+
+		[Fact]
+		public void ShadowFadesOnEachDeathOfItsPooledUnit()
+		{
+			UnitManager unit = Setup();
+			UnitManager archer = UnityEngine.Object.Instantiate(unit);
+			SpriteRenderer shadow = Child<ShadowFade>(unit);
+			Host.SetField(shadow.gameObject.AddComponent<TransparencySetter>(), "m_Sprite", unit.sprite);
+			for (int death = 1; death <= 2; death++)
+			{
+				unit.AddToCombat(_Tile, IntVector2.Facing.upLeft);
+				Host.Step();
+				Assert.Equal(1f, shadow.color.a);
+				archer.combat.MakeAttack(unit, 100);
+				Host.Step(2);
+				Assert.True(shadow.color.a < 1f, "death " + death);
+				Host.Run(1);
+				Assert.Same(unit, UnitPoolManager.instance.GetUnitOfType(UnitManager.UnitType.archer));
+			}
 		}
 	}
 }
