@@ -11,6 +11,8 @@ namespace Echoes.Units
 	{
 		UnitManager m_Unit;
 		SpriteRenderer m_Sprite;
+		CombatManager m_Combat;
+		StunnedUnits m_Stuns;
 		void Awake()
 		{
 			// Outside combat no handlers are registered and the sprite is left as authored.
@@ -20,9 +22,26 @@ namespace Echoes.Units
 			m_Sprite.enabled = false;
 			UnitCombat.OnStartCounterAttack += CheckCounterAttack;
 			UnitCombat.OnKillUnit += CheckDeath;
-			CombatManager.instance.OnClassEndTurn += CheckAfterClassTurnEnd;
-			CombatManager.instance.OnStartTurn += ResetTurn;
-			StunnedUnits.instance.OnStunUnit += CheckStun;
+			m_Combat = CombatManager.instance;
+			m_Combat.OnClassEndTurn += CheckAfterClassTurnEnd;
+			m_Combat.OnStartTurn += ResetTurn;
+			m_Stuns = StunnedUnits.instance;
+			m_Stuns.OnStunUnit += CheckStun;
+		}
+
+		void OnDestroy()
+		{
+			UnitCombat.OnStartCounterAttack -= CheckCounterAttack;
+			UnitCombat.OnKillUnit -= CheckDeath;
+			if (m_Combat)
+			{
+				m_Combat.OnClassEndTurn -= CheckAfterClassTurnEnd;
+				m_Combat.OnStartTurn -= ResetTurn;
+			}
+			if (m_Stuns)
+			{
+				m_Stuns.OnStunUnit -= CheckStun;
+			}
 		}
 
 		void CheckCounterAttack(UnitManager attacker, UnitManager defender)

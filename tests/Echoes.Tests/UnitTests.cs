@@ -168,5 +168,19 @@ namespace Echoes.Tests
 				Assert.Same(unit, UnitPoolManager.instance.GetUnitOfType(UnitManager.UnitType.archer));
 			}
 		}
+
+		[Fact]
+		public void CounterIconLetsGoOfTheCombatEventsWhenDestroyed()
+		{
+			UnitManager unit = Setup();
+			EnemyCounterIcon icon = Child<EnemyCounterIcon>(unit).GetComponent<EnemyCounterIcon>();
+			UnityEngine.Object.Destroy(icon.gameObject);
+			Host.Step();
+			// No event of the combat, the combat manager or the stuns still calls it.
+			foreach (object owner in new object[] { typeof(UnitCombat), CombatManager.instance, StunnedUnits.instance })
+				foreach (FieldInfo f in (owner as Type ?? owner.GetType()).GetFields(BindingFlags.Public | BindingFlags.NonPublic | (owner is Type ? BindingFlags.Static : BindingFlags.Instance)))
+					if (f.GetValue(owner is Type ? null : owner) is Delegate d)
+						Assert.DoesNotContain(d.GetInvocationList(), h => h.Target == (object)icon);
+		}
 	}
 }
