@@ -42,6 +42,7 @@ namespace Echoes.Units
         private Coroutine m_CurrentMove;
         private UnitManager m_Unit;
         private bool m_Falling;
+        private string m_SortingLayer;
 
         [SerializeField]
         private int m_FramesPerTile = 14;
@@ -99,6 +100,13 @@ namespace Echoes.Units
             m_Facing = IntVector2.zero;
             m_Falling = false;
             OnLastMoveTile = null;
+            // A unit that fell behind a cliff draws on its own sorting layer again.
+            if (m_SortingLayer != null)
+            {
+                foreach (SpriteRenderer s in GetComponentsInChildren<SpriteRenderer>())
+                    s.sortingLayerName = m_SortingLayer;
+                m_SortingLayer = null;
+            }
         }
 
         public void Move(Queue<Vector2> waypoints)
@@ -227,13 +235,14 @@ namespace Echoes.Units
             {
                 Stop();
             }
+            IntVector2 from = position;
             // The running move is stopped even when the knockback is then rejected.
             if (target == position || target.Distance(position) > 1 || 
                 CombatManager.instance == null || !UpdateGridPosition(target))
                 return;
             if (OnKnockOffCliff != null)
                 OnKnockOffCliff(attacker, unit);
-            StartCoroutine(SlideUnitOffCliff(target));
+            StartCoroutine(SlideUnitOffCliff(target, from));
         }
 
         public void KnockOffLedge(IntVector2 target, UnitManager attacker)
@@ -418,7 +427,7 @@ namespace Echoes.Units
             m_CurrentMove = null;
         }
 
-        private IEnumerator SlideUnitOffCliff(IntVector2 target)
+        private IEnumerator SlideUnitOffCliff(IntVector2 target, IntVector2 from)
         {
             // Uses the same frames-to-seconds conversion as MoveUnit. The kill is scheduled in
             // frames so it covers both the slide and the fall: (0.75 + slide seconds) * 60.
@@ -432,10 +441,11 @@ namespace Echoes.Units
             Vector2 slideTarget = (Vector2)transform.position + _CliffSlideMultiplier * (Grid.instance.ToWorld(target) - (Vector2)transform.position);
             yield return StartCoroutine(MoveUnit(slideTarget));
             // Only when the target lies farther out than the old position is the unit moved to the
-            // falling sorting layer. Here m_Position already equals target, because
-            // UpdateGridPosition ran in KnockOffCliff.
-            if (target.magnitude > m_Position.magnitude)
+            // falling sorting layer. The old position comes from KnockOffCliff, because m_Position
+            // already equals target there.
+            if (target.magnitude > from.magnitude)
             {
+                m_SortingLayer = unit.sprite.sortingLayerName;
                 unit.sprite.sortingLayerName = "Falling Units";
                 SpriteRenderer[] sprites = GetComponentsInChildren<SpriteRenderer>();
                 for (int i = 0; i < sprites.Length; i++)

@@ -150,6 +150,23 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void UnitKnockedOffTheFarEdgeFallsBehindTheCliffUntilItIsPooled()
+		{
+			UnitManager unit = Setup();
+			Grid.TileTypes[,] tiles = new Grid.TileTypes[3, 3];
+			for (int i = 0; i < 9; i++)
+				tiles[i % 3, i / 3] = i == 8 ? Grid.TileTypes.Cliff : Grid.TileTypes.Ground;
+			Grid.instance.Setup(tiles);
+			unit.AddToCombat(_Tile, IntVector2.Facing.upLeft);
+			unit.movement.KnockOffCliff(new IntVector2(2, 2), null);
+			Host.Run(0.5f);
+			Assert.Equal("Falling Units", unit.sprite.sortingLayerName);
+			Host.Run(2);
+			Assert.False(unit.activated);
+			Assert.Equal("Default", unit.sprite.sortingLayerName);
+		}
+
+		[Fact]
 		public void ShadowFadesOnEachDeathOfItsPooledUnit()
 		{
 			UnitManager unit = Setup();
