@@ -135,7 +135,10 @@ namespace Echoes.Tests
 			// The new round saves: the light mercenary's move, the raiders' advance and the chief's shout.
 			Play(Start + "; click LightMercenary; click ActionTop; clickat -1.92 -0.96; wait 0.5; click ConfirmMove; wait 3; " + Round);
 			string[] stats = { Observe("Tahira"), Observe("LightMercenary"), Observe("Barbarian2") };
+			Assert.True(Units.Abilities.MagicMortar.instance);
 			Play("key Escape; click CombatQuitButton; " + Boot + "; click ResumeButton; wait 5");
+			// Tahira's Magic Mortar is the resumed battle's, not the one quit with the first.
+			Assert.True(Units.Abilities.MagicMortar.instance);
 			Assert.Contains("LightMercenary: sprite:LightMercenary @(-1.92,-0.96)", Screen);
 			Assert.Contains("Chief: sprite:Chief @(0,0)", Screen);
 			Assert.Contains("Barbarian2: sprite:Barbarian2 @(-1.92,0)", Screen);

@@ -36,7 +36,12 @@ namespace Echoes.Units.Abilities
             get
             {
                 // Lazily looks up the first MagicMortar in the scene and caches it.
-                return _Instance ?? (_Instance = FindObjectOfType<MagicMortar>());
+                if (_Instance == null)
+                {
+                    _Instance = FindObjectOfType<MagicMortar>();
+                }
+
+                return _Instance;
             }
         }
 
