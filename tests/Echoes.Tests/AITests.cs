@@ -132,5 +132,17 @@ namespace Echoes.Tests
 			Assert.True(enemy.stats.currentResilience < 9);
 			Assert.Equal(1, stuns);
 		}
+
+		[Fact]
+		public void AIBruteStrengthCountsTheWillpowerItsPlanAlreadySpent()
+		{
+			UnitManager barbarian = Unit(UnitStats.Class.Barbarian, 0, 1, true);
+			BruteStrength brute = barbarian.gameObject.AddComponent<BruteStrength>();
+			barbarian.stats.SetStats(barbarian.stats.currentHP, barbarian.stats.currentGuard, 1);
+			AIMoveData plan = new AIMoveData(barbarian.movement.position);
+			Assert.Single(brute.GetAIAttacksFromParent(plan));
+			plan.willpowerCost = 1;
+			Assert.Empty(brute.GetAIAttacksFromParent(plan));
+		}
 	}
 }

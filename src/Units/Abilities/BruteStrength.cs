@@ -72,7 +72,7 @@ public class BruteStrength : MonoBehaviour, IAIAction, ISpecialAbility, ISpecial
 
         // The AI branch is offered only if the willpower already spent in the plan plus this cost
         // fits in current willpower.
-        if (m_WillpowerCost > parent.willpowerCost + m_Unit.stats.willpower)
+        if (m_Unit.stats.willpower < m_WillpowerCost + parent.willpowerCost)
         {
             return output;
         }
