@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace Echoes.Units.Abilities
 {
 /// <summary>
-/// Special ability that spends 1 willpower and an action for +2 attack and a knockback on melee
-/// hits, lasting until the turn ends or combat resets.
+/// Special ability that spends 1 willpower (the action it requires is kept for the attack) for +2
+/// attack and a knockback on melee hits, lasting until the turn ends or combat resets.
 /// </summary>
 public class HeavyMetal : MonoBehaviour, ISpecialAbility, ISpecialAction
 {
