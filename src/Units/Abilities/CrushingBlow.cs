@@ -200,9 +200,8 @@ namespace Echoes.Units.Abilities
         /// <param name="defender">Defender.</param>
         private void StunUnit(UnitManager attacker, UnitManager defender)
         {
-			// OnUseSpecial fires on every combat hit while subscribed, whoever the attacker is,
-			// and before the attacker check.
-			if (UnitCombat.OnUseSpecial != null)
+			// OnUseSpecial fires only for this knight's hits while subscribed.
+			if (attacker == m_Unit && UnitCombat.OnUseSpecial != null)
 			{
 				UnitCombat.OnUseSpecial(unit, typeof(CrushingBlow));
 			}
