@@ -389,12 +389,12 @@ namespace Echoes.Units.Abilities
 				}
 				else if (!Grid.instance.IsInGrid(slidePosition) || (Grid.instance.GetUnit(slidePosition) && Grid.instance.GetUnit(slidePosition).faction == m_Unit.faction))
 				{
-					return m_Unit.stats.DetermineAttack(target, m_Unit.movement.position);
+					return m_Unit.stats.DetermineAttack(target, predicitonPosition);
 				}
 			}
 
 			// Else show default attack damage
-			return (int)(m_Unit.stats.DetermineAttack(target));
+			return (int)(m_Unit.stats.DetermineAttack(target, predicitonPosition));
 		}
 
 		/// <summary>

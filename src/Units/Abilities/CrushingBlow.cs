@@ -223,7 +223,7 @@ namespace Echoes.Units.Abilities
 		{
 			// The bonus is passed in explicitly because the buff is not yet applied when the
 			// preview is shown.
-			return m_Unit.stats.DetermineAttack(target, m_Unit.movement.position, m_AttackBonus);
+			return m_Unit.stats.DetermineAttack(target, predicitonPosition, m_AttackBonus);
 		}
 
         #endregion
