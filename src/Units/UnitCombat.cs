@@ -215,9 +215,9 @@ namespace Echoes.Units
         {
             if (OnAttackHit != null) OnAttackHit();
             // This uses Unity's overloaded bool check, so targets that have been destroyed are
-            // skipped as well as null ones. OnAttackHit has already fired by this point.
-            if (target == false) return;
-            if (attackDamage == 0)
+            // only dropped from the combat event tracking, as null ones and zero damage are.
+            // OnAttackHit has already fired by this point.
+            if (target == false || attackDamage == 0)
             {
                 CombatEventManager.instance.RemoveUnit(target);
                 return;
