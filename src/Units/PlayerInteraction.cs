@@ -32,6 +32,7 @@ public class PlayerInteraction : MonoBehaviour
 
     private static PlayerInteraction _CurrentUnit;
     private UnitManager m_Unit;
+    private CombatManager m_Combat;
     private List<UnitManager> m_EnemyUnits = new List<UnitManager>();
 
     private IntVector2 m_MoveTarget;
@@ -75,7 +76,8 @@ public class PlayerInteraction : MonoBehaviour
 
         if (CombatManager.instance)
         {
-            CombatManager.instance.OnResumeCombat += ResumeCheck;
+            m_Combat = CombatManager.instance;
+            m_Combat.OnResumeCombat += ResumeCheck;
         }
 
         // Units start Inactive, so every instance disables itself here until a GoTo method
@@ -778,6 +780,11 @@ public class PlayerInteraction : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (m_Combat)
+        {
+            m_Combat.OnResumeCombat -= ResumeCheck;
+        }
+
         if (_CurrentUnit == this)
         {
             _CurrentUnit = null;

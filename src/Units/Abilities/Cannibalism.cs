@@ -27,6 +27,11 @@ namespace Echoes.Units.Abilities
 			UnitCombat.OnKillUnit += AddHealthOnKill;
 		}
 
+		void OnDestroy()
+		{
+			UnitCombat.OnKillUnit -= AddHealthOnKill;
+		}
+
 		void AddHealthOnKill(UnitManager attacker, UnitManager deadUnit)
 		{
 			if (deadUnit == m_Unit)

@@ -23,6 +23,11 @@ namespace Echoes.Units.Abilities
 			UnitCombat.OnKillUnit += RefreshAction;
 		}
 
+		void OnDestroy()
+		{
+			UnitCombat.OnKillUnit -= RefreshAction;
+		}
+
 		void RefreshAction(UnitManager attacker, UnitManager deadUnit)
 		{
 			if (attacker == m_Unit)

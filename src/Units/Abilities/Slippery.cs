@@ -11,6 +11,7 @@ namespace Echoes.Units.Abilities
 		public const string _TahiraHelpKey = "Tahira Slippery";
 
 		UnitManager m_Unit;
+		CombatManager m_Combat;
 
 		/// <summary>
 		/// Starts at zero, so no dodges are available until the first OnStartTurn.
@@ -29,9 +30,18 @@ namespace Echoes.Units.Abilities
 			m_Unit.AddPassive(this);
 			if (CombatManager.instance != null)
 			{
-				CombatManager.instance.OnStartTurn += ResetDodges;
+				m_Combat = CombatManager.instance;
+				m_Combat.OnStartTurn += ResetDodges;
 			}
 			m_Unit.combat.TryToBeDenied += Dodge;
+		}
+
+		void OnDestroy()
+		{
+			if (m_Combat != null)
+			{
+				m_Combat.OnStartTurn -= ResetDodges;
+			}
 		}
 
 		void ResetDodges()
