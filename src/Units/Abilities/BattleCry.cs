@@ -369,7 +369,7 @@ namespace Echoes.Units.Abilities
 					attacks.Add(attackCenter);
 				}
 				// Add left and right of slices
-				for (int j = 0; j <= Math.Min(i - 1, 1); j++)
+				for (int j = 1; j <= Math.Min(i - 1, 1); j++)
 				{
 					IntVector2 perp = attackCenter + (facing.transpose * j);
 					if (Grid.instance.IsInGrid(perp))
@@ -387,7 +387,7 @@ namespace Echoes.Units.Abilities
 		}
 
 		/// <summary>
-		/// Finds enemies in a 3 long by 5 wide area in facing direction from position.
+		/// Finds enemies in a 3 long by 3 wide area in facing direction from position.
 		/// </summary>
 		/// <returns>The targets.</returns>
 		/// <param name="facing">Facing direction.</param>
@@ -402,7 +402,7 @@ namespace Echoes.Units.Abilities
 			for (int i = 0; i < attacks.Count; i++)
 			{
 				UnitManager target = Grid.instance.GetUnit(attacks[i]);
-				// Contains dedupes the repeated tiles, so each unit is hit once.
+				// Contains makes sure each unit is hit once.
 				if (target && target.faction != m_Unit.faction && !targetsFound.Contains(target))
 				{
 					targetsFound.Add(target);
