@@ -80,7 +80,7 @@ namespace Echoes.Units.Abilities
 		/// </summary>
 		void AddDefensiveFlanking(IntVector2 attackerPosition, UnitManager defender, List<UnitManager> flankers)
 		{
-			if (defender != m_Unit)
+			if (defender != m_Unit || m_Unit.stats.currentGuard <= 0)
 			{
 				return;
 			}
