@@ -43,6 +43,14 @@ namespace Echoes.Units
             m_MostRecentIdle = UnityEngine.Random.Range(0f, _IdleCooldown);
         }
 
+        /// <summary>
+        /// A unit disabled or destroyed mid-idle gives its place in the shared count back.
+        /// </summary>
+        void OnDisable()
+        {
+            EndIdleAnimation();
+        }
+
         void Update()
         {
             // Cooldown runs before any checks, so a unit cannot idle within 10 seconds of its last
