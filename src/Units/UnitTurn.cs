@@ -295,12 +295,12 @@ namespace Echoes.Units
     /// </summary>
     public void RemoveMovement(int i)
     {
-      // On overdraw, movement is zeroed without firing OnMovementUpdate, so listeners keep showing
-      // the old value.
+      // On overdraw, movement is zeroed and listeners are told.
       if(m_Movement - i < 0)
       {
         Debug.LogError("Tried to remove more movement than a unit has.");
         m_Movement = 0;
+        if(OnMovementUpdate != null) { OnMovementUpdate(this.effectiveMovement); }
         return;
       }
 
