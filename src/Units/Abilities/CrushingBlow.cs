@@ -200,9 +200,8 @@ namespace Echoes.Units.Abilities
         /// <param name="defender">Defender.</param>
         private void StunUnit(UnitManager attacker, UnitManager defender)
         {
-			// OnUseSpecial fires on every combat hit while subscribed, whoever the attacker is,
-			// and before the attacker check.
-			if (UnitCombat.OnUseSpecial != null)
+			// OnUseSpecial fires only for this knight's hits while subscribed.
+			if (attacker == m_Unit && UnitCombat.OnUseSpecial != null)
 			{
 				UnitCombat.OnUseSpecial(unit, typeof(CrushingBlow));
 			}
@@ -224,7 +223,7 @@ namespace Echoes.Units.Abilities
 		{
 			// The bonus is passed in explicitly because the buff is not yet applied when the
 			// preview is shown.
-			return m_Unit.stats.DetermineAttack(target, m_Unit.movement.position, m_AttackBonus);
+			return m_Unit.stats.DetermineAttack(target, predicitonPosition, m_AttackBonus);
 		}
 
         #endregion
