@@ -162,12 +162,10 @@ namespace Echoes.GameManagement
 					} 
 					catch
 					{
-						// When neither format parses, the file is deleted and the exception is
-						// rethrown. Awake then stops there, and GlobalVariableManager is never
-						// given settings.
+						// When neither format parses, the file is deleted and the default settings
+						// are used in its place.
 						File.Delete(m_SettingsPath);
 						m_PlayerSettings = new XElement("SaveFile");
-						throw;
 					}
 				}
 			}
@@ -219,10 +217,9 @@ namespace Echoes.GameManagement
 							} 
 							catch
 							{
-								// An unreadable profile is deleted and the exception is rethrown,
-								// so later slots are not loaded.
+								// An unreadable profile is deleted and its slot left empty; later
+								// slots still load.
 								File.Delete(path);
-								throw;
 							}
 						}
 					}

@@ -129,6 +129,20 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void UnreadableSettingsAndProfileAreDroppedAndTheOtherSlotsStillLoad()
+		{
+			Boot();
+			SaveGameManager.instance.SetActiveProfile(2);
+			File.WriteAllText(Path.Combine(_Folder, "SaveGames", "Settings.sav"), "<Settings");
+			File.WriteAllText(Path.Combine(_Folder, "SaveGames", "Profile1.sav"), "<Profile");
+
+			Boot(keepSaves: true);
+			Assert.Equal(2, SaveGameManager.instance.profileIndex);
+			Assert.Null(SaveGameManager.instance.GetProfile(1));
+			Assert.False(File.Exists(Path.Combine(_Folder, "SaveGames", "Settings.sav")));
+		}
+
+		[Fact]
 		public void NewGameOverASaveKeepsTheChosenDifficulty()
 		{
 			Boot();
