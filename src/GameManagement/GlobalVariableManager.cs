@@ -50,8 +50,9 @@ namespace Echoes.GameManagement {
 
         void Awake() {
             // Only the two instances created through the static accessors survive; any other copy
-            // removes itself.
-            if (_PlayerDecisions == this || _PlayerSettings == this) {
+            // removes itself. AddComponent runs this before the accessor stores the new instance,
+            // so the holder object is what marks them.
+            if (gameObject == _ManagerObject) {
                 DontDestroyOnLoad(gameObject);
             } else {
                 Destroy(this);

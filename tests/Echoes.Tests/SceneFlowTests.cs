@@ -108,6 +108,8 @@ namespace Echoes.Tests
 		public void SettingsAndProfileRoundTripAsUtf32WithKeyBindings()
 		{
 			Boot();
+			// The holder of the settings and decisions outlives its first frame.
+			Assert.True(GlobalVariableManager.settings && GlobalVariableManager.decisions);
 			Assert.Equal(KeyCode.Mouse0, Inputs.instance.GetKeyCode(Inputs.Key.LeftClick));
 			Assert.Equal(KeyCode.E, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
 			Assert.True(Inputs.instance.TryRebindKey(Inputs.Key.Interact, KeyCode.F));
