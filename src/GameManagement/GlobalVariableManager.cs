@@ -30,7 +30,10 @@ namespace Echoes.GameManagement {
 
         private static GameObject managerObject {
             get {
-                return _ManagerObject ?? (_ManagerObject = new GameObject("GlobalVariables"));
+                if (_ManagerObject == null) {
+                    _ManagerObject = new GameObject("GlobalVariables");
+                }
+                return _ManagerObject;
             }
         }
 
@@ -38,13 +41,19 @@ namespace Echoes.GameManagement {
             get {
                 // Decisions and settings are two components on the same GameObject, each created
                 // the first time it is used.
-                return _PlayerDecisions ?? (_PlayerDecisions = managerObject.AddComponent<GlobalVariableManager>());
+                if (_PlayerDecisions == null) {
+                    _PlayerDecisions = managerObject.AddComponent<GlobalVariableManager>();
+                }
+                return _PlayerDecisions;
             }
         }
 
         public static GlobalVariableManager settings {
             get {
-                return _PlayerSettings ?? (_PlayerSettings = managerObject.AddComponent<GlobalVariableManager>());
+                if (_PlayerSettings == null) {
+                    _PlayerSettings = managerObject.AddComponent<GlobalVariableManager>();
+                }
+                return _PlayerSettings;
             }
         }
 

@@ -108,7 +108,11 @@ namespace Echoes.Tests
 		public void SettingsAndProfileRoundTripAsUtf32WithKeyBindings()
 		{
 			Boot();
-			// The holder of the settings and decisions outlives its first frame.
+			// The holder of the settings and decisions outlives its first frame, and one destroyed
+			// is made anew.
+			Assert.True(GlobalVariableManager.settings && GlobalVariableManager.decisions);
+			UnityEngine.Object.Destroy(GlobalVariableManager.settings.gameObject);
+			Host.Step();
 			Assert.True(GlobalVariableManager.settings && GlobalVariableManager.decisions);
 			Assert.Equal(KeyCode.Mouse0, Inputs.instance.GetKeyCode(Inputs.Key.LeftClick));
 			Assert.Equal(KeyCode.E, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
