@@ -182,6 +182,7 @@ namespace Echoes.GameManagement {
 				yield return null;
 
 			currentLoad.allowSceneActivation = true;
+			yield return currentLoad;
 			// A held load cannot be dropped, so when another level was asked for meanwhile, that
 			// level loads over this one once it opens.
 			if (target != m_LoadedLevel) {

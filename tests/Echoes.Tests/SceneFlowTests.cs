@@ -105,6 +105,24 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void APreloadedLevelIsAnnouncedOnceItHasOpened()
+		{
+			Boot();
+			bool opened = false;
+			Action<int> onLoad = i => opened = Host.objects.Any(o => o.name == "Level 2");
+			LevelLoader.OnLoadLevel += onLoad;
+			try
+			{
+				LevelLoader.instance.PreloadLevel(2);
+				Host.Run(0.5f);
+				LevelLoader.instance.AdvanceToLoadedLevel();
+				Host.Run(0.5f);
+				Assert.True(opened);
+			}
+			finally { LevelLoader.OnLoadLevel -= onLoad; }
+		}
+
+		[Fact]
 		public void SettingsAndProfileRoundTripAsUtf32WithKeyBindings()
 		{
 			Boot();
