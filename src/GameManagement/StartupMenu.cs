@@ -98,7 +98,7 @@ namespace Echoes.GameManagement
 
 			// Get the current version number and put it on the version text
 			int[] versionNumber = SaveGameManager.instance.versionNumber;
-			// Subscribed from Start, and OnDestroy never unsubscribes it.
+			// Subscribed from Start; OnDestroy unsubscribes it with CheckLoadedLevel.
 			SaveGameManager.OnLoadProfile += SetResumeState;
 
 			StringBuilder builder = new StringBuilder(_VersionPrefix);
@@ -276,7 +276,7 @@ namespace Echoes.GameManagement
 		}
 
 		/// <summary>
-		/// Cleans up instance if menu is destroyed.
+		/// Cleans up instance and the static event handlers if menu is destroyed.
 		/// </summary>
 		private void OnDestroy()
 		{
@@ -284,6 +284,8 @@ namespace Echoes.GameManagement
 			{
 				_Instance = null;
 			}
+			LevelLoader.OnLoadLevel -= CheckLoadedLevel;
+			SaveGameManager.OnLoadProfile -= SetResumeState;
 		}
 	}
 }

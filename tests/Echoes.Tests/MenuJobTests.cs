@@ -75,6 +75,13 @@ namespace Echoes.Tests
 
 		protected static string Screen { get { return Host.DumpScreen(); } }
 
+		/// <summary>Whether the event (static on a type, or of an object) still calls the target.</summary>
+		protected static bool Calls(object owner, string evt, object target)
+		{
+			Delegate d = (Delegate)(owner as Type ?? owner.GetType()).GetField(evt, BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner is Type ? null : owner);
+			return d != null && d.GetInvocationList().Any(h => h.Target == target);
+		}
+
 		/// <summary>A save file (UTF-32 XML) of the data folder.</summary>
 		protected XElement Save(string file)
 		{
@@ -221,6 +228,17 @@ namespace Echoes.Tests
 			Assert.Contains("ResumeButton", Screen);
 			Play("click QuitButton; click ConfirmQuitButton");
 			Assert.True(Host.quit);
+		}
+
+		[Fact]
+		public void ADestroyedMainMenuLetsGoOfTheProfileAndLevelEvents()
+		{
+			Play(Boot);
+			StartupMenu menu = StartupMenu.instance;
+			Assert.True(Calls(typeof(SaveGameManager), "OnLoadProfile", menu));
+			UnityEngine.Object.Destroy(menu.gameObject);
+			Play("wait 0.1");
+			Assert.False(Calls(typeof(SaveGameManager), "OnLoadProfile", menu) || Calls(typeof(LevelLoader), "OnLoadLevel", menu));
 		}
 
 		[Fact]
