@@ -103,6 +103,7 @@ namespace Echoes.CameraTools
 		float m_EdgePanMultiplier = 0.5f;
 		bool m_EdgeScroll = true;
 		Camera m_Camera;
+		GlobalVariableManager m_Settings;
 		bool m_GameIsFocus = true;
 		Vector2 m_DragAnchor;
 		Vector2 m_MoveAnchor;
@@ -178,8 +179,10 @@ namespace Echoes.CameraTools
 			// Sensitivity is offset by _ZoomSpeed so a setting of zero still pans; e.g. 0.5 gives
 			// (0.5 + 0.1) * 0.0003 = 0.00018 world units per screen pixel per frame.
 			m_EdgePanMultiplier = (GlobalVariableManager.settings.GetFloat(_EdgeSensitivity, 0.5f) + _ZoomSpeed) * _EdgePanMultiplier;
-			GlobalVariableManager.settings.OnSetBool += SetEdgeScroll;
-			GlobalVariableManager.settings.OnSetFloat += SetEdgePanSpeed;
+			// Kept so that OnDestroy unsubscribes from these settings without making new ones.
+			m_Settings = GlobalVariableManager.settings;
+			m_Settings.OnSetBool += SetEdgeScroll;
+			m_Settings.OnSetFloat += SetEdgePanSpeed;
 
 			/// Combat events
 			CombatManager.instance.OnResetCombat += Reset;
@@ -196,10 +199,24 @@ namespace Echoes.CameraTools
 		void OnDestroy()
 		{
 			StopAllCoroutines();
+			m_Settings.OnSetBool -= SetEdgeScroll;
+			m_Settings.OnSetFloat -= SetEdgePanSpeed;
+			// The scene's managers may already be gone when the scene closes.
+			if(CombatManager.instance)
+			{
+				CombatManager.instance.OnResetCombat -= Reset;
+				CombatManager.instance.OnActiveUnitChange -= SetCameraLock;
+			}
+			if(StealthManager.instance)
+			{
+				StealthManager.instance.OnStealthStart -= RemoveCameraLock;
+			}
 			PlayerInteraction.OnUnitActive -= PanToActiveUnit;
 			AI.UnitLayerAI.OnBecomeActive -= PanToActiveUnit;
 			UnitMovement.OnStartMoveCombat -= PanToUnitMove;
 			UnitCombat.OnUnitStartAttack -= PanToAttack;
+			UnitCombat.OnStartDenial -= Suspend;
+			UnitCombat.OnEndDenial -= Resume;
 
 			// Clears the static so the next access to instance finds or adds a component on the
 			// current main camera.

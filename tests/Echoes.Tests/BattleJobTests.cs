@@ -269,6 +269,10 @@ namespace Echoes.Tests
 			// The mouse on the right edge scrolls right.
 			Play("clickat " + (camera.position.x + 9.6f) + " " + camera.position.y + "; wait 0.5");
 			Assert.True(camera.position.x > 5f, "camera at " + camera.position);
+			// Leaving the battle, the camera goes and the kept settings and static events let go of it.
+			CameraTools.CombatCamera combatCamera = CameraTools.CombatCamera.instance;
+			Play("key Escape; click CombatQuitButton; wait 3");
+			Assert.False(Calls(GameManagement.GlobalVariableManager.settings, "OnSetBool", combatCamera) || Calls(typeof(UnitCombat), "OnStartDenial", combatCamera));
 			Assert.Empty(Host.errors);
 		}
 	}
