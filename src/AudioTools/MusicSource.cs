@@ -156,6 +156,7 @@ namespace Echoes.AudioTools
 			}
         }
 
+        Coroutine m_FadeCoroutine = null;
         public void FadeOutOverTime(float time)
         {
             // Stops the cycle so no further track starts while the current one fades.
@@ -164,9 +165,14 @@ namespace Echoes.AudioTools
                 StopCoroutine(m_LoopCoroutine);
                 m_LoopCoroutine = null;
             }
+            // A fade still running would fight this one over the volume.
+            if (m_FadeCoroutine != null)
+            {
+                StopCoroutine(m_FadeCoroutine);
+            }
             if (time > 0f)
             {
-                StartCoroutine(Fade(time, 1f, 0f));
+                m_FadeCoroutine = StartCoroutine(Fade(time, 1f, 0f));
             }
             else
             {
@@ -181,10 +187,14 @@ namespace Echoes.AudioTools
             {
                 Play();
             }
+            if (m_FadeCoroutine != null)
+            {
+                StopCoroutine(m_FadeCoroutine);
+            }
             if (time > 0f)
             {
                 volume = 0f;
-                StartCoroutine(Fade(time, 0f, 1f));
+                m_FadeCoroutine = StartCoroutine(Fade(time, 0f, 1f));
             }
             else
             {

@@ -51,6 +51,22 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void MusicFadedInDuringAFadeOutKeepsPlayingAtFullVolume()
+		{
+			GameObject go = new GameObject("Music");
+			AudioSource track = Source(go);
+			MusicData data = Host.Add<MusicData>(go, d => Host.SetField(d, "m_Intro", track));
+			MusicSource music = Host.Add<MusicSource>(go, m => Host.SetField(m, "m_Sources", new[] { data }));
+			music.Play();
+			music.FadeOutOverTime(2f);
+			Host.Run(0.5f);
+			music.FadeInOverTime(0.5f);
+			Host.Run(2.5f);
+			Assert.True(music.isPlaying);
+			Assert.Equal(1f, music.volume);
+		}
+
+		[Fact]
 		public void PauseMenuPausesAndResumesPlayingSources()
 		{
 			AudioSource2D playing = Source2D(MixerType.StorySFX), idle = Source2D(MixerType.UISFX);
