@@ -152,13 +152,22 @@ namespace Echoes.GameManagement
 			// is clicked.
 			Screen.fullScreen = isFullscreen;
 			m_IsFullscreen = isFullscreen;
-			// These handlers are added on every call. EndConfirmation clears them by setting
-			// OnClick to null.
-			m_AcceptChanges.OnClick += AcceptFullscreenChange;
-			m_RevertChanges.OnClick += RevertFullscreenChange;
+			// A second toggle before the answer undoes the change the open confirmation waits on,
+			// so that confirmation just ends.
+			if(m_ConfirmCountdown != null)
+			{
+				EndConfirmation();
+			}
+			else
+			{
+				// These handlers are added once per confirmation. EndConfirmation clears them by
+				// setting OnClick to null.
+				m_AcceptChanges.OnClick += AcceptFullscreenChange;
+				m_RevertChanges.OnClick += RevertFullscreenChange;
 
-			m_ConfirmGraphicsChangeBox.SetActive(true);
-			m_ConfirmCountdown = StartCoroutine( ConfirmCountdown(RevertFullscreenChange) );
+				m_ConfirmGraphicsChangeBox.SetActive(true);
+				m_ConfirmCountdown = StartCoroutine( ConfirmCountdown(RevertFullscreenChange) );
+			}
 
 			if(OnSetResolution != null)
 			{
@@ -213,6 +222,9 @@ namespace Echoes.GameManagement
 			}
 			UpdateCursorLockWithResolution();
 			m_CurrentResolutionText.text = m_ResolutionOptions[index].text.text;
+			// A confirmation still open ends first, so its countdown cannot revert this change later;
+			// a revert still goes back to the last accepted resolution.
+			EndConfirmation();
 			m_AcceptChanges.OnClick += AcceptResolutionChanges;
 			m_RevertChanges.OnClick += RevertResolutionChanges;
 			m_ConfirmGraphicsChangeBox.SetActive(true);
@@ -278,8 +290,8 @@ namespace Echoes.GameManagement
 		/// </summary>
 		private void RevertFullscreenChange()
 		{
-			// The revert just flips the flag. It relies on a confirmation only ever starting from
-			// one fullscreen toggle.
+			// The revert just flips the flag. A confirmation only ever starts from one fullscreen
+			// toggle, since a second toggle ends it.
 			m_IsFullscreen = !m_IsFullscreen;
 			Screen.fullScreen = m_IsFullscreen;
 			m_Fullscreen.SetValue(m_IsFullscreen);

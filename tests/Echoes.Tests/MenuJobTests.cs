@@ -168,6 +168,13 @@ namespace Echoes.Tests
 			Play("wait 16");
 			Assert.True(UnityEngine.Screen.fullScreen);
 			Assert.DoesNotContain("ConfirmVideoDialog", Screen);
+			// Toggled twice before the answer, the change is undone and no countdown reverts it later.
+			CheckBox fullscreen = Host.objects.Single(o => o.name == "FullscreenBox").GetComponent<CheckBox>();
+			fullscreen.Toggle();
+			fullscreen.Toggle();
+			Play("wait 17");
+			Assert.True(UnityEngine.Screen.fullScreen);
+			Assert.DoesNotContain("ConfirmVideoDialog", Screen);
 
 			Play("click ResolutionButton; click Resolution1280x720; click AcceptVideoButton");
 			Assert.Equal(1280, UnityEngine.Screen.width);
