@@ -314,8 +314,8 @@ namespace Echoes.GameManagement {
                 if(lists[i].name == key) {
                     // A null animator still marks the entry as wanted, which is how preload
                     // requests keep a bundle alive.
+                    lists[i].hasRecentRequest = true;
                     if(animator) {
-                        lists[i].hasRecentRequest = true;
                         if(lists[i].controller != null) {
                             animator.runtimeAnimatorController = lists[i].controller;
                         } else {

@@ -59,6 +59,11 @@ namespace Echoes.Tests
 			// The kept party goes with the level's end (from the profile, which the next save writes).
 			Assert.Empty(SaveGameManager.instance.GetDataFromProfile("StoredUnitStats").Elements());
 			Assert.Contains("Tahira: sprite:Tahira @(0,0)", Screen);
+			// The next map's preload keeps the unit bundles cached in the first battle, handed out at once.
+			Play("click NewGameButton; wait 0.5; click ConfirmOverwriteButton; wait 0.5; click Difficulty0; click BeginButton; wait 2; " + Stone + "; " + Leave);
+			Animator probe = new GameObject("Probe").AddComponent<Animator>();
+			AssetBundleLoader.instance.RequestAnimator(probe, "tahira", true);
+			Assert.NotNull(probe.runtimeAnimatorController);
 		}
 
 		[Fact]
