@@ -266,6 +266,8 @@ namespace Echoes.GameManagement {
             yield return www;
 
             AssetBundle bundle = www.assetBundle;
+            // The bundle stays valid without the request, so the request's buffers go at once.
+            www.Dispose();
             if (bundle == null) {
                 Debug.LogError("No bundle found at " + directory);
                 yield break;

@@ -70,11 +70,13 @@ namespace UnityEngine
 		static partial void LoadFile(string file, ref Object asset);
 	}
 
-	public class WWW : IEngineWait
+	public class WWW : IEngineWait, System.IDisposable
 	{
 		readonly string m_Url;
 		public WWW(string url) { m_Url = url; }
 		bool IEngineWait.keepWaiting { get { return false; } }
+		/// <summary>Lets go of the download's buffers (nothing is held here).</summary>
+		public void Dispose() { }
 		/// <summary>The bundle the host registered for this file, else null (a missing bundle).</summary>
 		public AssetBundle assetBundle
 		{
