@@ -109,7 +109,9 @@ namespace Echoes.GameManagement {
 
         void OnDestroy()
         {
-            _Instance = null;
+            // A destroyed duplicate leaves the kept instance in the static slot.
+            if (_Instance == this)
+                _Instance = null;
             LevelLoader.OnStartLoadLevel -= Reset;
         }
 

@@ -90,9 +90,9 @@ namespace Echoes.GameManagement
 
         private void OnDestroy()
         {
-            // Runs for destroyed duplicates too, which clears the reference even while the first
-            // instance is alive.
-            _Instance = null;
+            // Runs for destroyed duplicates too, so only the instance itself clears the reference.
+            if (_Instance == this)
+                _Instance = null;
         }
 
         private IEnumerator RunMapEvents()

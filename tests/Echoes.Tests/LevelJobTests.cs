@@ -42,6 +42,10 @@ namespace Echoes.Tests
 		{
 			Play(NewGameAt(0) + "; " + Stone + "; " + Leave);
 			Assert.Contains("Map: sprite:Map", Screen);
+			// A second advancer removes itself and leaves the running one in charge.
+			new GameObject("SecondAdvancer").AddComponent<MapLevelAdvancer>();
+			Play("wait 0.1");
+			Assert.True(MapLevelAdvancer.inProgress);
 			Play("wait 10");
 			Assert.Contains("StartBattleButton", Screen);
 			Assert.Equal("3", Save("Profile1.sav").Element("Scene").Value);
