@@ -102,17 +102,17 @@ namespace Echoes.CameraTools
 			{
 				if(m_ScreenShakes[i].duration < stopTime)
 				{
-					m_ScreenShakes[i].duration = stopTime;
-					if(m_ScreenShakes[i].decay)
+					if(m_ScreenShakes[i].decay && m_ScreenShakes[i].duration > 0)
 					{
-						// Duration was just set to stopTime, so this leaves initialTime unchanged
-						// and keeps the current decay curve.
+						// Scaled by the remaining duration before it becomes stopTime, so the
+						// remaining/initial ratio, and with it the intensity, carries on unchanged.
 						m_ScreenShakes[i].initialTime = stopTime * m_ScreenShakes[i].initialTime / m_ScreenShakes[i].duration;
 					}
 					else
 					{
 						m_ScreenShakes[i].initialTime = stopTime;
 					}
+					m_ScreenShakes[i].duration = stopTime;
 				}
 				m_ScreenShakes[i].decay = true;
 			}
