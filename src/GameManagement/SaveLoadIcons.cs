@@ -140,8 +140,10 @@ namespace Echoes.GameManagement
 
 			m_LoadingScreenParent.SetActive(false);
 
-			// Cleared last so the next Show call starts a fresh coroutine.
+			// Cleared last so the next Show call starts a fresh coroutine; a Show that came during
+			// the fade-out starts it now.
 			m_LoadingCoroutine = null;
+			if (m_LoadingState != LoadingState.None) { m_LoadingCoroutine = StartCoroutine(LoadingScreenFade()); }
 		}
 
 		private IEnumerator AutosaveFade() {
@@ -187,6 +189,8 @@ namespace Echoes.GameManagement
 			m_AutosaveParent.SetActive(false);
 
 			m_SaveCoroutine = null;
+			// A save reported during the fade-out reset the counter, so the indicator shows again.
+			if (m_CurrentAutosaveTime < _AutosaveTime) { ShowAutosave(); }
 		}
 	}
 }
