@@ -335,9 +335,8 @@ namespace Echoes.GameManagement
             {
                 CompleteAchievement(AchievementID.A_VALIANT_DEATH);
             }
-			// Counts any death during stealth, whichever faction dies, toward the ambush kill
-			// total.
-			if (StealthManager.instance.inStealth)
+			// Counts an enemy's death during stealth toward the ambush kill total.
+			if (deadUnit.faction == CombatManager.Faction.Enemy && StealthManager.instance.inStealth)
 			{
 				++m_AmbushKillsThisFight;
 				if (m_AmbushKillsThisFight + m_TotalAmbushKills >= _AmbushKillTarget)
