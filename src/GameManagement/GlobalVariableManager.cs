@@ -1,5 +1,6 @@
 namespace Echoes.GameManagement {
     using System;
+    using System.Globalization;
     using System.Xml.Linq;
     using System.Collections.Generic;
     using UnityEngine;
@@ -240,8 +241,9 @@ namespace Echoes.GameManagement {
             var floats = from el in values.Descendants() where el.Parent.Name == _Floats select el;
             foreach (var f in floats) {
                 float result;
-                // Parsing uses the current culture, matching the ToString used when writing.
-                if (float.TryParse(f.Value, out result)) {
+                // Parsing uses the invariant culture, matching the ToString used when writing, so a
+                // save reads the same under any locale.
+                if (float.TryParse(f.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result)) {
                     if (m_GlobalFloats.ContainsKey(f.Name.ToString())) {
                         m_GlobalFloats[f.Name.ToString()] = result;
                     } else {
@@ -278,7 +280,7 @@ namespace Echoes.GameManagement {
             XElement floats = new XElement(_Floats);
             foreach (var item in m_GlobalFloats) {
                 XElement b = new XElement(item.Key);
-                b.Value = item.Value.ToString();
+                b.Value = item.Value.ToString(CultureInfo.InvariantCulture);
                 floats.Add(b);
             }
             globalValues.Add(floats);
