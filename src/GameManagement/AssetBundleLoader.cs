@@ -109,7 +109,9 @@ namespace Echoes.GameManagement {
 
         void OnDestroy()
         {
-            _Instance = null;
+            // A destroyed duplicate leaves the kept instance in the static slot.
+            if (_Instance == this)
+                _Instance = null;
             LevelLoader.OnStartLoadLevel -= Reset;
         }
 
@@ -266,6 +268,8 @@ namespace Echoes.GameManagement {
             yield return www;
 
             AssetBundle bundle = www.assetBundle;
+            // The bundle stays valid without the request, so the request's buffers go at once.
+            www.Dispose();
             if (bundle == null) {
                 Debug.LogError("No bundle found at " + directory);
                 yield break;
@@ -314,8 +318,8 @@ namespace Echoes.GameManagement {
                 if(lists[i].name == key) {
                     // A null animator still marks the entry as wanted, which is how preload
                     // requests keep a bundle alive.
+                    lists[i].hasRecentRequest = true;
                     if(animator) {
-                        lists[i].hasRecentRequest = true;
                         if(lists[i].controller != null) {
                             animator.runtimeAnimatorController = lists[i].controller;
                         } else {

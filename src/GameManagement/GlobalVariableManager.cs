@@ -1,5 +1,6 @@
 namespace Echoes.GameManagement {
     using System;
+    using System.Globalization;
     using System.Xml.Linq;
     using System.Collections.Generic;
     using UnityEngine;
@@ -30,7 +31,10 @@ namespace Echoes.GameManagement {
 
         private static GameObject managerObject {
             get {
-                return _ManagerObject ?? (_ManagerObject = new GameObject("GlobalVariables"));
+                if (_ManagerObject == null) {
+                    _ManagerObject = new GameObject("GlobalVariables");
+                }
+                return _ManagerObject;
             }
         }
 
@@ -38,20 +42,27 @@ namespace Echoes.GameManagement {
             get {
                 // Decisions and settings are two components on the same GameObject, each created
                 // the first time it is used.
-                return _PlayerDecisions ?? (_PlayerDecisions = managerObject.AddComponent<GlobalVariableManager>());
+                if (_PlayerDecisions == null) {
+                    _PlayerDecisions = managerObject.AddComponent<GlobalVariableManager>();
+                }
+                return _PlayerDecisions;
             }
         }
 
         public static GlobalVariableManager settings {
             get {
-                return _PlayerSettings ?? (_PlayerSettings = managerObject.AddComponent<GlobalVariableManager>());
+                if (_PlayerSettings == null) {
+                    _PlayerSettings = managerObject.AddComponent<GlobalVariableManager>();
+                }
+                return _PlayerSettings;
             }
         }
 
         void Awake() {
             // Only the two instances created through the static accessors survive; any other copy
-            // removes itself.
-            if (_PlayerDecisions == this || _PlayerSettings == this) {
+            // removes itself. AddComponent runs this before the accessor stores the new instance,
+            // so the holder object is what marks them.
+            if (gameObject == _ManagerObject) {
                 DontDestroyOnLoad(gameObject);
             } else {
                 Destroy(this);
@@ -230,8 +241,9 @@ namespace Echoes.GameManagement {
             var floats = from el in values.Descendants() where el.Parent.Name == _Floats select el;
             foreach (var f in floats) {
                 float result;
-                // Parsing uses the current culture, matching the ToString used when writing.
-                if (float.TryParse(f.Value, out result)) {
+                // Parsing uses the invariant culture, matching the ToString used when writing, so a
+                // save reads the same under any locale.
+                if (float.TryParse(f.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result)) {
                     if (m_GlobalFloats.ContainsKey(f.Name.ToString())) {
                         m_GlobalFloats[f.Name.ToString()] = result;
                     } else {
@@ -268,7 +280,7 @@ namespace Echoes.GameManagement {
             XElement floats = new XElement(_Floats);
             foreach (var item in m_GlobalFloats) {
                 XElement b = new XElement(item.Key);
-                b.Value = item.Value.ToString();
+                b.Value = item.Value.ToString(CultureInfo.InvariantCulture);
                 floats.Add(b);
             }
             globalValues.Add(floats);

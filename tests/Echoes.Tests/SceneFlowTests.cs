@@ -105,9 +105,33 @@ namespace Echoes.Tests
 		}
 
 		[Fact]
+		public void APreloadedLevelIsAnnouncedOnceItHasOpened()
+		{
+			Boot();
+			bool opened = false;
+			Action<int> onLoad = i => opened = Host.objects.Any(o => o.name == "Level 2");
+			LevelLoader.OnLoadLevel += onLoad;
+			try
+			{
+				LevelLoader.instance.PreloadLevel(2);
+				Host.Run(0.5f);
+				LevelLoader.instance.AdvanceToLoadedLevel();
+				Host.Run(0.5f);
+				Assert.True(opened);
+			}
+			finally { LevelLoader.OnLoadLevel -= onLoad; }
+		}
+
+		[Fact]
 		public void SettingsAndProfileRoundTripAsUtf32WithKeyBindings()
 		{
 			Boot();
+			// The holder of the settings and decisions outlives its first frame, and one destroyed
+			// is made anew.
+			Assert.True(GlobalVariableManager.settings && GlobalVariableManager.decisions);
+			UnityEngine.Object.Destroy(GlobalVariableManager.settings.gameObject);
+			Host.Step();
+			Assert.True(GlobalVariableManager.settings && GlobalVariableManager.decisions);
 			Assert.Equal(KeyCode.Mouse0, Inputs.instance.GetKeyCode(Inputs.Key.LeftClick));
 			Assert.Equal(KeyCode.E, Inputs.instance.GetKeyCode(Inputs.Key.Interact));
 			Assert.True(Inputs.instance.TryRebindKey(Inputs.Key.Interact, KeyCode.F));
@@ -126,6 +150,20 @@ namespace Echoes.Tests
 			Assert.Equal(2, SaveGameManager.difficulty);
 			Assert.Equal(3, SaveGameManager.instance.currentLevel);
 			Assert.True(SaveGameManager.instance.saveExists);
+		}
+
+		[Fact]
+		public void UnreadableSettingsAndProfileAreDroppedAndTheOtherSlotsStillLoad()
+		{
+			Boot();
+			SaveGameManager.instance.SetActiveProfile(2);
+			File.WriteAllText(Path.Combine(_Folder, "SaveGames", "Settings.sav"), "<Settings");
+			File.WriteAllText(Path.Combine(_Folder, "SaveGames", "Profile1.sav"), "<Profile");
+
+			Boot(keepSaves: true);
+			Assert.Equal(2, SaveGameManager.instance.profileIndex);
+			Assert.Null(SaveGameManager.instance.GetProfile(1));
+			Assert.False(File.Exists(Path.Combine(_Folder, "SaveGames", "Settings.sav")));
 		}
 
 		[Fact]
