@@ -52,7 +52,12 @@ namespace Echoes
 		/// The public static access point to the instance of CombatManager.
 		/// </summary>
 		public static CombatManager instance {
-			get { return _Instance ?? (_Instance = FindObjectOfType<CombatManager>()); }
+			get {
+				// Unity's null check, so a manager destroyed with its scene is looked up again.
+				if (_Instance == null)
+					_Instance = FindObjectOfType<CombatManager>();
+				return _Instance;
+			}
 		}
 
 		/// <summary>

@@ -104,6 +104,7 @@ namespace Echoes.CameraTools
 		bool m_EdgeScroll = true;
 		Camera m_Camera;
 		GlobalVariableManager m_Settings;
+		StealthManager m_Stealth;
 		bool m_GameIsFocus = true;
 		Vector2 m_DragAnchor;
 		Vector2 m_MoveAnchor;
@@ -188,7 +189,8 @@ namespace Echoes.CameraTools
 			/// Combat events
 			CombatManager.instance.OnResetCombat += Reset;
 			CombatManager.instance.OnActiveUnitChange += SetCameraLock;
-			StealthManager.instance.OnStealthStart += RemoveCameraLock;
+			m_Stealth = StealthManager.instance;
+			m_Stealth.OnStealthStart += RemoveCameraLock;
 			PlayerInteraction.OnUnitActive += PanToActiveUnit;
 			AI.UnitLayerAI.OnBecomeActive += PanToActiveUnit;
 			UnitMovement.OnStartMoveCombat += PanToUnitMove;
@@ -208,9 +210,9 @@ namespace Echoes.CameraTools
 				CombatManager.instance.OnResetCombat -= Reset;
 				CombatManager.instance.OnActiveUnitChange -= SetCameraLock;
 			}
-			if(StealthManager.instance)
+			if(m_Stealth)
 			{
-				StealthManager.instance.OnStealthStart -= RemoveCameraLock;
+				m_Stealth.OnStealthStart -= RemoveCameraLock;
 			}
 			PlayerInteraction.OnUnitActive -= PanToActiveUnit;
 			AI.UnitLayerAI.OnBecomeActive -= PanToActiveUnit;
