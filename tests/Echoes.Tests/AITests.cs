@@ -26,22 +26,27 @@ namespace Echoes.Tests
 				combat.AddComponent<StealthManager>();
 				combat.AddComponent<CombatEventManager>();
 				combat.AddComponent<StrategyLayerAI>();
-				// The scene's UnitUI has its confirm button and popup templates set.
-				UnitUI ui = combat.AddComponent<UnitUI>();
-				GameObject button = new GameObject("Confirm Move");
-				button.AddComponent<Image>();
-				Host.SetField(ui, "m_ConfirmMove", button.AddComponent<WorldSpaceButton>());
-				GameObject popup = new GameObject("Popup");
-				popup.SetActive(false);
-				popup.AddComponent<FloatUp>();
-				Text text = popup.AddComponent<Text>();
-				foreach (string field in new[] { "m_HealthPopup", "m_CritPopup", "m_GuardPopup", "m_WillpowerPopup" })
-					Host.SetField(ui, field, text);
+				AddUnitUI(combat);
 				Grid.TileTypes[,] tiles = new Grid.TileTypes[6, 3];
 				for (int i = 0; i < 18; i++)
 					tiles[i % 6, i / 6] = Grid.TileTypes.Ground;
 				combat.AddComponent<Grid>().Setup(tiles);
 			});
+		}
+
+		/// <summary>The scene's UnitUI, with its confirm button and popup templates set.</summary>
+		internal static void AddUnitUI(GameObject go)
+		{
+			UnitUI ui = go.AddComponent<UnitUI>();
+			GameObject button = new GameObject("Confirm Move");
+			button.AddComponent<Image>();
+			Host.SetField(ui, "m_ConfirmMove", button.AddComponent<WorldSpaceButton>());
+			GameObject popup = new GameObject("Popup");
+			popup.SetActive(false);
+			popup.AddComponent<FloatUp>();
+			Text text = popup.AddComponent<Text>();
+			foreach (string field in new[] { "m_HealthPopup", "m_CritPopup", "m_GuardPopup", "m_WillpowerPopup" })
+				Host.SetField(ui, field, text);
 		}
 
 		/// <summary>Destroys the scene, so its singletons let go before the next test.</summary>

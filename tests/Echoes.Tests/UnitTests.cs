@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using Echoes.Units;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Echoes.Tests
@@ -30,16 +29,7 @@ namespace Echoes.Tests
 				new GameObject("Grid").AddComponent<Grid>();
 				new GameObject("Pools").AddComponent<UnitPoolManager>();
 				// The popups of a hit.
-				UnitUI ui = new GameObject("UI").AddComponent<UnitUI>();
-				GameObject button = new GameObject("Confirm Move");
-				button.AddComponent<Image>();
-				Host.SetField(ui, "m_ConfirmMove", button.AddComponent<WorldSpaceButton>());
-				GameObject popup = new GameObject("Popup");
-				popup.SetActive(false);
-				popup.AddComponent<FloatUp>();
-				Text text = popup.AddComponent<Text>();
-				foreach (string field in new[] { "m_HealthPopup", "m_CritPopup", "m_GuardPopup", "m_WillpowerPopup" })
-					Host.SetField(ui, field, text);
+				AITests.AddUnitUI(new GameObject("UI"));
 
 				GameObject go = new GameObject("Archer");
 				go.AddComponent<SpriteRenderer>();
