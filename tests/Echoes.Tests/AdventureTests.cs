@@ -99,16 +99,23 @@ namespace Echoes.Tests
 			Assert.Equal(runs, done.count);
 		}
 
+		/// <summary>A collision interaction on a door's collider that runs the counter when completed.</summary>
+		static CollisionInteraction Door(CountTrigger done, bool repeatable)
+		{
+			Collider2D door = new GameObject("Door").AddComponent<Collider2D>();
+			return Host.Add<CollisionInteraction>(new GameObject("Enter"), c =>
+			{
+				Host.SetField(c, "m_Collider", door);
+				Host.SetField(c, "m_Repeatable", repeatable);
+				Host.SetField(c, "m_CompletionSequence", done);
+			});
+		}
+
 		[Fact]
 		public void EnteringTheColliderCompletesTheCollisionInteraction()
 		{
-			Collider2D door = new GameObject("Door").AddComponent<Collider2D>();
 			CountTrigger done = new GameObject("Done").AddComponent<CountTrigger>();
-			CollisionInteraction enter = Host.Add<CollisionInteraction>(new GameObject("Enter"), c =>
-			{
-				Host.SetField(c, "m_Collider", door);
-				Host.SetField(c, "m_CompletionSequence", done);
-			});
+			CollisionInteraction enter = Door(done, false);
 			bool arrived = false;
 			m_Tahira.OnMoveEnd += () => arrived = true;
 			enter.Activate();
@@ -122,14 +129,8 @@ namespace Echoes.Tests
 		[Fact]
 		public void ARepeatableCollisionInteractionDisabledOnceRunsOncePerEntry()
 		{
-			Collider2D door = new GameObject("Door").AddComponent<Collider2D>();
 			CountTrigger done = new GameObject("Done").AddComponent<CountTrigger>();
-			CollisionInteraction enter = Host.Add<CollisionInteraction>(new GameObject("Enter"), c =>
-			{
-				Host.SetField(c, "m_Collider", door);
-				Host.SetField(c, "m_Repeatable", true);
-				Host.SetField(c, "m_CompletionSequence", done);
-			});
+			CollisionInteraction enter = Door(done, true);
 			enter.Activate();
 			enter.Disable();
 			enter.Activate();
