@@ -20,17 +20,17 @@ namespace Echoes.CameraTools
         /// <summary>
         /// Leaves zoom at 0 when no zoom is given.
         /// </summary>
-        public CameraMoveData(Vector2 ta, float ti)
+        public CameraMoveData(Vector2 target, float time)
         {
-            m_Target = ta;
-            m_Time = ti;
+            m_Target = target;
+            m_Time = time;
         }
 
-        public CameraMoveData(Vector2 ta, float ti, float zo)
+        public CameraMoveData(Vector2 target, float time, float zoom)
         {
-            m_Target = ta;
-            m_Time = ti;
-            m_Zoom = zo;
+            m_Target = target;
+            m_Time = time;
+            m_Zoom = zoom;
         }
 
         public float time
