@@ -172,10 +172,10 @@ namespace Echoes.CameraTools
 			// the camera's half-extent growing by orthographicSize - _MinSize, taken off both sides,
 			// so the growth may be half the bounds at most. With zero-size bounds this leaves
 			// m_MaxSize at _MinSize, disabling zoom out.
-			m_MaxSize = (float)Math.Min(m_MaxSize, _MinSize + m_OrthographicBounds.height / 2);
+			m_MaxSize = Math.Min(m_MaxSize, _MinSize + m_OrthographicBounds.height / 2);
 			// Same cap horizontally: half the width is scaled by _MinSize / 9.6, so a bounds width
 			// of 19.2 allows 5.4 of extra size.
-			m_MaxSize = (float)Math.Min(m_MaxSize, _MinSize + (m_OrthographicBounds.width / 2 * _MinSize / 9.6f));
+			m_MaxSize = Math.Min(m_MaxSize, _MinSize + (m_OrthographicBounds.width / 2 * _MinSize / 9.6f));
 
 			m_EdgeScroll = GlobalVariableManager.settings.GetBoolean(_EdgeScroll, true);
 			// Sensitivity is offset by _ZoomSpeed so a setting of zero still pans; e.g. 0.5 gives
