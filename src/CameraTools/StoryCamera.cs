@@ -260,24 +260,24 @@ namespace Echoes.CameraTools
 		{
 			// Extra half-height beyond the smallest size; at size 8.1 this is 2.7, so the usable
 			// area shrinks by 2.7 vertically and by 2.7 times the aspect horizontally.
-			float width = Mathf.Max(mainCamera.orthographicSize - _MinSize, 0);
+			float offset = Mathf.Max(mainCamera.orthographicSize - _MinSize, 0);
 
 			// A bounds rect with zero width and height means no bound on that axis.
 			if (m_OrthographicBounds.width > 0 || m_OrthographicBounds.height > 0) {
-				target.x = Math.Max(m_OrthographicBounds.x + (width * mainCamera.aspect), target.x);
-				target.x = Math.Min(m_OrthographicBounds.xMax - (width * mainCamera.aspect), target.x);
-				target.y = Math.Max(m_OrthographicBounds.y + width, target.y);
-				target.y = Math.Min(m_OrthographicBounds.yMax - width, target.y);
+				target.x = Math.Max(m_OrthographicBounds.x + (offset * mainCamera.aspect), target.x);
+				target.x = Math.Min(m_OrthographicBounds.xMax - (offset * mainCamera.aspect), target.x);
+				target.y = Math.Max(m_OrthographicBounds.y + offset, target.y);
+				target.y = Math.Min(m_OrthographicBounds.yMax - offset, target.y);
 			}
 			if (m_IsometricBounds.width > 0 || m_IsometricBounds.height > 0) {
 				Vector2 tempTarget = Grid.ToIsometric(target);
 				// Scales the margin by the screen diagonal at the smallest size, so zooming out
 				// keeps the corners inside the isometric bounds.
-				float tempWidth = width * Mathf.Sqrt(Mathf.Pow(_MinSize, 2) + Mathf.Pow(mainCamera.aspect * _MinSize, 2));
-				tempTarget.x = Math.Max(m_IsometricBounds.x + tempWidth, tempTarget.x);
-				tempTarget.x = Math.Min(m_IsometricBounds.xMax - tempWidth, tempTarget.x);
-				tempTarget.y = Math.Max(m_IsometricBounds.y + tempWidth, tempTarget.y);
-				tempTarget.y = Math.Min(m_IsometricBounds.yMax - tempWidth, tempTarget.y);
+				float tempOffset = offset * Mathf.Sqrt(Mathf.Pow(_MinSize, 2) + Mathf.Pow(mainCamera.aspect * _MinSize, 2));
+				tempTarget.x = Math.Max(m_IsometricBounds.x + tempOffset, tempTarget.x);
+				tempTarget.x = Math.Min(m_IsometricBounds.xMax - tempOffset, tempTarget.x);
+				tempTarget.y = Math.Max(m_IsometricBounds.y + tempOffset, tempTarget.y);
+				tempTarget.y = Math.Min(m_IsometricBounds.yMax - tempOffset, tempTarget.y);
 				// Clamping happens in isometric space and is then converted back, so both bounds
 				// can apply one after the other.
 				target = Grid.ToOrthographic(tempTarget);
