@@ -15,7 +15,7 @@ namespace Echoes.Units
 		public bool targetHasTaunt = false;
 		public bool isSpecialAttack;
 		// This is the enemies health divided by damage dealt, to be used with abilities that do not cap an enemy's HP at 0
-		public int enemyRemainingSurvivability = 2147483647;
+		public int enemyRemainingSurvivability = System.Int32.MaxValue;
 	
 		public void Reset()
 		{	// Restart
