@@ -100,14 +100,14 @@ public class PlayerInteraction : MonoBehaviour
     {
         // Input is ignored entirely while a UI layer above 4 blocks the screen; move selection
         // still runs up to layer 2, the other states only with no layer blocked.
-        if ((int)TransparencyButton.highestBlockedLayer > 4)
+        if (TransparencyButton.highestBlockedLayer > TransparencyButton.Layer.TutorialLayer)
         {
             return;
         }
 
         if (m_State == State.SelectMove)
         {
-            if (Inputs.KeyUp(Inputs.Key.LeftClick, Inputs.Key.ConfirmAction) && (int)TransparencyButton.highestBlockedLayer < 3)
+            if (Inputs.KeyUp(Inputs.Key.LeftClick, Inputs.Key.ConfirmAction) && TransparencyButton.highestBlockedLayer < TransparencyButton.Layer.ScreenUILayer)
             {
                 // Clicking the already chosen tile or the targeted enemy's tile is left for the
                 // confirm button, so it does not re-select.
@@ -196,7 +196,7 @@ public class PlayerInteraction : MonoBehaviour
                 Inputs.EatKeys();
             }
         }
-        else if ((int)TransparencyButton.highestBlockedLayer >= 1)
+        else if (TransparencyButton.highestBlockedLayer >= TransparencyButton.Layer.GameLayer)
         {
             return;
         }
