@@ -185,8 +185,8 @@ namespace Echoes.Units
                                                 unit.movement.facingUp ? m_FrameDelays.attackEndBack : m_FrameDelays.attackEndFront);
 
             unit.unitAudio.QueueAttackAudio(unit.movement.facingUp);
-            unit.animator.SetTrigger(UnitManager._AnimTriggers[1]);
-            unit.animator.SetTrigger(UnitManager._AnimTriggers[2]);
+            unit.animator.SetTrigger(UnitManager._AnimTriggers[(int)UnitManager.AnimType.Attack]);
+            unit.animator.SetTrigger(UnitManager._AnimTriggers[(int)UnitManager.AnimType.Fire]);
         }
 
         void AttackAllEnemies()
