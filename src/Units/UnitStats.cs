@@ -45,9 +45,9 @@ namespace Echoes.Units
         damage -= guardDamage;
         // Runs after damage has been reduced by the guard share, so damage now holds only what
         // reaches health, and index 1 stores that health share.
-        int healthDamage = health - damage;
+        int healthRemain = health - damage;
         int guardRemain = guard - guardDamage;
-        stats = new int[]{ health, damage, healthDamage,
+        stats = new int[]{ health, damage, healthRemain,
                             guard,  guardDamage, guardRemain };
       }
 
