@@ -74,9 +74,9 @@ namespace Echoes.Units
             // Forces the animator to apply the facing parameter this frame instead of the next
             // one.
             unit.animator.Update(0f);
-            Vector3 t = transform.localScale;
-            t.x = (v.y == 0) ? -1 : 1;
-            transform.localScale = t;
+            Vector3 scale = transform.localScale;
+            scale.x = (v.y == 0) ? -1 : 1;
+            transform.localScale = scale;
             SetZPosition();
         }
 
@@ -529,12 +529,12 @@ namespace Echoes.Units
         {
             Vector2 startPoint = transform.position;
             yield return StartCoroutine(MoveUnit(target));
-            float baseTime = 0;
+            float currentTime = 0;
             // The pause lasts about one second at speed 1 and is scaled by currentSpeed.
             float waitTime = 1;
-            while (baseTime < waitTime)
+            while (currentTime < waitTime)
             {
-                baseTime += Time.deltaTime * unit.currentSpeed;
+                currentTime += Time.deltaTime * unit.currentSpeed;
                 yield return null;
             }
             // The return trip runs at one fifth speed, so it takes five times as long as the
