@@ -97,12 +97,12 @@ namespace Echoes.Triggers
                 return;
             }
 
-            bool n_Activated, n_Complete;
+            bool activated, completed;
 
-            if (loadData.Attribute(_Active) != null && bool.TryParse(loadData.Attribute(_Active).Value, out n_Activated) &&
-                loadData.Attribute(_Complete) != null && bool.TryParse(loadData.Attribute(_Complete).Value, out n_Complete))
+            if (loadData.Attribute(_Active) != null && bool.TryParse(loadData.Attribute(_Active).Value, out activated) &&
+                loadData.Attribute(_Complete) != null && bool.TryParse(loadData.Attribute(_Complete).Value, out completed))
             {
-                if (n_Activated)
+                if (activated)
                 {
                     int xIndex, yIndex;
 
@@ -118,7 +118,7 @@ namespace Echoes.Triggers
                     Activate();
                 }
 
-                if (n_Complete)
+                if (completed)
                 {
                     Skip();
                 }
