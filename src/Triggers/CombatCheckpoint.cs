@@ -67,18 +67,18 @@ namespace Echoes.Triggers {
 		public override void ResumeFromSave(XElement saveData){
 			// A save taken during deployment holds only the PastDeployment flag, so it is replayed
 			// as a fresh start.
-			var preDeploymentData = saveData.Descendants().Where((el) => {return el.Name == _PastDeployment;});
-			var reachedDeploymentPhase = false;
-			foreach(var preDeploymentPhase in preDeploymentData){
+			var pastDeploymentData = saveData.Descendants().Where((el) => {return el.Name == _PastDeployment;});
+			var pastDeployment = false;
+			foreach(var pastDeploymentElement in pastDeploymentData){
 				bool pastDeploymentState;
-				if(bool.TryParse(preDeploymentPhase.Value, out pastDeploymentState)){
+				if(bool.TryParse(pastDeploymentElement.Value, out pastDeploymentState)){
 					if(pastDeploymentState){
-						reachedDeploymentPhase = true;
+						pastDeployment = true;
 						break;
 					}
 				}
 			}
-			if(!reachedDeploymentPhase){
+			if(!pastDeployment){
 				ResumeWithoutSave();
 				return;
 			}
