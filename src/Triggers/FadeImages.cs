@@ -74,7 +74,7 @@ namespace Echoes.Triggers
 				Finish();
 		}
 
-		private IEnumerator Fade(Graphic sprite)
+		private IEnumerator Fade(Graphic graphic)
 		{
 			float time = 0f;
 
@@ -82,7 +82,7 @@ namespace Echoes.Triggers
 			{
 				time += Time.deltaTime;
 
-           		sprite.color = Color.Lerp(m_StartColor, m_FinishColor, Mathf.Pow(time / m_FadeTime, m_Exponent));
+           		graphic.color = Color.Lerp(m_StartColor, m_FinishColor, Mathf.Pow(time / m_FadeTime, m_Exponent));
 
 				yield return null;
 			}
