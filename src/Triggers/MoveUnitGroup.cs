@@ -153,7 +153,7 @@ namespace Echoes.Triggers
 			// Only groups fed by spawns are saved, since their units are not known from the scene.
 			if(m_Units.Count == 0 || m_SpawnGroups.Length == 0) return null;
 
-			bool containsMoves = false;
+			bool containsUnits = false;
 
 			XElement root = new XElement(name);
 
@@ -162,14 +162,14 @@ namespace Echoes.Triggers
 				// Units with a negative index cannot be looked up on load and are left out.
 				if(m_Units[i] && m_Units[i].index >= 0)
 				{
-					containsMoves = true;
+					containsUnits = true;
 					XElement child = new XElement("Unit") { Value = m_Units[i].index.ToString() };
 					root.Add(child);
 				}
 			}
 
 			// Returns null when no unit could be saved.
-			return containsMoves ? root : null;
+			return containsUnits ? root : null;
 		}
 
 		public override void ResumeTriggerFromXMLData(XElement data)
