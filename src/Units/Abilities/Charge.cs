@@ -394,7 +394,7 @@ namespace Echoes.Units.Abilities
 			}
 
 			// Else show default attack damage
-			return (int)(m_Unit.stats.DetermineAttack(target, predicitonPosition));
+			return m_Unit.stats.DetermineAttack(target, predicitonPosition);
 		}
 
 		/// <summary>
