@@ -454,8 +454,7 @@ namespace Echoes.Units.Abilities
 			List<UnitManager> allTargets;
 
 			// Get enemies in facing direction
-			List<UnitManager> mainTarget = new List<UnitManager>() { Grid.instance.GetUnit(m_Unit.movement.position + (IntVector2)action.endFacing) };
-			allTargets = mainTarget;
+			allTargets = new List<UnitManager>() { Grid.instance.GetUnit(m_Unit.movement.position + (IntVector2)action.endFacing) };
 			// This list always holds one entry, so the guard only works through the faction check
 			// on the unit in front.
 			if (allTargets.Count == 0 || allTargets[0].faction == m_Unit.faction)
