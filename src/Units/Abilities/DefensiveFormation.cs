@@ -41,7 +41,7 @@ namespace Echoes.Units.Abilities
 		/// Each qualifying neighbour perpendicular to the attack direction lowers flanking by one,
 		/// so up to two.
 		/// </summary>
-		void DefensiveFlanking(ref int flanking, IntVector2 targetPosition)
+		void DefensiveFlanking(ref int flanking, IntVector2 attackerPosition)
 		{
 			// A unit with no guard left gives no formation benefit.
 			if (m_Unit.stats.currentGuard <= 0)
@@ -50,7 +50,7 @@ namespace Echoes.Units.Abilities
 			}
 			// transpose gives the two sides perpendicular to the attack; e.g. an attack from the
 			// east checks north and south.
-			IntVector2 direction = (targetPosition - m_Unit.movement.position).normalized;
+			IntVector2 direction = (attackerPosition - m_Unit.movement.position).normalized;
 			UnitManager adjacentDefender = Grid.instance.GetUnit(m_Unit.movement.position + direction.transpose);
 			if (adjacentDefender && Grid.instance.IsInGrid(adjacentDefender.movement.position) &&
 			    adjacentDefender.faction == m_Unit.faction && 
