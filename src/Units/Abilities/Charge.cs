@@ -169,7 +169,7 @@ namespace Echoes.Units.Abilities
 			m_Unit.unitAudio.QueueSpecialAttackAudio(m_Unit.movement.facingUp);		// Queue audio
 
 			// Animation
-			unit.animator.SetTrigger(UnitManager._AnimTriggers[3]);
+			unit.animator.SetTrigger(UnitManager._AnimTriggers[(int)UnitManager.AnimType.Special]);
 			m_Unit.animationEventManager.AddEvent(MakeSpecialAttack, (m_Unit.movement.facingUp) ? backHitTime : frontHitTime);	// To call in animation
 			m_Unit.animationEventManager.AddEvent(m_Unit.combat.EndAttack, (m_Unit.movement.facingUp) ? backEndTime : frontEndTime);// To call in animation
 

@@ -290,11 +290,11 @@ namespace Echoes.Units.Abilities
             // respectively.
             for (int i = 0; i < hitTargets.Count; i++)
             {
-                hitTargets[i].animator.SetTrigger(UnitManager._AnimTriggers[5]);
+                hitTargets[i].animator.SetTrigger(UnitManager._AnimTriggers[(int)UnitManager.AnimType.Hit]);
             }
             for (int i = 0; i < killTargets.Count; i++)
             {
-                killTargets[i].animator.SetTrigger(UnitManager._AnimTriggers[6]);
+                killTargets[i].animator.SetTrigger(UnitManager._AnimTriggers[(int)UnitManager.AnimType.Dead]);
             }
 
             yield return new WaitForSeconds(m_SecondaryBeamFrames / _Framerate);
