@@ -169,7 +169,7 @@ namespace Echoes.Units.Abilities
 			m_Unit.unitAudio.QueueSpecialAttackAudio(m_Unit.movement.facingUp);		// Queue audio
 
 			// Animation
-			unit.animator.SetTrigger(UnitManager._AnimTriggers[3]);
+			unit.animator.SetTrigger(UnitManager._AnimTriggers[(int)UnitManager.AnimType.Special]);
 			m_Unit.animationEventManager.AddEvent(MakeSpecialAttack, (m_Unit.movement.facingUp) ? backHitTime : frontHitTime);	// To call in animation
 			m_Unit.animationEventManager.AddEvent(m_Unit.combat.EndAttack, (m_Unit.movement.facingUp) ? backEndTime : frontEndTime);// To call in animation
 
@@ -394,7 +394,7 @@ namespace Echoes.Units.Abilities
 			}
 
 			// Else show default attack damage
-			return (int)(m_Unit.stats.DetermineAttack(target, predicitonPosition));
+			return m_Unit.stats.DetermineAttack(target, predicitonPosition);
 		}
 
 		/// <summary>
@@ -454,8 +454,7 @@ namespace Echoes.Units.Abilities
 			List<UnitManager> allTargets;
 
 			// Get enemies in facing direction
-			List<UnitManager> mainTarget = new List<UnitManager>() { Grid.instance.GetUnit(m_Unit.movement.position + (IntVector2)action.endFacing) };
-			allTargets = mainTarget;
+			allTargets = new List<UnitManager>() { Grid.instance.GetUnit(m_Unit.movement.position + (IntVector2)action.endFacing) };
 			// This list always holds one entry, so the guard only works through the faction check
 			// on the unit in front.
 			if (allTargets.Count == 0 || allTargets[0].faction == m_Unit.faction)
