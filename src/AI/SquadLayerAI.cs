@@ -61,7 +61,7 @@ namespace Echoes.AI
 		/// Serializes the squad into an XML object for save/load.
 		/// </summary>
 		/// <returns>XML object containing saved data.</returns>
-		public XElement GetSerializedSate()
+		public XElement GetSerializedState()
 		{
 			// Don't save an empty squad
 			if (m_Units.Count == 0)
@@ -207,7 +207,7 @@ namespace Echoes.AI
 
 					unitsToMove.Remove(currentUnit);
 					// Recorded before the move starts, so later units' GetMoves can measure their
-					// distance to this unit through GetDistanceToMovedUnitsOfSqaud.
+					// distance to this unit through GetDistanceToMovedUnitsOfSquad.
 					m_UnitsMovedThisTurn.Add(currentUnit);
 					// Move unit if has one
 					if (currentUnit.bestMoveHasAttack)
@@ -380,7 +380,7 @@ namespace Echoes.AI
 		/// <returns>The distance to moved units.</returns>
 		/// <param name="unit">Requesting unit.</param>
 		/// <param name="move">Move target.</param>
-		public int GetDistanceToMovedUnitsOfSqaud(UnitLayerAI unit, AIMoveData move)
+		public int GetDistanceToMovedUnitsOfSquad(UnitLayerAI unit, AIMoveData move)
 		{
 			// Moved units with no path add nothing. The requesting unit is excluded, so its own
 			// earlier move does not count.

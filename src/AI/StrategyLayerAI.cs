@@ -94,7 +94,7 @@ namespace Echoes.AI
 			
 			for (int i = 0; i < m_Squads.Count; i++)
 			{
-				XElement squad = m_Squads[i].GetSerializedSate();
+				XElement squad = m_Squads[i].GetSerializedState();
 				
 				if (squad != null)
 				{
