@@ -795,7 +795,7 @@ namespace Echoes.Units
     /// 
     /// Want the value at that direction, and also the faction of the unit at that direction, so we need a reference to the defender.
     /// </summary>
-    public delegate void RelativePositionStatChange(ref int baseValue, IntVector2 projectedPositon, UnitManager defender);
+    public delegate void RelativePositionStatChange(ref int baseValue, IntVector2 projectedPosition, UnitManager defender);
 
     /// <summary>
     /// Defines an action that's influenced by a reference value, which it can modify.

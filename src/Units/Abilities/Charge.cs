@@ -371,15 +371,15 @@ namespace Echoes.Units.Abilities
 		/// </summary>
 		/// <returns>The damamge.</returns>
 		/// <param name="target">Target.</param>
-		/// <param name="predicitonPosition">Position.</param>
-		public int PredictDamage(UnitManager target, IntVector2 predicitonPosition)
+		/// <param name="predictionPosition">Position.</param>
+		public int PredictDamage(UnitManager target, IntVector2 predictionPosition)
 		{
 			// If direct on target push
-			if (target.movement.position.Distance(predicitonPosition) == 1)
+			if (target.movement.position.Distance(predictionPosition) == 1)
 			{
 				// Pred + 2*(target - pred) is the tile past the target, the same landing tile
 				// MakeSpecialAttack computes.
-				IntVector2 slidePosition = predicitonPosition + 2 * (target.movement.position - predicitonPosition);
+				IntVector2 slidePosition = predictionPosition + 2 * (target.movement.position - predictionPosition);
 				// Check if pushing off cliff to early out for resilience damage
 				if (Grid.instance.IsCliffTile(slidePosition) || Grid.instance.IsLedgeTile(slidePosition))
 				{
@@ -389,12 +389,12 @@ namespace Echoes.Units.Abilities
 				}
 				else if (!Grid.instance.IsInGrid(slidePosition) || (Grid.instance.GetUnit(slidePosition) && Grid.instance.GetUnit(slidePosition).faction == m_Unit.faction))
 				{
-					return m_Unit.stats.DetermineAttack(target, predicitonPosition);
+					return m_Unit.stats.DetermineAttack(target, predictionPosition);
 				}
 			}
 
 			// Else show default attack damage
-			return m_Unit.stats.DetermineAttack(target, predicitonPosition);
+			return m_Unit.stats.DetermineAttack(target, predictionPosition);
 		}
 
 		/// <summary>

@@ -218,12 +218,12 @@ namespace Echoes.Units.Abilities
 		/// </summary>
 		/// <returns>The damamge.</returns>
 		/// <param name="target">Target.</param>
-		/// <param name="predicitonPosition">Position.</param>
-		public int PredictDamage(UnitManager target, IntVector2 predicitonPosition)
+		/// <param name="predictionPosition">Position.</param>
+		public int PredictDamage(UnitManager target, IntVector2 predictionPosition)
 		{
 			// The bonus is passed in explicitly because the buff is not yet applied when the
 			// preview is shown.
-			return m_Unit.stats.DetermineAttack(target, predicitonPosition, m_AttackBonus);
+			return m_Unit.stats.DetermineAttack(target, predictionPosition, m_AttackBonus);
 		}
 
         #endregion

@@ -294,7 +294,7 @@ namespace Echoes.Units.Abilities
 		/// <summary>
 		/// The position is ignored. Damage is the plain attack, matching MakeSpecialAttack.
 		/// </summary>
-		public int PredictDamage(UnitManager target, IntVector2 predicitonPosition = null)
+		public int PredictDamage(UnitManager target, IntVector2 predictionPosition = null)
 		{
 			return m_Unit.stats.DetermineAttack(target);
 		}

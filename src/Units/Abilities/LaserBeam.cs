@@ -211,7 +211,7 @@ namespace Echoes.Units.Abilities
             }
         }
 
-        public int PredictDamage(UnitManager target, IntVector2 predicitonPosition)
+        public int PredictDamage(UnitManager target, IntVector2 predictionPosition)
         {
             return m_Unit.stats.DetermineAttack(target, null, 0, 1.0f);
         }

@@ -484,7 +484,7 @@ namespace Echoes.Units.Abilities
         {
         }
 
-        public int PredictDamage(UnitManager target, IntVector2 predicitonPosition = null)
+        public int PredictDamage(UnitManager target, IntVector2 predictionPosition = null)
         {
             return m_Unit.stats.DetermineAttack(target, null);
         }
