@@ -41,7 +41,7 @@ namespace Echoes.GameManagement
 		private static AchievementManager _Instance = null;
 		public static AchievementManager instance
 		{
-			get { return _Instance ?? (_Instance = FindObjectOfType<AchievementManager>() as AchievementManager); }
+			get { return _Instance ?? (_Instance = FindObjectOfType<AchievementManager>()); }
 		}
 
 		private AchievementManager.AchievementData[] m_Achievements;
