@@ -117,9 +117,9 @@ namespace Echoes.GameManagement
 				{
 					// Overwrites local flags with Steam's state, so unlocks made before the stats
 					// arrived can be cleared here.
-					bool achieved = Steamworks.SteamUserStats.GetAchievement(m_Achievements[i].name.ToString(), out m_Achievements[i].achieved);
+					bool found = Steamworks.SteamUserStats.GetAchievement(m_Achievements[i].name.ToString(), out m_Achievements[i].achieved);
 
-					if (!achieved)
+					if (!found)
 					{
 						Debug.LogError("Failed to get achievement data for " + m_Achievements[i].name.ToString());
                     }
