@@ -366,9 +366,9 @@ namespace Echoes.GameManagement
 			}
 		}
 
-		private void DodgeChecks(UnitManager attacker, int dodged)
+		private void DodgeChecks(UnitManager dodger, int dodged)
 		{
-			if (attacker.faction == CombatManager.Faction.Player && dodged >= _DodgeDamageThreshold)
+			if (dodger.faction == CombatManager.Faction.Player && dodged >= _DodgeDamageThreshold)
 			{
 				CompleteAchievement(AchievementID.CANT_CATCH_ME);
 			}
