@@ -243,19 +243,19 @@ namespace Echoes.GameManagement
 
 			XElement allTheThings = XMLUtility.GetData(_AllTheThings, savedStats);
 			// A stored string of the wrong length is ignored and the current table is kept.
-			if (allTheThings != null && allTheThings.Value.Length == 6)
+			if (allTheThings != null && allTheThings.Value.Length == _TotalInteractions)
 			{
 				m_InteractionTable = allTheThings.Value.ToCharArray();
             }
 			
 			XElement tahiraSafe = XMLUtility.GetData(_SafeTahira, savedStats);
-			if (tahiraSafe != null && tahiraSafe.Value.Length == 7)
+			if (tahiraSafe != null && tahiraSafe.Value.Length == _TotalFights)
 			{
 				m_TahiraSafeTable = tahiraSafe.Value.ToCharArray();
             }
 
 			XElement noDeaths = XMLUtility.GetData(_NoneLeftBehind, savedStats);
-			if (noDeaths != null && noDeaths.Value.Length == 7)
+			if (noDeaths != null && noDeaths.Value.Length == _TotalFights)
 			{
 				m_NoDeathsTable = noDeaths.Value.ToCharArray();
             }
