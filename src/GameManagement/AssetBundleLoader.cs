@@ -262,8 +262,8 @@ namespace Echoes.GameManagement {
                 yield break;
             }
 
-            string directory = GetFileName(request.name, type);
-            WWW www = new WWW(directory);
+            string url = GetFileName(request.name, type);
+            WWW www = new WWW(url);
 
             yield return www;
 
@@ -271,7 +271,7 @@ namespace Echoes.GameManagement {
             // The bundle stays valid without the request, so the request's buffers go at once.
             www.Dispose();
             if (bundle == null) {
-                Debug.LogError("No bundle found at " + directory);
+                Debug.LogError("No bundle found at " + url);
                 yield break;
             }
 
