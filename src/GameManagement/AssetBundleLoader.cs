@@ -312,18 +312,18 @@ namespace Echoes.GameManagement {
 
         public void RequestAnimator(Animator animator, string key, bool isUnit) {
             // Unit and non-unit names live in separate lists, so the same key may exist in both.
-            List<BundleRequests> lists = isUnit ? m_UnitBundles : m_Bundles;
+            List<BundleRequests> bundles = isUnit ? m_UnitBundles : m_Bundles;
 
-            for(int i = 0; i < lists.Count; i++) {
-                if(lists[i].name == key) {
+            for(int i = 0; i < bundles.Count; i++) {
+                if(bundles[i].name == key) {
                     // A null animator still marks the entry as wanted, which is how preload
                     // requests keep a bundle alive.
-                    lists[i].hasRecentRequest = true;
+                    bundles[i].hasRecentRequest = true;
                     if(animator) {
-                        if(lists[i].controller != null) {
-                            animator.runtimeAnimatorController = lists[i].controller;
+                        if(bundles[i].controller != null) {
+                            animator.runtimeAnimatorController = bundles[i].controller;
                         } else {
-                            lists[i].targets.Add(animator);
+                            bundles[i].targets.Add(animator);
                         }
                     }
 
