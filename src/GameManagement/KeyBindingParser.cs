@@ -123,10 +123,10 @@ namespace Echoes.GameManagement {
 
 			XElement bindingsXml = new XElement (_KeyBindings);
 			for (int i = 0; i < customInputs.Length; i++) {
-				XElement code = new XElement (_Binding);
-				code.SetAttributeValue (_InputType, i.ToString ());
-				code.SetAttributeValue (_KeyCode, ((int)customInputs [i]).ToString ());
-				bindingsXml.Add (code);
+				XElement binding = new XElement (_Binding);
+				binding.SetAttributeValue (_InputType, i.ToString ());
+				binding.SetAttributeValue (_KeyCode, ((int)customInputs [i]).ToString ());
+				bindingsXml.Add (binding);
 			}
 			SaveGameManager.instance.AddStateToSettings (bindingsXml);
 		}
