@@ -128,9 +128,8 @@ namespace Echoes.GameManagement
 				if(index >= m_VersionNumber.Length) break;
 			}
 
-			string dataPath = Application.dataPath;
 			StringBuilder workingPath;
-			workingPath = new StringBuilder(dataPath);
+			workingPath = new StringBuilder(Application.dataPath);
 			workingPath.Append("/SaveGames/");
 
 			// A folder left at the hidden ".SaveGames" path is moved to "SaveGames" before any
