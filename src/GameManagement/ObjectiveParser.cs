@@ -45,24 +45,24 @@ namespace Echoes.GameManagement
 		/// <summary>
 		/// Gets the objectives from the objective text and places them in the referenced dictionary.
 		/// </summary>
-		/// <param name="objectivesText">Text representing the objectives</param>
+		/// <param name="objectives">Text representing the objectives</param>
 		/// <param name="output">Dictionary holding objectives as they are extracted, special indeces</param>
-		private static void GetObjectives(IEnumerable<XElement> objectivesText, Dictionary<int, string> output)
+		private static void GetObjectives(IEnumerable<XElement> objectives, Dictionary<int, string> output)
 		{
-			foreach(XElement obj in objectivesText)
+			foreach(XElement objective in objectives)
 			{
 				int index;
 				// Objectives with a missing or non-integer Index are dropped without a log
 				// message.
-				if(obj.Attribute(_Index) != null && int.TryParse(obj.Attribute(_Index).Value, out index))
+				if(objective.Attribute(_Index) != null && int.TryParse(objective.Attribute(_Index).Value, out index))
 				{
 					if(output.ContainsKey(index))
 					{
 						Debug.LogError("Duplicate key in objectives: " + index + ". Ignoring second instance of key");
 						continue; // skip to next value in the array
 					}
-					// obj.Value holds all nested text joined together, without the tags.
-					output.Add(index, obj.Value);
+					// objective.Value holds all nested text joined together, without the tags.
+					output.Add(index, objective.Value);
 				}
 			}
 		}
