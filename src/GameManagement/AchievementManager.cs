@@ -41,7 +41,7 @@ namespace Echoes.GameManagement
 		private static AchievementManager _Instance = null;
 		public static AchievementManager instance
 		{
-			get { return _Instance ?? (_Instance = FindObjectOfType<AchievementManager>() as AchievementManager); }
+			get { return _Instance ?? (_Instance = FindObjectOfType<AchievementManager>()); }
 		}
 
 		private AchievementManager.AchievementData[] m_Achievements;
@@ -117,9 +117,9 @@ namespace Echoes.GameManagement
 				{
 					// Overwrites local flags with Steam's state, so unlocks made before the stats
 					// arrived can be cleared here.
-					bool achieved = Steamworks.SteamUserStats.GetAchievement(m_Achievements[i].name.ToString(), out m_Achievements[i].achieved);
+					bool found = Steamworks.SteamUserStats.GetAchievement(m_Achievements[i].name.ToString(), out m_Achievements[i].achieved);
 
-					if (!achieved)
+					if (!found)
 					{
 						Debug.LogError("Failed to get achievement data for " + m_Achievements[i].name.ToString());
                     }
@@ -243,19 +243,19 @@ namespace Echoes.GameManagement
 
 			XElement allTheThings = XMLUtility.GetData(_AllTheThings, savedStats);
 			// A stored string of the wrong length is ignored and the current table is kept.
-			if (allTheThings != null && allTheThings.Value.Length == 6)
+			if (allTheThings != null && allTheThings.Value.Length == _TotalInteractions)
 			{
 				m_InteractionTable = allTheThings.Value.ToCharArray();
             }
 			
 			XElement tahiraSafe = XMLUtility.GetData(_SafeTahira, savedStats);
-			if (tahiraSafe != null && tahiraSafe.Value.Length == 7)
+			if (tahiraSafe != null && tahiraSafe.Value.Length == _TotalFights)
 			{
 				m_TahiraSafeTable = tahiraSafe.Value.ToCharArray();
             }
 
 			XElement noDeaths = XMLUtility.GetData(_NoneLeftBehind, savedStats);
-			if (noDeaths != null && noDeaths.Value.Length == 7)
+			if (noDeaths != null && noDeaths.Value.Length == _TotalFights)
 			{
 				m_NoDeathsTable = noDeaths.Value.ToCharArray();
             }
@@ -366,9 +366,9 @@ namespace Echoes.GameManagement
 			}
 		}
 
-		private void DodgeChecks(UnitManager attacker, int dodged)
+		private void DodgeChecks(UnitManager dodger, int dodged)
 		{
-			if (attacker.faction == CombatManager.Faction.Player && dodged >= _DodgeDamageThreshold)
+			if (dodger.faction == CombatManager.Faction.Player && dodged >= _DodgeDamageThreshold)
 			{
 				CompleteAchievement(AchievementID.CANT_CATCH_ME);
 			}

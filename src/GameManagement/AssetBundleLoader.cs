@@ -262,8 +262,8 @@ namespace Echoes.GameManagement {
                 yield break;
             }
 
-            string directory = GetFileName(request.name, type);
-            WWW www = new WWW(directory);
+            string url = GetFileName(request.name, type);
+            WWW www = new WWW(url);
 
             yield return www;
 
@@ -271,7 +271,7 @@ namespace Echoes.GameManagement {
             // The bundle stays valid without the request, so the request's buffers go at once.
             www.Dispose();
             if (bundle == null) {
-                Debug.LogError("No bundle found at " + directory);
+                Debug.LogError("No bundle found at " + url);
                 yield break;
             }
 
@@ -312,18 +312,18 @@ namespace Echoes.GameManagement {
 
         public void RequestAnimator(Animator animator, string key, bool isUnit) {
             // Unit and non-unit names live in separate lists, so the same key may exist in both.
-            List<BundleRequests> lists = isUnit ? m_UnitBundles : m_Bundles;
+            List<BundleRequests> bundles = isUnit ? m_UnitBundles : m_Bundles;
 
-            for(int i = 0; i < lists.Count; i++) {
-                if(lists[i].name == key) {
+            for(int i = 0; i < bundles.Count; i++) {
+                if(bundles[i].name == key) {
                     // A null animator still marks the entry as wanted, which is how preload
                     // requests keep a bundle alive.
-                    lists[i].hasRecentRequest = true;
+                    bundles[i].hasRecentRequest = true;
                     if(animator) {
-                        if(lists[i].controller != null) {
-                            animator.runtimeAnimatorController = lists[i].controller;
+                        if(bundles[i].controller != null) {
+                            animator.runtimeAnimatorController = bundles[i].controller;
                         } else {
-                            lists[i].targets.Add(animator);
+                            bundles[i].targets.Add(animator);
                         }
                     }
 
