@@ -222,7 +222,7 @@ namespace Echoes
         {
             // No sound for the first write, when the text is still empty; the builder is replaced
             // before this is used again.
-            bool writingFirst = m_ObjectiveString.Length > 0;
+            bool hadText = m_ObjectiveString.Length > 0;
 
             m_ObjectiveString = new StringBuilder();
 
@@ -256,7 +256,7 @@ namespace Echoes
                 ForceVisible();
             }
 
-            if (writingFirst && m_UpdateSound && !m_UpdateSound.isPlaying && canToggle)
+            if (hadText && m_UpdateSound && !m_UpdateSound.isPlaying && canToggle)
             {
                 m_UpdateSound.Play();
             }
