@@ -325,11 +325,11 @@ namespace Echoes {
                 m_PreviousImage.sprite = m_CurrentImage.sprite;
                 m_CrossFading = true;
                 m_PreviousImage.enabled = true;
-                Color flag = m_CurrentImage.color;
-                flag[3] = 0f;
-                m_CurrentImage.color = flag;
-                flag[3] = 1f;
-                m_PreviousImage.color = flag;
+                Color portraitColor = m_CurrentImage.color;
+                portraitColor[3] = 0f;
+                m_CurrentImage.color = portraitColor;
+                portraitColor[3] = 1f;
+                m_PreviousImage.color = portraitColor;
             }
 
             m_CurrentImage.sprite = StoryActors.instance.Portrait(m_CurrentActor, m_CurrentEntry.mood);
