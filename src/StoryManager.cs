@@ -129,7 +129,7 @@ namespace Echoes {
         #region Modifiers
         void Update () {
             // Catch player input for a next line click if applicable
-            if (initialised && m_Idle && m_AllowPlayerInteraction && (int)TransparencyButton.highestBlockedLayer < 4 && Inputs.KeyUp(Inputs.Key.Interact, Inputs.Key.InteractAlt, Inputs.Key.LeftClick) && !m_SelectingAnOption) {
+            if (initialised && m_Idle && m_AllowPlayerInteraction && TransparencyButton.highestBlockedLayer < TransparencyButton.Layer.TutorialLayer && Inputs.KeyUp(Inputs.Key.Interact, Inputs.Key.InteractAlt, Inputs.Key.LeftClick) && !m_SelectingAnOption) {
                 AdvanceConversation(0);
                 Inputs.EatKeys();
             }
