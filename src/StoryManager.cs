@@ -382,10 +382,10 @@ namespace Echoes {
             // Optional text - a menu
             if (m_NextEntries.Count > 1 || (m_NextEntries.Count == 1 && m_NextEntries[0].menuText != null)) {
                 m_SelectingAnOption = true;
-                Color opaque = m_TextObjects[1].color;
+                Color opaque = m_TextObjects[_ActorName].color;
                     opaque.a = 1f;
-                m_TextObjects[1].color = opaque;
-                m_TextObjects[1].text = "~ " + m_CurrentEntry.speakerName;
+                m_TextObjects[_ActorName].color = opaque;
+                m_TextObjects[_ActorName].text = "~ " + m_CurrentEntry.speakerName;
                     
                 for (int i = 0; i < m_NextEntries.Count; i++) {
                     if (i == m_Options.Length)
@@ -412,45 +412,45 @@ namespace Echoes {
                 // 7 shows no name line.
                 switch (m_CurrentEntry.speaker) {
                     case 7: {
-                        Color c = m_TextObjects[3].color;
+                        Color c = m_TextObjects[_IbaName].color;
                             c.a = 1f;
-                        m_TextObjects[3].color = c;
-                        c = m_TextObjects[2].color;
+                        m_TextObjects[_IbaName].color = c;
+                        c = m_TextObjects[_IbaText].color;
                             c.a = 1f;
-                        m_TextObjects[2].color = c;
-                        m_TextObjects[2].text = m_CurrentEntry.entry;
+                        m_TextObjects[_IbaText].color = c;
+                        m_TextObjects[_IbaText].text = m_CurrentEntry.entry;
                         break;
                     } case 37:
                       case 46: {
-                        Color c = m_TextObjects[5].color;
+                        Color c = m_TextObjects[_MysticName].color;
                             c.a = 1f;
-                        m_TextObjects[5].color = c;
-                        c = m_TextObjects[4].color;
+                        m_TextObjects[_MysticName].color = c;
+                        c = m_TextObjects[_MysticText].color;
                             c.a = 1f;
-                        m_TextObjects[4].color = c;
-                        m_TextObjects[5].text = "~ " + m_CurrentEntry.speakerName;
-                        m_TextObjects[4].text = m_CurrentEntry.entry;
+                        m_TextObjects[_MysticText].color = c;
+                        m_TextObjects[_MysticName].text = "~ " + m_CurrentEntry.speakerName;
+                        m_TextObjects[_MysticText].text = m_CurrentEntry.entry;
                         break;
                     } case 9:
                       case 24: {
-                        Color c = m_TextObjects[6].color;
+                        Color c = m_TextObjects[_TariqName].color;
                             c.a = 1f;
-                        m_TextObjects[6].color = c;
-                        c = m_TextObjects[7].color;
+                        m_TextObjects[_TariqName].color = c;
+                        c = m_TextObjects[_TariqText].color;
                             c.a = 1f;
-                        m_TextObjects[7].color = c;
-                        m_TextObjects[6].text = "~ " + m_CurrentEntry.speakerName;
-                        m_TextObjects[7].text = m_CurrentEntry.entry;
+                        m_TextObjects[_TariqText].color = c;
+                        m_TextObjects[_TariqName].text = "~ " + m_CurrentEntry.speakerName;
+                        m_TextObjects[_TariqText].text = m_CurrentEntry.entry;
                         break;
                     } default: {
-                        Color c = m_TextObjects[1].color;
+                        Color c = m_TextObjects[_ActorName].color;
                             c.a = 1f;
-                        m_TextObjects[1].color = c;
-                        c = m_TextObjects[0].color;
+                        m_TextObjects[_ActorName].color = c;
+                        c = m_TextObjects[_ActorText].color;
                             c.a = 1f;
-                        m_TextObjects[0].color = c;
-                        m_TextObjects[1].text = "~ " + m_CurrentEntry.speakerName;
-                        m_TextObjects[0].text = m_CurrentEntry.entry;
+                        m_TextObjects[_ActorText].color = c;
+                        m_TextObjects[_ActorName].text = "~ " + m_CurrentEntry.speakerName;
+                        m_TextObjects[_ActorText].text = m_CurrentEntry.entry;
                         break;
                     }
                 }
