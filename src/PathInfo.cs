@@ -46,7 +46,7 @@ namespace Echoes
 			{
 				int c = 0;
 				PathInfo path = this;
-				while (path.parent != (IntVector2)null)
+				while (path.parent != null)
 				{
                     if (Grid.instance.GetUnit(path))
                         ++c;
@@ -67,7 +67,7 @@ namespace Echoes
 			{
 				int c = 0;
 				PathInfo path = this;
-				while (path.parent != (IntVector2)null)
+				while (path.parent != null)
 				{
 					if (path.parent.m_ParentFacing != IntVector2.Facing.zero && path.parent.m_ParentFacing != path.m_ParentFacing)
 						++c;
@@ -115,9 +115,9 @@ namespace Echoes
 		{
 			PathInfo par = p;
 			int c = 0;
-			while (par != (IntVector2)null)
+			while (par != null)
 			{
-				if (par == (IntVector2)this)
+				if (par == this)
 				{
 					return false;
 				}
@@ -127,7 +127,7 @@ namespace Echoes
 			m_Parent = p;
 			// Facing is only recorded when a parent exists. Clearing the parent leaves the old
 			// facing in place.
-			if ((IntVector2)m_Parent != (IntVector2)null)
+			if (m_Parent != null)
 				m_ParentFacing = RelativeFacing(m_Parent);
 			return true;
 		}
@@ -141,11 +141,11 @@ namespace Echoes
 		{
 			PathInfo par = p;
 			int c = 0;
-			while (par != (IntVector2)null)
+			while (par != null)
 			{
-				if (par == (IntVector2)this)
+				if (par == this)
 				{
-					if (par.parent == (IntVector2)null)
+					if (par.parent == null)
 						m_Parent = null;
 					else
 						ForceSetParent(par.parent);
@@ -155,8 +155,8 @@ namespace Echoes
 				++c;
 			}
 			m_Parent = p;
-			if ((IntVector2)m_Parent != (IntVector2)null)
-				m_ParentFacing = (IntVector2.Facing)((IntVector2)m_Parent - this);
+			if (m_Parent != null)
+				m_ParentFacing = (IntVector2.Facing)(m_Parent - this);
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace Echoes
 		/// </summary>
 		public int CompareTo(PathInfo other)
 		{
-			if ((IntVector2)other == (IntVector2)null)
+			if (other == null)
 				return -1;
 			return lengthExcludingSelf - other.lengthExcludingSelf;
 		}
@@ -176,7 +176,7 @@ namespace Echoes
 		public bool CheckParents(IntVector2 v)
 		{
 			PathInfo par = m_Parent;
-			while (par != (IntVector2)null)
+			while (par != null)
 			{
 				if (par == v)
 					return false;
