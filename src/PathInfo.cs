@@ -114,7 +114,6 @@ namespace Echoes
 		public bool TrySetParent(PathInfo p)
 		{
 			PathInfo par = p;
-			int c = 0;
 			while (par != null)
 			{
 				if (par == this)
@@ -122,7 +121,6 @@ namespace Echoes
 					return false;
 				}
 				par = par.parent;
-				++c;
 			}
 			m_Parent = p;
 			// Facing is only recorded when a parent exists. Clearing the parent leaves the old
@@ -140,7 +138,6 @@ namespace Echoes
 		public void ForceSetParent(PathInfo p)
 		{
 			PathInfo par = p;
-			int c = 0;
 			while (par != null)
 			{
 				if (par == this)
@@ -152,7 +149,6 @@ namespace Echoes
 					return;
 				}
 				par = par.parent;
-				++c;
 			}
 			m_Parent = p;
 			if (m_Parent != null)
