@@ -93,8 +93,7 @@ namespace Echoes
                 m_BestPriority = p;
                 m_Image.sprite = s;
             }
-            PriorityImage pi = new PriorityImage(s, p);
-            m_ActiveImages.Add(pi);
+            m_ActiveImages.Add(new PriorityImage(s, p));
         }
 
         public void RemoveAtPriority(GridPriority p)
