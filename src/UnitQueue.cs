@@ -169,8 +169,7 @@ namespace Echoes
 					OnActiveGroupChange(m_Pointer);
 			}
 			// Return a copy of the group so that it doesn't get accidentally modified elsewhere
-			var current = new List<UnitManager>(m_Queue[m_Pointer].units);
-			return current;
+			return new List<UnitManager>(m_Queue[m_Pointer].units);
 		}
 
 		// Add a unit to the queue appropriate for its speed
