@@ -37,7 +37,7 @@ namespace Echoes
             _AllExisting.Remove(this);
         }
 
-        private void ForceHoverAll(bool b)
+        private void ForceHoverAll(bool hover)
         {
             foreach (MakeAllHover hoverButton in _AllExisting)
             {
@@ -45,8 +45,8 @@ namespace Echoes
                 {
                     // Uses the hovered button's own sprites for all buttons, so every instance
                     // should share the same pair.
-                    hoverButton.m_Image.sprite = b ? m_Hover : m_Base;
-                    hoverButton.m_Text.color = b ? Color.black : Color.white;
+                    hoverButton.m_Image.sprite = hover ? m_Hover : m_Base;
+                    hoverButton.m_Text.color = hover ? Color.black : Color.white;
                 }
 
             }
