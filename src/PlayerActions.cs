@@ -446,23 +446,23 @@ namespace Echoes
             return null;
         }
 
-        void ToggleMovement(bool b)
+        void ToggleMovement(bool hover)
         {
             if (m_CurrentUnit == null)
                 return;
 
-            if (b)
+            if (hover)
                 GridUI.instance.ShowMoves(m_CurrentUnit, m_CurrentUnit.turn.hasAction);
             else
                 GridUI.instance.HideMoves();
         }
 
-        void ToggleAttacks(bool b)
+        void ToggleAttacks(bool hover)
         {
             if (m_CurrentUnit == null)
                 return;
 
-            if (b)
+            if (hover)
                 GridUI.instance.ShowAttacks(m_CurrentUnit);
             else
                 GridUI.instance.HideMoves();
