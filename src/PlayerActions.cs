@@ -59,7 +59,7 @@ namespace Echoes
         /// Must hold exactly _Buttons entries, because the text, key and action arrays are sized 5
         /// and indexed by the same slot numbers.
         /// </summary>
-        [SerializeField] TransparencyButton[] m_Buttons = new TransparencyButton[5];
+        [SerializeField] TransparencyButton[] m_Buttons = new TransparencyButton[_Buttons];
         const string _BasicOptions = "Basic Actions";
 
         [SerializeField] Graphic[] m_Graphics = new Graphic[0];
@@ -69,15 +69,15 @@ namespace Echoes
 
         bool m_InSpecialMenu;
 
-        string[] m_Texts = new string[5];
+        string[] m_Texts = new string[_Buttons];
 
-        string[] m_Keys = new string[5];
+        string[] m_Keys = new string[_Buttons];
 
         /// <summary>
         /// Hover callbacks per slot; each menu build rebinds them, and ClearAllActions nulls them
         /// all first.
         /// </summary>
-        System.Action<bool>[] HoverActions = new System.Action<bool>[5];
+        System.Action<bool>[] HoverActions = new System.Action<bool>[_Buttons];
 
         const int _Top = 0;
         const int _Left = 1;
@@ -90,7 +90,7 @@ namespace Echoes
 
         List<int> m_ActiveTexts = new List<int>();
 
-        System.Action[] ClickActions = new System.Action[5];
+        System.Action[] ClickActions = new System.Action[_Buttons];
 
         static PlayerActions _Instance = null;
         public static PlayerActions instance
