@@ -46,7 +46,7 @@ namespace Echoes
 			{
 				int c = 0;
 				PathInfo path = this;
-				while (path.parent != (IntVector2)null)
+				while (path.parent != null)
 				{
                     if (Grid.instance.GetUnit(path))
                         ++c;
@@ -67,7 +67,7 @@ namespace Echoes
 			{
 				int c = 0;
 				PathInfo path = this;
-				while (path.parent != (IntVector2)null)
+				while (path.parent != null)
 				{
 					if (path.parent.m_ParentFacing != IntVector2.Facing.zero && path.parent.m_ParentFacing != path.m_ParentFacing)
 						++c;
@@ -114,20 +114,18 @@ namespace Echoes
 		public bool TrySetParent(PathInfo p)
 		{
 			PathInfo par = p;
-			int c = 0;
-			while (par != (IntVector2)null)
+			while (par != null)
 			{
-				if (par == (IntVector2)this)
+				if (par == this)
 				{
 					return false;
 				}
 				par = par.parent;
-				++c;
 			}
 			m_Parent = p;
 			// Facing is only recorded when a parent exists. Clearing the parent leaves the old
 			// facing in place.
-			if ((IntVector2)m_Parent != (IntVector2)null)
+			if (m_Parent != null)
 				m_ParentFacing = RelativeFacing(m_Parent);
 			return true;
 		}
@@ -140,23 +138,21 @@ namespace Echoes
 		public void ForceSetParent(PathInfo p)
 		{
 			PathInfo par = p;
-			int c = 0;
-			while (par != (IntVector2)null)
+			while (par != null)
 			{
-				if (par == (IntVector2)this)
+				if (par == this)
 				{
-					if (par.parent == (IntVector2)null)
+					if (par.parent == null)
 						m_Parent = null;
 					else
 						ForceSetParent(par.parent);
 					return;
 				}
 				par = par.parent;
-				++c;
 			}
 			m_Parent = p;
-			if ((IntVector2)m_Parent != (IntVector2)null)
-				m_ParentFacing = (IntVector2.Facing)((IntVector2)m_Parent - this);
+			if (m_Parent != null)
+				m_ParentFacing = (IntVector2.Facing)(m_Parent - this);
 		}
 
 		/// <summary>
@@ -165,7 +161,7 @@ namespace Echoes
 		/// </summary>
 		public int CompareTo(PathInfo other)
 		{
-			if ((IntVector2)other == (IntVector2)null)
+			if (other == null)
 				return -1;
 			return lengthExcludingSelf - other.lengthExcludingSelf;
 		}
@@ -176,7 +172,7 @@ namespace Echoes
 		public bool CheckParents(IntVector2 v)
 		{
 			PathInfo par = m_Parent;
-			while (par != (IntVector2)null)
+			while (par != null)
 			{
 				if (par == v)
 					return false;
