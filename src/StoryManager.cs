@@ -74,7 +74,7 @@ namespace Echoes {
         #endregion
         #region Events
         public event System.Action<ConversationEntry> OnAdvanceConversation;
-        public event System.Action OnSetupComlete, OnStartConversation, OnEndConversation;
+        public event System.Action OnSetupComplete, OnStartConversation, OnEndConversation;
         #endregion
         #region Properties
         public static StoryManager instance {
@@ -117,8 +117,8 @@ namespace Echoes {
             }
             // Unsubscribing here keeps Setup from running again when Start took the direct path.
             AssetBundleLoader.OnAllBundlesLoaded -= Setup;
-            if (OnSetupComlete != null)
-                OnSetupComlete();
+            if (OnSetupComplete != null)
+                OnSetupComplete();
         }
         void OnDestroy () {
             AssetBundleLoader.OnAllBundlesLoaded -= Setup;
