@@ -131,7 +131,7 @@ namespace Echoes.GameManagement
 			m_Fullscreen.OnToggle += ToggleFullscreen;
 			m_VSync.OnToggle += ToggleVSync;
 			m_FrameLock.OnToggle += ToggleFrameLock;
-			m_ResolutionDropDownButton.OnClick += ToggleResolutonsActive;
+			m_ResolutionDropDownButton.OnClick += ToggleResolutionsActive;
 			for(int i = 0; i < m_ResolutionOptions.Length; ++i)
 			{
 				// Each option reports its own index, so option order must match
@@ -235,7 +235,7 @@ namespace Echoes.GameManagement
 		/// <summary>
 		/// Toggles the dropdown resolution options
 		/// </summary>
-		private void ToggleResolutonsActive()
+		private void ToggleResolutionsActive()
 		{
 			if(!m_ResolutionsMenu.activeSelf)
 			{
