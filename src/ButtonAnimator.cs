@@ -40,9 +40,9 @@ namespace Echoes
     /// Animator.
     /// </summary>
     private void Update() {
-      var temp = m_Animator.enabled;
+      var wasEnabled = m_Animator.enabled;
       m_Animator.enabled = animating && !m_Button.hovering && m_Button.isActiveAndEnabled;
-      if (temp && !m_Animator.enabled) {
+      if (wasEnabled && !m_Animator.enabled) {
         m_Button.SetSprite();
       }
     }
