@@ -102,10 +102,10 @@ namespace Echoes
       // Index advances only when nothing was removed, so the next entry is not skipped.
       for (int i = 0; i < m_CurrentFades.Count;) {
         if (m_CurrentFades[i].ContinueFade()) {
-          var temp = m_CurrentFades[i];
+          var finished = m_CurrentFades[i];
           m_CurrentFades.RemoveAt(i);
-          if (temp.recycleOnFinish) {
-            Recycle(temp.images);
+          if (finished.recycleOnFinish) {
+            Recycle(finished.images);
           }
         } else {
           ++i;
