@@ -221,7 +221,7 @@ namespace Echoes
       // 1/100 scale turns native sprite pixels into world units, and the world position is kept
       // when parenting.
       image.transform.localScale = Vector3.one / 100f;
-      image.transform.position = (Vector2)Grid.instance.ToWorld(x, y);
+      image.transform.position = Grid.instance.ToWorld(x, y);
       image.transform.SetParent(parent, true);
       return image;
     }
