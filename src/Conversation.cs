@@ -87,11 +87,11 @@ namespace Echoes
 		/// <summary>
 		/// A linear search by id. It returns null if no entry has that id.
 		/// </summary>
-		public ConversationEntry GetEntry(int index)
+		public ConversationEntry GetEntry(int id)
 		{
 			for(int i = 0; i < m_Entries.Count; i++)
 			{
-				if(m_Entries[i].id == index)
+				if(m_Entries[i].id == id)
 				{
 					return m_Entries[i];
 				}
