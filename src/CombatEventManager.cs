@@ -40,7 +40,7 @@ namespace Echoes
 		/// <summary>
 		/// Returns if we're in a denial combat or not.
 		/// </summary>
-		public static bool denailInProgress {
+		public static bool denialInProgress {
 			get { return instance && instance.m_DenyInProgress; }
 		}
 		/// <summary>

@@ -142,9 +142,9 @@ namespace Echoes
 			if (CombatEventManager.combatInProgress)
 			{
 				// A ^ !B is true exactly when A equals B. A unit in the combat shows when it is
-				// not the active unit and no counter or denailInProgress runs, or when it is the
+				// not the active unit and no counter or denialInProgress runs, or when it is the
 				// active unit and one does.
-				newVisibility &= (CombatEventManager.IsUnitInCombat(m_Unit) ^ !((CombatManager.instance.activeUnit == m_Unit) == (CombatEventManager.counterInProgress || CombatEventManager.denailInProgress)));
+				newVisibility &= (CombatEventManager.IsUnitInCombat(m_Unit) ^ !((CombatManager.instance.activeUnit == m_Unit) == (CombatEventManager.counterInProgress || CombatEventManager.denialInProgress)));
 			}
 			else
 			{

@@ -313,7 +313,7 @@ namespace Echoes.Units
             // While another denial is playing, this unit queues as a denier and keeps its facing.
             // ResumeDeny later calls DenyTile again, and that call uses the stored m_DenyFacing
             // and then clears it.
-            if (CombatEventManager.denailInProgress)
+            if (CombatEventManager.denialInProgress)
             {
                 CombatEventManager.instance.AddDenier(unit);
                 m_DenyFacing = m_Enemies[0].movement.position - unit.movement.position;
@@ -410,7 +410,7 @@ namespace Echoes.Units
                         m_Enemies[a].stats.attackRange >= unit.movement.position.Distance(m_Enemies[a].movement.position) &&
                         !m_Enemies[a].stats.dead &&
                         m_Enemies[a].turn.hasAction &&
-                        !CombatEventManager.denailInProgress && counterPermitted)
+                        !CombatEventManager.denialInProgress && counterPermitted)
                     {
                         // The coroutine runs on the enemy's own component, so it survives this
                         // unit's StopAllCoroutines in Reset.
@@ -432,7 +432,7 @@ namespace Echoes.Units
             }
             // The next queued denier is resumed only when this attack actually had a target, so a
             // missed deny with an empty list does not end the denial chain.
-            if (CombatEventManager.denailInProgress && m_Enemies.Count > 0)
+            if (CombatEventManager.denialInProgress && m_Enemies.Count > 0)
             {
                 CombatEventManager.instance.ToggleDenialAttackState(false);
                 if (OnEndDenial != null) OnEndDenial();

@@ -399,7 +399,7 @@ namespace Echoes.Units
                 }
                 // Holds the step until any denial reaction finishes, since that reaction may
                 // change this unit's state.
-                while (CombatEventManager.denailInProgress)
+                while (CombatEventManager.denialInProgress)
                     yield return null;
 
 
