@@ -328,7 +328,7 @@ namespace Echoes {
 		/// <summary>
 		/// Holds whether any key on the keyboard has been released for this frame.
 		/// </summary>
-		public static bool anykeyUp {
+		public static bool anyKeyUp {
 			get { return instance.m_AnyKeyUp; }
 		}
 
