@@ -412,8 +412,8 @@ namespace Echoes
             int k = 0;
             // The cap guards against a parent chain that loops back on itself, which would
             // otherwise walk forever.
-            int j = 10000;
-            for (; current.parent != Grid.s_NullPath && k < j; k++)
+            int maxSteps = 10000;
+            for (; current.parent != Grid.s_NullPath && k < maxSteps; k++)
             {
                 current = current.parent;
                 borderPositions[current.x, current.y] = true;
@@ -421,7 +421,7 @@ namespace Echoes
                 m_GridTiles[current.x, current.y].AddSprite(
                     !Grid.instance.CheckDenial(unit, current) ? m_PlayerPathSprite : m_DenialPathSprite, UITileManager.GridPriority.Path);
             }
-            if (k >= j)
+            if (k >= maxSteps)
             {
                 Debug.LogError("Looped indefinitely.");
                 return false;
