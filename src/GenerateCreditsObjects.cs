@@ -47,7 +47,7 @@ namespace Echoes
                         foreach (XElement data in datas)
                         {
                             Text baseObject = m_BaseObjects[j % m_BaseObjects.Length];
-                            Text newText = Instantiate(baseObject) as Text;
+                            Text newText = Instantiate(baseObject);
                             newText.transform.SetParent(baseObject.transform.parent, true);
                             newText.transform.localScale = baseObject.transform.localScale;
                             Vector3 newPosition = baseObject.transform.localPosition;
@@ -73,7 +73,7 @@ namespace Echoes
                         for (int i = 0; i < lines.Length; i++)
                         {
                             Text baseObject = m_BaseObjects[i % m_BaseObjects.Length];
-                            Text newText = Instantiate(baseObject) as Text;
+                            Text newText = Instantiate(baseObject);
                             newText.transform.SetParent(baseObject.transform.parent, true);
                             newText.transform.localScale = baseObject.transform.localScale;
                             Vector3 newPosition = baseObject.transform.localPosition;
