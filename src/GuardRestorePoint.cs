@@ -139,27 +139,27 @@ namespace Echoes {
                 return;
             }
 
-            var loadJunks = from el in loadData.Descendants()
+            var guardPoints = from el in loadData.Descendants()
                             where el.Name == _GuardPoint
                             select el;
 
             // Only an entry at this cache's grid position with all three attributes parsing as
             // integers is applied. It is then removed from the data so it is consumed only once.
-            foreach (XElement junk in loadJunks) {
+            foreach (XElement guardPoint in guardPoints) {
                 int x;
                 int y;
                 int charges;
-                if (junk.Attribute(_X) != null && junk.Attribute(_Y) != null && junk.Attribute(_Charges) != null
-                    && Int32.TryParse(junk.Attribute(_X).Value, out x) && x == m_GridPosition.x
-                    && Int32.TryParse(junk.Attribute(_Y).Value, out y) && y == m_GridPosition.y 
-                    && Int32.TryParse(junk.Attribute(_Charges).Value, out charges)) {
+                if (guardPoint.Attribute(_X) != null && guardPoint.Attribute(_Y) != null && guardPoint.Attribute(_Charges) != null
+                    && Int32.TryParse(guardPoint.Attribute(_X).Value, out x) && x == m_GridPosition.x
+                    && Int32.TryParse(guardPoint.Attribute(_Y).Value, out y) && y == m_GridPosition.y 
+                    && Int32.TryParse(guardPoint.Attribute(_Charges).Value, out charges)) {
                     m_Charges = charges;
                     // A saved count of zero removes the tiles at once.
                     if (m_Charges == 0) {
                         Reset();
                     }
 
-                    junk.Remove();
+                    guardPoint.Remove();
                     break;
                 }
             }
