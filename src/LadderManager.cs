@@ -108,16 +108,16 @@ namespace Echoes {
 		}
 
 		/// <summary>
-		/// Activates up to count inactive ladders. spawn holds tiles more than 2 away from every
-		/// active ladder; get holds every tile not already occupied by a ladder. Spaced tiles are
-		/// preferred, and get is used only once spawn runs out.
+		/// Activates up to count inactive ladders. spacedTiles holds tiles more than 2 away from every
+		/// active ladder; freeTiles holds every tile not already occupied by a ladder. Spaced tiles are
+		/// preferred, and freeTiles is used only once spacedTiles runs out.
 		/// </summary>
 		public void CreateLadders(int count) {
-			List<IntVector2> get = new List<IntVector2>();
-			List<IntVector2> spawn = new List<IntVector2>();
+			List<IntVector2> freeTiles = new List<IntVector2>();
+			List<IntVector2> spacedTiles = new List<IntVector2>();
 
-			get.AddRange(m_SpawnRange.tiles);
-			spawn.AddRange(m_SpawnRange.tiles);
+			freeTiles.AddRange(m_SpawnRange.tiles);
+			spacedTiles.AddRange(m_SpawnRange.tiles);
 
 			for (int i = 0; i < m_AllLadders.Length; ++i) {
 				if (!m_AllLadders[i].isActive) {
@@ -126,9 +126,9 @@ namespace Echoes {
 
 				// Index advances only when nothing is removed, so RemoveAt never skips the element
 				// that shifts into slot j.
-				for (int j = 0; j < spawn.Count; ) {
-					if (spawn[j].Distance(m_AllLadders[i].position) <= 2) {
-						spawn.RemoveAt(j);
+				for (int j = 0; j < spacedTiles.Count; ) {
+					if (spacedTiles[j].Distance(m_AllLadders[i].position) <= 2) {
+						spacedTiles.RemoveAt(j);
 						continue;
 					}
 					++j;
@@ -140,9 +140,9 @@ namespace Echoes {
 					continue;
 				}
 
-				for (int j = 0; j < get.Count; ) {
-					if (get[j] == m_AllLadders[i].position) {
-						get.RemoveAt(j);
+				for (int j = 0; j < freeTiles.Count; ) {
+					if (freeTiles[j] == m_AllLadders[i].position) {
+						freeTiles.RemoveAt(j);
 						continue;
 					}
 					++j;
@@ -160,42 +160,42 @@ namespace Echoes {
 					continue;
 				}
 
-				if (spawn.Count > 0) {
-					IntVector2 position = spawn[UnityEngine.Random.Range(0, spawn.Count)];
+				if (spacedTiles.Count > 0) {
+					IntVector2 position = spacedTiles[UnityEngine.Random.Range(0, spacedTiles.Count)];
 					m_AllLadders[i].Setup(position, GetObjective(position.x, position.y));
 
 					// Both lists must be pruned after each placement, or a later ladder could land
 					// on or right next to this one.
-					for (int j = 0; j < spawn.Count; ) {
-						if (spawn[j].Distance(m_AllLadders[i].position) <= 2) {
-							spawn.RemoveAt(j);
+					for (int j = 0; j < spacedTiles.Count; ) {
+						if (spacedTiles[j].Distance(m_AllLadders[i].position) <= 2) {
+							spacedTiles.RemoveAt(j);
 							continue;
 						}
 						++j;
 					}
-					for (int j = 0; j < get.Count; ) {
-						if (get[j] == m_AllLadders[i].position) {
-							get.RemoveAt(j);
+					for (int j = 0; j < freeTiles.Count; ) {
+						if (freeTiles[j] == m_AllLadders[i].position) {
+							freeTiles.RemoveAt(j);
 							continue;
 						}
 						++j;
 					}
 					++ladderCount;
 				}
-				else if (get.Count > 0) {
-					IntVector2 position = get[UnityEngine.Random.Range(0, get.Count)];
+				else if (freeTiles.Count > 0) {
+					IntVector2 position = freeTiles[UnityEngine.Random.Range(0, freeTiles.Count)];
 					m_AllLadders[i].Setup(position, GetObjective(position.x, position.y));
 
-					for (int j = 0; j < spawn.Count; ) {
-						if (spawn[j].Distance(m_AllLadders[i].position) <= 2) {
-							spawn.RemoveAt(j);
+					for (int j = 0; j < spacedTiles.Count; ) {
+						if (spacedTiles[j].Distance(m_AllLadders[i].position) <= 2) {
+							spacedTiles.RemoveAt(j);
 							continue;
 						}
 						++j;
 					}
-					for (int j = 0; j < get.Count; ) {
-						if (get[j] == m_AllLadders[i].position) {
-							get.RemoveAt(j);
+					for (int j = 0; j < freeTiles.Count; ) {
+						if (freeTiles[j] == m_AllLadders[i].position) {
+							freeTiles.RemoveAt(j);
 							continue;
 						}
 						++j;
