@@ -278,29 +278,29 @@ namespace Echoes
 			StartCoroutine(FadeIn(fadeTime));
 		}
 		
-		IEnumerator FadeInText(Graphic sprite, float fadeTime)
+		IEnumerator FadeInText(Graphic text, float fadeTime)
 		{
-			sprite.enabled = true;
+			text.enabled = true;
 			float time = fadeTime;
 			while(time > 0)
 			{
 				time -= Time.deltaTime;
 				// Goes from clear to white as time runs down, because the ratio drops from 1 to 0.
-				sprite.color = Color.Lerp(Color.white, _Clear, time / fadeTime);
+				text.color = Color.Lerp(Color.white, _Clear, time / fadeTime);
 				yield return null;
 			}
 		}
 		
-		IEnumerator FadeOutText(Graphic sprite, float fadeTime)
+		IEnumerator FadeOutText(Graphic text, float fadeTime)
 		{
 			float time = fadeTime;
 			while(time > 0)
 			{
 				time -= Time.deltaTime;
-				sprite.color = Color.Lerp(_Clear, Color.white, time / fadeTime);
+				text.color = Color.Lerp(_Clear, Color.white, time / fadeTime);
 				yield return null;
 			}
-			sprite.enabled = false;
+			text.enabled = false;
 		}
 	}
 }
