@@ -367,12 +367,12 @@ namespace Echoes
 		/// <summary>
 		/// Returns whether it toggled the value or not.
 		/// </summary>
-		public bool ToggleFreeze(bool b)
+		public bool ToggleFreeze(bool freeze)
 		{
 			// Returns false when the state is already the requested one, so units are not frozen
 			// or thawed twice.
-			if (b != m_Frozen) {
-				m_Frozen = b;
+			if (freeze != m_Frozen) {
+				m_Frozen = freeze;
 			}
 			else {
 				return false;
@@ -388,7 +388,7 @@ namespace Echoes
 			}
 
 			// The component is disabled while frozen.
-			enabled = !b;
+			enabled = !freeze;
 
 			return true;
 		} 
