@@ -27,10 +27,10 @@ namespace Echoes
             attackDamage = GetComponent<Text>();
             confirmAttackButton.OnHoverChange += TextColourToggle;
         }
-        private void TextColourToggle(bool b)
+        private void TextColourToggle(bool hovering)
         {
             // Black while the button is hovered, white otherwise.
-            attackDamage.color = b ? new Color(0f, 0f, 0f) : new Color(1f, 1f, 1f);
+            attackDamage.color = hovering ? new Color(0f, 0f, 0f) : new Color(1f, 1f, 1f);
         }
         #endregion
     } 

@@ -20,8 +20,8 @@ namespace Echoes
       m_Button.OnHoverChange += ToggleText;
     }
 
-    private void ToggleText(bool b) {
-      if (b) {
+    private void ToggleText(bool hovering) {
+      if (hovering) {
         HelpBoxController.instance.ShowText(m_Key, HelpBoxController.HelpContext.Default, null);
       } else {
         // Leaving the button hides all help boxes, not only this key's.
