@@ -66,19 +66,19 @@ namespace Echoes
                 m_Button.OnClick += ToggleEdge;
             }
 
-                bool[,] observed = new bool[Grid.instance.dimensions.x, Grid.instance.dimensions.y];
+                bool[,] inGrid = new bool[Grid.instance.dimensions.x, Grid.instance.dimensions.y];
 
-                for (int x = 0; x < observed.GetLength(0); ++x)
+                for (int x = 0; x < inGrid.GetLength(0); ++x)
                 {
-                    for (int y = 0; y < observed.GetLength(1); ++y)
+                    for (int y = 0; y < inGrid.GetLength(1); ++y)
                     {
-                        observed[x, y] = Grid.instance.IsInGrid(x, y);
+                        inGrid[x, y] = Grid.instance.IsInGrid(x, y);
                     }
                 }
 
                 // New edges use the current toggle state, so a rebuild keeps them shown or hidden
                 // as before.
-                m_Edges = BorderBuilder.instance.BuildBorder(observed, null, m_EdgeColor, m_Parent, false, m_ActiveState);
+                m_Edges = BorderBuilder.instance.BuildBorder(inGrid, null, m_EdgeColor, m_Parent, false, m_ActiveState);
             }
         #endregion
     }
