@@ -102,10 +102,10 @@ namespace Echoes
       // Index advances only when nothing was removed, so the next entry is not skipped.
       for (int i = 0; i < m_CurrentFades.Count;) {
         if (m_CurrentFades[i].ContinueFade()) {
-          var temp = m_CurrentFades[i];
+          var finished = m_CurrentFades[i];
           m_CurrentFades.RemoveAt(i);
-          if (temp.recycleOnFinish) {
-            Recycle(temp.images);
+          if (finished.recycleOnFinish) {
+            Recycle(finished.images);
           }
         } else {
           ++i;
@@ -221,7 +221,7 @@ namespace Echoes
       // 1/100 scale turns native sprite pixels into world units, and the world position is kept
       // when parenting.
       image.transform.localScale = Vector3.one / 100f;
-      image.transform.position = (Vector2)Grid.instance.ToWorld(x, y);
+      image.transform.position = Grid.instance.ToWorld(x, y);
       image.transform.SetParent(parent, true);
       return image;
     }
