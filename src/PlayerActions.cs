@@ -56,7 +56,7 @@ namespace Echoes
         const string _GuardBoost = "Guard Boost";
 
         /// <summary>
-        /// Must hold exactly _Buttons entries, because the text, key and action arrays are sized 5
+        /// Must hold exactly _Buttons entries, because the text, key and action arrays are sized the same
         /// and indexed by the same slot numbers.
         /// </summary>
         [SerializeField] TransparencyButton[] m_Buttons = new TransparencyButton[_Buttons];
